@@ -1,0 +1,33 @@
+namespace HutongGames.PlayMaker.Actions
+{
+	using System.Runtime.CompilerServices;
+	using com.galrarex;
+	using HutongGames.PlayMaker;
+	using UnityEngine;
+
+	[ActionCategory("Floor Kids")]
+	[Tooltip("Is FTUE")]
+	public class GlobalSystemIsFTUE : FsmStateAction
+	{
+		public override void OnEnter()
+		{
+			var gs = GameState.Get;
+
+			// Until the BASICS bit is set, every entry sets up the tutorial dance with no crowd
+			// and sends "Yes" to the global FSM.
+			if ((GameState.Get.tutorialFlags & TutorialFlag.BASICS) == 0)
+			{
+				var ldc = DanceConfigUtil.CreateTutorialDanceConfig(TutorialFlag.BASICS);
+				GameState.Get.currentLevelPlayConfig = ldc;
+				GameState.Get.current.crowdSize = 0;
+				global::Singleton<global::GlobalSystem>.Instance.GlobalFSM.SendEvent("Yes");
+			}
+			else
+			{
+				global::Singleton<global::GlobalSystem>.Instance.GlobalFSM.SendEvent("No");
+			}
+
+			Finish();
+		}
+	}
+}

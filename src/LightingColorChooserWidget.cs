@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class LightingColorChooserWidget : MonoBehaviour
+{
+
+    void Start()
+    {
+
+    }
+
+    void Update()
+    {
+
+    }
+}
