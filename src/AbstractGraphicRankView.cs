@@ -51,7 +51,7 @@ public class AbstractGraphicRankView : MonoBehaviour
 
         public void SetRank(com.galrarex.RoutineRank rr)
         {
-                SetRank(rr.ToInt());
+                SetRank(com.galrarex.RoutineExtensions.ToInt(rr));
         }
 
         public void SetRank(int r)

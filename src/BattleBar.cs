@@ -91,13 +91,13 @@ public class BattleBar : MonoBehaviour
 
 	void OnEnable () {
         if (Singleton<GlobalSystem>.Instance != null) {
-			Singleton<GlobalSystem>.Instance.metronome.OnTick += new MetronomeEvent(UpdateOnTick);
+			Singleton<GlobalSystem>.Instance.metronome.OnTick += new Metronome.MetronomeEvent(UpdateOnTick);
 		}
 	}
 
 	void OnDisable () {
         if (Singleton<GlobalSystem>.Instance != null) {
-			Singleton<GlobalSystem>.Instance.metronome.OnTick -= new MetronomeEvent(UpdateOnTick);
+			Singleton<GlobalSystem>.Instance.metronome.OnTick -= new Metronome.MetronomeEvent(UpdateOnTick);
 		}
 	}
 

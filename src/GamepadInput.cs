@@ -9,6 +9,7 @@ using com.galrarex;
 /// Each button is a single bit, so a set of held buttons fits in one value.
 /// </summary>
 public enum PressedButton {
+	None    = 0,
 	A       = 1 << 0,
 	B       = 1 << 1,
 	X       = 1 << 2,
@@ -25,7 +26,17 @@ public enum PressedButton {
 	Left    = 1 << 13,
 	Right   = 1 << 14,
 	StickL  = 1 << 15,
-	StickR  = 1 << 16
+	StickR  = 1 << 16,
+	Clockwise = 1 << 17,
+	CounterClockwise = 1 << 18,
+	StickLUp = 1 << 19,
+	StickLDown = 1 << 20,
+	StickLLeft = 1 << 21,
+	StickLRight = 1 << 22,
+	StickRUp = 1 << 23,
+	StickRDown = 1 << 24,
+	StickRLeft = 1 << 25,
+	StickRRight = 1 << 26
 }
 public class RewiredActionState
 {

@@ -27,8 +27,8 @@ namespace com.galrarex
         {
             if ((Singleton<GlobalSystem>.Instance != null) && (Singleton<GlobalSystem>.Instance.metronome != null))
             {
-                Singleton<GlobalSystem>.Instance.metronome.OnMeasure += new MetronomeEvent(OnMeasure);
-                Singleton<GlobalSystem>.Instance.metronome.OnTick += new MetronomeEvent(OnBeat);
+                Singleton<GlobalSystem>.Instance.metronome.OnMeasure += new Metronome.MetronomeEvent(OnMeasure);
+                Singleton<GlobalSystem>.Instance.metronome.OnTick += new Metronome.MetronomeEvent(OnBeat);
             }
             
             RegisterController();
@@ -38,8 +38,8 @@ namespace com.galrarex
         {
             if ((Singleton<GlobalSystem>.Instance != null) && (Singleton<GlobalSystem>.Instance.metronome != null))
             {
-                Singleton<GlobalSystem>.Instance.metronome.OnMeasure -= new MetronomeEvent(OnMeasure);
-                Singleton<GlobalSystem>.Instance.metronome.OnTick -= new MetronomeEvent(OnBeat);
+                Singleton<GlobalSystem>.Instance.metronome.OnMeasure -= new Metronome.MetronomeEvent(OnMeasure);
+                Singleton<GlobalSystem>.Instance.metronome.OnTick -= new Metronome.MetronomeEvent(OnBeat);
             }
 
             UnRegisterController();

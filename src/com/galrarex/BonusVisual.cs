@@ -75,6 +75,11 @@ namespace com.galrarex {
             runRoutine = StartCoroutine(Run(duration, onComplete));
         }
 
+        // Shows for a number of beats with no callback; MoveComboDisplay passes 4, the default.
+        public void Show(int beats = 4) {
+            Show(beats * GlobalSystem.Instance.metronome.TimePerBeat, null);
+        }
+
         /// <summary>
         /// Hiding skips onComplete, so a pooled popup hidden this way is not released by the
         /// callback.

@@ -776,7 +776,7 @@ namespace com.galrarex
 
         // P2 uses its own colour, and every other id uses the P1 colour.
         beatSegments[segment].Highlight(
-          cid == (int)Character.PlayerId.P2 ? GameData.Get.p2Color : GameData.Get.p1Color, cid);
+          cid == (int)PlayerId.P2 ? GameData.Get.p2Color : GameData.Get.p1Color, cid);
       }
       else
       {
@@ -856,15 +856,15 @@ namespace com.galrarex
         // nothing.
         switch (pid)
         {
-          case (int)Character.PlayerId.UI:
+          case (int)PlayerId.UI:
             //both
             bgTop.color = c;
             bgBottom.color = c;
             break;
-          case (int)Character.PlayerId.P1:
+          case (int)PlayerId.P1:
             bgTop.color = c;
             break;
-          case (int)Character.PlayerId.P2:
+          case (int)PlayerId.P2:
             bgBottom.color = c;
             break;
         }

@@ -304,7 +304,7 @@ namespace com.galrarex
 
         void ShieldCommand()
         {
-            character.ActivateShield();
+            character.ActivateShield(true);
         }
 
         void TauntCommand(ControlType c)

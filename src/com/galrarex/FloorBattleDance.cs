@@ -425,7 +425,7 @@ namespace com.galrarex
         {
             if (!GameData.Get.DoChorusGame) { return; }
 
-            StartCoroutine(introCountdown.CountdownRoutine(4, GlobalSystem.Get.metronome.TimePerBeat));
+            StartCoroutine(introCountdown.CountdownRoutine(4, GlobalSystem.Instance.metronome.TimePerBeat));
 
             // The chorus ends the current turn without starting the next one. ChorusEnded restarts
             // rounds after the chorus.
@@ -440,7 +440,7 @@ namespace com.galrarex
             // After the four-beat countdown, both dancers switch to sideline controllers in rock
             // mode. Scoring is paused around the controller swap and the forced top rock, so these
             // moves are not scored, and then the previous state is restored.
-            Waiters.Wait(4 * GlobalSystem.Get.metronome.TimePerBeat).Then(() =>
+            Waiters.Wait(4 * GlobalSystem.Instance.metronome.TimePerBeat).Then(() =>
                 {
                     bool keepScoring = dancingCharacter.scoring.keepingScore;
                     dancingCharacter.scoring.keepingScore = false;
@@ -483,7 +483,7 @@ namespace com.galrarex
             {
                 // Dancing resumes seven beats after the chorus ends, and the hidden displays come
                 // back only then.
-                Waiters.Wait(7 * GlobalSystem.Get.metronome.TimePerBeat).Then(() =>
+                Waiters.Wait(7 * GlobalSystem.Instance.metronome.TimePerBeat).Then(() =>
                             {
                                 if (moveDisplay) { moveDisplay.gameObject.SetActive(true); }
                                 if (beatMeter) { beatMeter.gameObject.SetActive(true); }
@@ -537,9 +537,9 @@ namespace com.galrarex
 
         private IEnumerator PlayIntro()
         {
-            float beatDuration = GlobalSystem.Get.metronome.TimePerBeat;
+            float beatDuration = GlobalSystem.Instance.metronome.TimePerBeat;
 
-            StartCoroutine(introCountdown.CountdownRoutine(4, GlobalSystem.Get.metronome.TimePerBeat));
+            StartCoroutine(introCountdown.CountdownRoutine(4, GlobalSystem.Instance.metronome.TimePerBeat));
 
             if (beatMeter != null) { beatMeter.gameObject.SetActive(true); beatMeter.SetBeatMeterMode(BeatMeter.BeatMeterMode.COUNTDOWN); }
 
@@ -609,7 +609,7 @@ namespace com.galrarex
 
             dancingCharacter.LoadDanceController();
             // The sideline character is registered on the opponent controller only in this branch.
-            if (dancingCharacter.opponent && dancingCharacter.pid == PID.PLAYER_ONE)
+            if (dancingCharacter.opponent && dancingCharacter.pid == PlayerId.SINGLE)
             {
                 (dancingCharacter.commandController as OpponentController).RegisterSidelineCharacter(playerCharacter);
             }
@@ -803,8 +803,8 @@ namespace com.galrarex
         {
             // Durations in GameData are given in beats and are converted here to seconds from the
             // current tempo.
-            float burnTravelDuration = GameData.Get.burnTravelDuration * GlobalSystem.Get.metronome.TimePerBeat;
-            float burnBurstDuration = GameData.Get.burnBurstDuration * GlobalSystem.Get.metronome.TimePerBeat;
+            float burnTravelDuration = GameData.Get.burnTravelDuration * GlobalSystem.Instance.metronome.TimePerBeat;
+            float burnBurstDuration = GameData.Get.burnBurstDuration * GlobalSystem.Instance.metronome.TimePerBeat;
 
             // The burn starts above the sideline dancer's side. The effect is mirrored on the x
             // axis when the player throws it, so it faces the other way.

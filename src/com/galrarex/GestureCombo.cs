@@ -13,12 +13,12 @@ namespace com.galrarex
         public MoveCategory category;
 
         // Simple Gestures
-           SimpleGesture leftTap = new SimpleGesture(GestureRecognition.Type.HIT, GestureRecognition.Direction.WEST);
-        SimpleGesture rightTap = new SimpleGesture(GestureRecognition.Type.HIT, GestureRecognition.Direction.EAST);
-        SimpleGesture leftFlick = new SimpleGesture(GestureRecognition.Type.FLICK, GestureRecognition.Direction.WEST);
-        SimpleGesture rightFlick = new SimpleGesture(GestureRecognition.Type.FLICK, GestureRecognition.Direction.EAST);
-        SimpleGesture upFlick = new SimpleGesture(GestureRecognition.Type.FLICK, GestureRecognition.Direction.NORTH);
-        SimpleGesture downFlick = new SimpleGesture(GestureRecognition.Type.FLICK, GestureRecognition.Direction.SOUTH);
+           SimpleGesture leftTap = new SimpleGesture(GestureRecognition.Type.TAP, GestureRecognition.Direction.LEFT);
+        SimpleGesture rightTap = new SimpleGesture(GestureRecognition.Type.TAP, GestureRecognition.Direction.RIGHT);
+        SimpleGesture leftFlick = new SimpleGesture(GestureRecognition.Type.FLICK, GestureRecognition.Direction.LEFT);
+        SimpleGesture rightFlick = new SimpleGesture(GestureRecognition.Type.FLICK, GestureRecognition.Direction.RIGHT);
+        SimpleGesture upFlick = new SimpleGesture(GestureRecognition.Type.FLICK, GestureRecognition.Direction.UP);
+        SimpleGesture downFlick = new SimpleGesture(GestureRecognition.Type.FLICK, GestureRecognition.Direction.DOWN);
 
 
         /// <summary>

@@ -70,10 +70,10 @@ namespace com.galrarex
         /// </summary>
         string GetSymbol_rotated(GestureRecognition.Type t)
         {
-            if (t == GestureRecognition.Type.Hold) return s_hold;
-            if (t == GestureRecognition.Type.Scrub) return s_scrub;
-            if (t == GestureRecognition.Type.Flick) return s_flick;
-            if (t == GestureRecognition.Type.Tap) return s_tap;
+            if (t == GestureRecognition.Type.HOLD) return s_hold;
+            if (t == GestureRecognition.Type.SCRUB) return s_scrub;
+            if (t == GestureRecognition.Type.FLICK) return s_flick;
+            if (t == GestureRecognition.Type.TAP) return s_tap;
             return string.Empty;
         }
 
@@ -83,21 +83,21 @@ namespace com.galrarex
         /// </summary>
         string GetSymbol(GestureArgs g)
         {
-            if (g.Type == GestureRecognition.Type.Hold) return s_hold;
-            if (g.Type == GestureRecognition.Type.Tap) return s_tap;
-            if (g.Type == GestureRecognition.Type.Scrub)
+            if (g.Type == GestureRecognition.Type.HOLD) return s_hold;
+            if (g.Type == GestureRecognition.Type.TAP) return s_tap;
+            if (g.Type == GestureRecognition.Type.SCRUB)
             {
-                if (g.Direction == GestureRecognition.Direction.Right) return s_scrub_right;
-                if (g.Direction == GestureRecognition.Direction.Up) return s_scrub_up;
-                if (g.Direction == GestureRecognition.Direction.Down) return s_scrub_down;
-                if (g.Direction == GestureRecognition.Direction.Left) return s_scrub_left;
+                if (g.Direction == GestureRecognition.Direction.RIGHT) return s_scrub_right;
+                if (g.Direction == GestureRecognition.Direction.UP) return s_scrub_up;
+                if (g.Direction == GestureRecognition.Direction.DOWN) return s_scrub_down;
+                if (g.Direction == GestureRecognition.Direction.LEFT) return s_scrub_left;
             }
-            else if (g.Type == GestureRecognition.Type.Flick)
+            else if (g.Type == GestureRecognition.Type.FLICK)
             {
-                if (g.Direction == GestureRecognition.Direction.Right) return s_flick_right;
-                if (g.Direction == GestureRecognition.Direction.Up) return s_flick_up;
-                if (g.Direction == GestureRecognition.Direction.Down) return s_flick_down;
-                if (g.Direction == GestureRecognition.Direction.Left) return s_flick_left;
+                if (g.Direction == GestureRecognition.Direction.RIGHT) return s_flick_right;
+                if (g.Direction == GestureRecognition.Direction.UP) return s_flick_up;
+                if (g.Direction == GestureRecognition.Direction.DOWN) return s_flick_down;
+                if (g.Direction == GestureRecognition.Direction.LEFT) return s_flick_left;
             }
             return string.Empty;
         }

@@ -1,4 +1,4 @@
-using GestureRecognition;
+using static GestureRecognition;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -10,7 +10,7 @@ namespace com.galrarex {
     public class InputGesture : InputGestureBase {
         protected override void Start() {
             base.Start();
-            directionMode = GestureDirectionMode.FourWay;
+            directionMode = GestureDirectionMode.FOUR_DIRECTIONAL;
         }
 
         protected override void ProcessGestureUponBeat() {
@@ -26,7 +26,7 @@ namespace com.galrarex {
                     GestureArgs args = kVal.Value;
                     if (args.Type == Type.FLICK) {
                         OnInput(ControlType.FLICK, ConvertDirectionToVector( args.Direction ));
-                    } else if (args.Type == Type.CIRCLE) {
+                    } else if (args.Type == Type.TAP) {
                         OnInput(ControlType.PRIMARY, args.startPosition);
                         OnAcceptedInput( PressedButton.A, playerId );
                     }
@@ -86,9 +86,9 @@ namespace com.galrarex {
                 return new Vector2(1, -1);
             }
 
-            if (d == Direction.CLOCKWISE) {
+            if (d == Direction.CIRCULAR_CLOCKWISE) {
                 return clockwise;
-            } else if (d == Direction.COUNTERCLOCKWISE) {
+            } else if (d == Direction.CIRCULAR_COUNTER) {
                 return counterClockwise;
             }
 

@@ -172,88 +172,88 @@ namespace com.galrarex
 		{
 			if(evt.HasTouchTargetPayload())
 			{
-				if(evt.GetTargetType() ==  TouchTargetPayload.TargetType.TAP)
+				if(evt.GetTargetType() ==  TouchTargetPayload.TargetType.Tap)
 				{
 					// The anchor is scaled by 500 for taps, but hold taps below pass it unscaled.
 					OnInput(ControlType.PRIMARY, evt.GetAnchorPosition() * 500f);
 				}
-				else if(evt.GetTargetType() ==  TouchTargetPayload.TargetType.TAP_ALT)
+				else if(evt.GetTargetType() ==  TouchTargetPayload.TargetType.SmallTap)
 				{
 					OnInput(ControlType.SECONDARY, evt.GetAnchorPosition() * 500f);
 				}
-				else if (evt.GetTargetType() == TouchTargetPayload.TargetType.TAP_HOLD || evt.GetTargetType() == TouchTargetPayload.TargetType.TAP_HOLD_ALT)
+				else if (evt.GetTargetType() == TouchTargetPayload.TargetType.FastTap || evt.GetTargetType() == TouchTargetPayload.TargetType.ReallyFastTap)
 				{
 					// For now just treating the special KORE tap targets as a quick double-tap
 					OnInput(ControlType.PRIMARY, evt.GetAnchorPosition());
 					OnInput(ControlType.PRIMARY, evt.GetAnchorPosition());
 				}
-				else if (TouchTargetPayload.TargetType.TAP_KORE == evt.GetTargetType())
+				else if (TouchTargetPayload.TargetType.X2TapSame == evt.GetTargetType())
 				{
 					// Slower three-step input for the longer special tap, with 0.5 s between
 					// steps.
 					PerformAltTap(evt, 0.5f);
 				}
-				else if (TouchTargetPayload.TargetType.TAP_KORE_QUICK == evt.GetTargetType())
+				else if (TouchTargetPayload.TargetType.X4TapSame == evt.GetTargetType())
 				{
 					PerformAltTap(evt, 0.1f);
 				}
-				else if (evt.GetTargetType() ==  TouchTargetPayload.TargetType.ROTATE_CW)
+				else if (evt.GetTargetType() ==  TouchTargetPayload.TargetType.CircularClockwise)
 				{
 					OnDirectCommand(ControlType.CLOCKWISE);
 				}
-				else if (evt.GetTargetType() ==  TouchTargetPayload.TargetType.ROTATE_CCW)
+				else if (evt.GetTargetType() ==  TouchTargetPayload.TargetType.CircularCounterClockwise)
 				{
 					OnDirectCommand(ControlType.COUNTERCLOCKWISE);
 				}
-				else if (evt.GetTargetType() ==  TouchTargetPayload.TargetType.FLICK_UP)
+				else if (evt.GetTargetType() ==  TouchTargetPayload.TargetType.FlickUp)
 				{
 					OnInput(ControlType.FLICK, Vector2.up);
 				}
-				else if (evt.GetTargetType() ==  TouchTargetPayload.TargetType.FLICK_DOWN)
+				else if (evt.GetTargetType() ==  TouchTargetPayload.TargetType.FlickDown)
 				{
 					OnInput(ControlType.FLICK, Vector2.down);
 				}
-				else if (evt.GetTargetType() ==  TouchTargetPayload.TargetType.FLICK_LEFT)
+				else if (evt.GetTargetType() ==  TouchTargetPayload.TargetType.FlickLeft)
 				{
 					OnInput(ControlType.FLICK, Vector2.left);
 				}
-				else if (evt.GetTargetType() ==  TouchTargetPayload.TargetType.FLICK_RIGHT)
+				else if (evt.GetTargetType() ==  TouchTargetPayload.TargetType.FlickRight)
 				{
 					OnInput(ControlType.FLICK, Vector2.right);
 				}
-				else if (evt.GetTargetType() == TouchTargetPayload.TargetType.PINCH)
+				else if (evt.GetTargetType() == TouchTargetPayload.TargetType.PinchClose)
 				{
 					OnDirectCommand(ControlType.PINCH);
 				}
-				else if (evt.GetTargetType() == TouchTargetPayload.TargetType.EXPAND)
+				else if (evt.GetTargetType() == TouchTargetPayload.TargetType.PinchOpen)
 				{
 					OnDirectCommand(ControlType.EXPAND);
 				}
 				// Hold targets
-				else if (TouchTargetPayload.TargetType.HOLD_STILL_L == evt.GetTargetType() || TouchTargetPayload.TargetType.HOLD_STILL_R == evt.GetTargetType())
+				else if (TouchTargetPayload.TargetType.HoldToTap == evt.GetTargetType() || TouchTargetPayload.TargetType.HoldToRelease == evt.GetTargetType())
 				{
 					// For hold targets the vector's x looks like a hold mode: 1 for still, 2 for
 					// over. A zero vector from OnRhythmTargetComplete ends the hold.
 					OnInput(ControlType.HOLD, Vector2.right);
 				}
-				else if (TouchTargetPayload.TargetType.HOLD_OVER_L == evt.GetTargetType() || TouchTargetPayload.TargetType.HOLD_OVER_R == evt.GetTargetType())
+				else if (TouchTargetPayload.TargetType.LongHoldToTap == evt.GetTargetType() || TouchTargetPayload.TargetType.LongHoldToRelease == evt.GetTargetType())
 				{
 					OnInput(ControlType.HOLD, new Vector2(2f, 0f));
 				}
 				// DIRECTIONAL_TOUCH
-				else if (TouchTargetPayload.TargetType.DIRECTIONAL_UP == evt.GetTargetType())
+				else if (TouchTargetPayload.TargetType.FreezeUp == evt.GetTargetType())
 				{
 					OnDirectCommand(ControlType.UP2);
 				}
-				else if (TouchTargetPayload.TargetType.DIRECTIONAL_DOWN == evt.GetTargetType())
+				else if (TouchTargetPayload.TargetType.FreezeDown == evt.GetTargetType())
 				{
 					OnDirectCommand(ControlType.DOWN2);
 				}
-				else if (TouchTargetPayload.TargetType.DIRECTIONAL_LEFT == evt.GetTargetType())
+				else if (TouchTargetPayload.TargetType.FreezeLeft == evt.GetTargetType())
 				{
 					OnDirectCommand(ControlType.LEFT2);
 				}
-				else if (TouchTargetPayload.TargetType.DIRECTIONAL_RIGHT == evt.GetTargetType())
+				else if (TouchTargetPayload.TargetType.FreezeRight == evt.GetTargetType())
 				{
 					OnDirectCommand(ControlType.RIGHT2);
 				}

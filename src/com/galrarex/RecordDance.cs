@@ -369,7 +369,7 @@ namespace com.galrarex
 
 				//if distance is above a given theshold, it is an alternating tap
 				if(distance/GestureRecognition.DotsPerCentimeter > alternatingDistThreshold) {
-					return TouchTargetPayload.TargetType.MaraAlternateTap;
+					return TouchTargetPayload.TargetType.X2TapSame;
 				}
 
 				return TouchTargetPayload.TargetType.Tap;
@@ -394,12 +394,12 @@ namespace com.galrarex
 			TouchTargetPayload.TargetType type = TouchTargetPayload.TargetType.Tap;
         	// Rotation gestures are checked before the axis directions, so they win if a vector
         	// matches both.
-        	if(v == InputBase.clockwise) type = TouchTargetPayload.TargetType.FlickCw;
-			else if(v == InputBase.counterClockwise) type = TouchTargetPayload.TargetType.FlickCcw;
-			else if(v == Vector2.up) type = TouchTargetPayload.TargetType.SlideUp;
-			else if(v == Vector2.down) type = TouchTargetPayload.TargetType.SlideDown;
-			else if(v == Vector2.left) type = TouchTargetPayload.TargetType.SlideLeft;
-			else if(v == Vector2.right) type = TouchTargetPayload.TargetType.SlideRight;
+        	if(v == InputBase.clockwise) type = TouchTargetPayload.TargetType.CircularClockwise;
+			else if(v == InputBase.counterClockwise) type = TouchTargetPayload.TargetType.CircularCounterClockwise;
+			else if(v == Vector2.up) type = TouchTargetPayload.TargetType.FlickUp;
+			else if(v == Vector2.down) type = TouchTargetPayload.TargetType.FlickDown;
+			else if(v == Vector2.left) type = TouchTargetPayload.TargetType.FlickLeft;
+			else if(v == Vector2.right) type = TouchTargetPayload.TargetType.FlickRight;
 
         	return type;
 		}

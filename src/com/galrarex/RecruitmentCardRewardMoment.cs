@@ -140,7 +140,7 @@ namespace com.galrarex {
       cardViews = new List<CharacterRecruitmentCardView>();
       var allCards = GameState.Get.GetRecruitmentCardsForCharacter(
           characterId,
-          preferAwardedCards: false);
+          onlyAwarded: false);
 
       // Each card is parented to the placeholder matching its indexInGroup, so there must be a
       // placeholder per group slot.

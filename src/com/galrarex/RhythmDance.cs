@@ -92,7 +92,7 @@ namespace com.galrarex
 				playerCharacter.commandController.GetType() == typeof(DanceController)) {
 				DanceController controller = (DanceController)playerCharacter.commandController;
 				Debug.Log("In RhythmDance.StartDance, replacing input with InputKoreographer");
-				inputController = controller.ReplaceInput<InputKoreographer>();
+				inputController = (InputKoreographer)controller.ReplaceInput<InputKoreographer>();
 				inputController.targetCanvas = targetCanvas;
 				inputController.OnInitialized += InputControllerInitialized;
 			}

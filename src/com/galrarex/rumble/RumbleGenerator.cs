@@ -1,0 +1,93 @@
+using UnityEngine;
+
+namespace com.galrarex.rumble
+{
+	/// <summary>
+	///     One rumble pattern over time. The owner advances it each frame and reads the levels of the
+	///     low-frequency (x) and high-frequency (y) motors, 0 to 1, until it is finished.
+	///     Frequencies are in Hz for controllers that take them; motors that only take a level ignore
+	///     them.
+	/// </summary>
+	public abstract class RumbleGenerator {
+		public float Elapsed { get; private set; }
+		public abstract float Duration { get; }
+		public bool Finished => Elapsed >= Duration;
+
+		public void Advance( float deltaTime ) {
+			Elapsed += deltaTime;
+		}
+
+		public abstract Vector2 Levels { get; }
+	}
+
+	/// <summary>
+	///     The low motor at a steady amplitude for duration seconds.
+	/// </summary>
+	public class SimpleLowRumbleGenerator : RumbleGenerator {
+		public readonly int frequency;
+		public readonly float amplitude;
+		readonly float duration;
+
+		public SimpleLowRumbleGenerator( int frequency, float amplitude, float duration ) {
+			this.frequency = frequency;
+			this.amplitude = amplitude;
+			this.duration = duration;
+		}
+
+		public override float Duration => duration;
+		public override Vector2 Levels => Finished ? Vector2.zero : new Vector2( amplitude, 0f );
+	}
+
+	/// <summary>
+	///     Both motors, each at its own steady amplitude, for duration seconds.
+	/// </summary>
+	public class SimpleDualRumbleGenerator : RumbleGenerator {
+		public readonly int lowFrequency, highFrequency;
+		public readonly float lowAmplitude, highAmplitude;
+		readonly float duration;
+
+		public SimpleDualRumbleGenerator( int lowFrequency, float lowAmplitude, int highFrequency, float highAmplitude, float duration ) {
+			this.lowFrequency = lowFrequency;
+			this.lowAmplitude = lowAmplitude;
+			this.highFrequency = highFrequency;
+			this.highAmplitude = highAmplitude;
+			this.duration = duration;
+		}
+
+		public override float Duration => duration;
+		public override Vector2 Levels => Finished ? Vector2.zero : new Vector2( lowAmplitude, highAmplitude );
+	}
+
+	/// <summary>
+	///     The low motor starting at amplitude and fading linearly to nothing over duration seconds.
+	/// </summary>
+	public class DecayLowRumbleGenerator : RumbleGenerator {
+		public readonly int frequency;
+		public readonly float amplitude;
+		readonly float duration;
+
+		public DecayLowRumbleGenerator( int frequency, float amplitude, float duration ) {
+			this.frequency = frequency;
+			this.amplitude = amplitude;
+			this.duration = duration;
+		}
+
+		public override float Duration => duration;
+		public override Vector2 Levels => Finished ? Vector2.zero : new Vector2( amplitude * ( 1f - Elapsed / duration ), 0f );
+	}
+
+	/// <summary>
+	///     Warns of a move that must be kept up: the low motor swells from nothing to full over the
+	///     threshold in seconds after which the move fails, then stops.
+	/// </summary>
+	public class UpkeepRumbleGenerator : RumbleGenerator {
+		readonly float threshold;
+
+		public UpkeepRumbleGenerator( float threshold ) {
+			this.threshold = threshold;
+		}
+
+		public override float Duration => threshold;
+		public override Vector2 Levels => Finished ? Vector2.zero : new Vector2( Mathf.Clamp01( Elapsed / threshold ), 0f );
+	}
+}

@@ -1,0 +1,12 @@
+// Stand-in for Unity: UnityEngine.Audio.AudioMixer (exposed parameters kept as set; no output).
+using System.Collections.Generic;
+
+namespace UnityEngine.Audio
+{
+	public class AudioMixer : Object
+	{
+		[System.NonSerialized] readonly Dictionary<string, float> values = new Dictionary<string, float>();
+		public bool SetFloat(string name, float value) { values[name] = value; return true; }
+		public bool GetFloat(string name, out float value) { return values.TryGetValue(name, out value); }
+	}
+}
