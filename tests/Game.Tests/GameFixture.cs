@@ -5,6 +5,9 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
 
+// The engine is static and single-threaded: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 // The booted game, shared by every test that needs it: the game keeps static state, so it boots once.
 public class GameFixture
 {
