@@ -155,7 +155,7 @@ namespace UnityEngine
 		// The active-in-hierarchy state of g's tree flipped.
 		internal static void Activation(GameObject g, bool on)
 		{
-			var tree = g.Tree(true).Where(x => x.activeSelf).ToArray();
+			var tree = g.Tree(true).Where(x => x == g || x.activeSelf).ToArray();
 			foreach (var x in tree)
 			{
 				if (x.activeInHierarchy != on) continue;
