@@ -67,4 +67,21 @@ static class ChorusScene
 		go.SetActive(true);
 		return game;
 	}
+
+	// The intro count-in the chorus starts with: a number and the two texts it alternates.
+	public static Countdown Countdown(Transform parent)
+	{
+		var go = Node("Countdown", parent);
+		go.SetActive(false);
+		var countdown = go.AddComponent<Countdown>();
+		countdown.countdownNumber = Node("Number", go.transform).AddComponent<Text>();
+		countdown.counterObjs = new TextMeshProUGUI[2];
+		for (int i = 0; i < 2; i++)
+		{
+			countdown.counterObjs[i] = Node("Counter" + i, go.transform).AddComponent<TextMeshProUGUI>();
+			countdown.counterObjs[i].gameObject.AddComponent<FxSlapDown>();
+		}
+		go.SetActive(true);
+		return countdown;
+	}
 }

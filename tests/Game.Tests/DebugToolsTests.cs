@@ -61,8 +61,9 @@ public class DebugToolsTests
 			ToolsUi.Click(columns[1].transform.Find("Button - Unlock all Characters"));
 			Assert.All(gs.characters.Values, c => Assert.True(c.unlocked));
 
+			// The toggles start off (nothing syncs them before a refresh); a click turns this one on.
 			ToolsUi.Click(chorusToggle.transform);
-			Assert.Equal(!chorus, gd.DoChorusGame);
+			Assert.True(gd.DoChorusGame);
 			gd.DoChorusGame = chorus;
 			options.SetChorustAccuracy(0.7f);
 			Assert.Equal(chorus, chorusToggle.isOn);

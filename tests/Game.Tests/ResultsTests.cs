@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using com.galrarex;
 using DarkTonic.MasterAudio;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -23,6 +22,8 @@ public class ResultsTests
 		var gs = GameState.Get;
 		var level = gs.currentLevelPlayConfig;
 		var wasFlags = gs.tutorialFlags;
+		var cards = gs.GetAllCards().Where(c => c.awarded).ToArray();
+		var unlocked = gs.locations.Values.Where(l => l.unlocked).Cast<object>().Concat(gs.characters.Values.Where(c => c.unlocked)).ToList();
 		var playlist = new GameObject("DancePlaylist").AddComponent<PlaylistController>();
 		gs.currentLevelPlayConfig = SoloLevel();
 		gs.tutorialFlags = flags;
@@ -40,11 +41,13 @@ public class ResultsTests
 		}
 		finally
 		{
-			SetFlow(flow);
+			var stood = SetFlow(flow);
 			gs.currentLevelPlayConfig = level;
 			gs.tutorialFlags = wasFlags;
-			gs.characters[CharacterId.SCRIBBLES].unlocked = false;
-			DestroyAll(dialog, stats.character, playlist);
+			SetCards(gs, cards);
+			gs.locations.Values.Each(l => l.unlocked = unlocked.Contains(l));
+			gs.characters.Values.Each(c => c.unlocked = unlocked.Contains(c));
+			DestroyAll(dialog, stats.character, playlist, stood);
 		}
 	}
 
@@ -53,6 +56,7 @@ public class ResultsTests
 	[Fact]
 	public void ResultsStepThroughCrownsDetailsAndCardRewardsThenGoOn()
 	{
+		int mark = game.Log.Count;
 		var gs = GameState.Get;
 		SetCards(gs);
 		AfterSoloDance(4200, new[] { "NoogieToprock", "NoogieWindmill" }, TutorialFlag.NEW, (dialog, stats) =>
@@ -103,7 +107,73 @@ public class ResultsTests
 			Press("B", 1f);
 			Assert.Equal("Map", Flow());
 		});
-		System.IO.File.WriteAllLines("/tmp/agents/results/log.txt", game.Log);
-		Assert.DoesNotContain(game.Log, l => l.StartsWith("Exception"));
+		Assert.DoesNotContain(game.Log.Skip(mark), l => l.StartsWith("Exception"));
+	}
+
+	[Fact]
+	public void WithNoCardsEarnedBothRewardMomentsAreSkipped()
+	{
+		SetCards(GameState.Get);
+		AfterSoloDance(1500, new string[0], TutorialFlag.BASICS_REWARD, (dialog, stats) =>
+		{
+			Assert.Equal(2, dialog.panels.Count);
+			Press("B", 1f);
+			Assert.True(dialog.GetComponentInChildren<ResultsDetailsPanel>().gameObject.activeSelf);
+			Press("B", 1f);
+			Assert.Equal("Map", Flow());
+			Assert.False(dialog.recruitCardMoment.gameObject.activeSelf);
+			Assert.False(dialog.moveCardMoment.gameObject.activeSelf);
+		});
+	}
+
+	[Fact]
+	public void TheLastRecruitCardRecruitsTheOpponentAndAPressSkipsTheReveal()
+	{
+		var gs = GameState.Get;
+		SetCards(gs, Recruit(CharacterId.SCRIBBLES, 0), Recruit(CharacterId.SCRIBBLES, 1), Recruit(CharacterId.SCRIBBLES, 2));
+		AfterSoloDance(6000, new string[0], TutorialFlag.BASICS_REWARD, (dialog, stats) =>
+		{
+			Assert.True(stats.Get(Statistic.StatisticType.RANK).value >= 3);
+			Assert.True(gs.characters[CharacterId.SCRIBBLES].unlocked);
+			Press("B", 0.6f);
+			Press("B", 0.6f);
+			var recruit = dialog.recruitCardMoment;
+			Assert.Equal("New crew member!", recruit.title.text);
+			Assert.False(recruit.characterNameLabel.gameObject.activeSelf);
+			Press("B", 1f);
+			Assert.True(recruit.characterNameLabel.gameObject.activeSelf);
+			Assert.Equal("Scribbles", recruit.characterNameLabel.text);
+			Assert.Equal("Results", Flow());
+			Press("B", 1f);
+			Assert.Equal("Map", Flow());
+		});
+	}
+
+	// A floor battle hands both dancers' statistics over and no rewards (FloorBattleDance.EndBattle).
+	[Theory]
+	[InlineData(3000, true)]
+	[InlineData(2000, false)]
+	public void TheBattleSummaryNamesTheWinnerOrADraw(float opponentScore, bool opponentWins)
+	{
+		var expected = opponentWins ? "<#" + ColorUtility.ToHtmlStringRGB(GameData.Get.p2Color) + ">Scribbles</color> wins!" : "Draw!";
+		var gs = GameState.Get;
+		var level = gs.currentLevelPlayConfig;
+		gs.currentLevelPlayConfig = SoloLevel();
+		var playlist = new GameObject("DancePlaylist").AddComponent<PlaylistController>();
+		var player = Dancer(CharacterId.NOOGIE, 2000);
+		var opponent = Dancer(CharacterId.SCRIBBLES, opponentScore);
+		var dialog = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/BattleResultsDialog")).GetComponent<ResultsDialog>();
+		try
+		{
+			dialog.SetStatistics(player, opponent);
+			dialog.gameObject.SetActive(true);
+			Engine.Run(0.2f);
+			Assert.Equal(expected, dialog.GetComponentInChildren<MultiplayerSummaryPanel>().resultText.text);
+		}
+		finally
+		{
+			gs.currentLevelPlayConfig = level;
+			DestroyAll(dialog, player.character, opponent.character, playlist);
+		}
 	}
 }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using com.galrarex;
-using HutongGames.PlayMaker;
 using Rewired;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -136,7 +136,7 @@ namespace com.galrarex
         }
       }
 
-      leadInSegments = leadInBar.GetChild(1).GetComponentsInChildren<Image>();
+      leadInSegments = leadInBar.GetChild(1).GetComponentsInChildren<Image>(true);
       totalHits = 0;
       // The first 16 characters fill bar 1 and the rest fill bar 2. SetChorusHits reads 16
       // characters per bar, so chorusData needs at least 32 characters. The bar layout needs at
@@ -169,7 +169,7 @@ namespace com.galrarex
       chorusBars = new RectTransform[chorusData.Count * 2];
       // Each data entry produces two bars of 16 segments, so 32 segments per entry.
       beatSegments = new List<ChorusSegment>(chorusData.Count * 32); //16 beats per bar * 2 bars per dataset
-      leadInSegments = leadInBar.GetChild(1).GetComponentsInChildren<Image>();
+      leadInSegments = leadInBar.GetChild(1).GetComponentsInChildren<Image>(true);
 
       var index = 0;
       for (var i = 0; i < chorusData.Count; i++)

@@ -114,6 +114,8 @@ namespace UnityEngine
 			if (v == null) return null;
 			if (v is Object o) return map.TryGetValue(o, out var m) ? m : o;
 			var t = v.GetType();
+			// A struct holding references (UI Navigation) gets them repointed too; GetValue gave a boxed copy.
+			if (t.IsValueType && !t.IsPrimitive && Fields(t).Any(f => typeof(Object).IsAssignableFrom(f.FieldType))) { CopyFields(v, v, map); return v; }
 			if (t.IsValueType || v is string) return v;
 			if (v is Delegate) return Skip;
 			if (map.TryGetValue(v, out var done)) return done;

@@ -13,7 +13,8 @@ namespace UnityEngine
 		public const float FrameTime = 1f / 60f;
 		public static event Action PreUpdate;
 		public static event Action PostFrame;
-		public static bool QuitRequested { get; internal set; }
+		// Set by Application.Quit; the host may withdraw a request that Run has not acted on yet.
+		public static bool QuitRequested { get; set; }
 		public static string ResourcesPath { get; set; } = System.IO.Path.Combine(AppContext.BaseDirectory, "Resources");
 		public static string FirstSceneName { get; set; } = "Main";
 		public static readonly Dictionary<string, Action<Scene>> SceneBuilders = new Dictionary<string, Action<Scene>>();
@@ -220,20 +221,21 @@ namespace UnityEngine
 
 	internal static class Invoker
 	{
-		class Entry { public MonoBehaviour mb; public string name; public double at; public float rate; }
+		// An invoke made during a frame runs on a later frame at the soonest (Unity: time 0 means the next Update cycle).
+		class Entry { public MonoBehaviour mb; public string name; public double at; public float rate; public int frame; }
 		static readonly List<Entry> all = new List<Entry>();
 
 		internal static void Add(MonoBehaviour mb, string name, float time, float rate)
 		{
 			if (Engine.FindMethod(mb.GetType(), name) == null) { Debug.LogError("Trying to Invoke method: " + mb.GetType().Name + "." + name + " couldn't be called."); return; }
-			all.Add(new Entry { mb = mb, name = name, at = Time.timeAsDouble + Math.Max(0, time) - 1e-6, rate = rate });
+			all.Add(new Entry { mb = mb, name = name, at = Time.timeAsDouble + Math.Max(0, time) - 1e-6, rate = rate, frame = Time.frameCount });
 		}
 		internal static void Cancel(MonoBehaviour mb, string name) { all.RemoveAll(e => e.mb == (object)mb && (name == null || e.name == name)); }
 		internal static bool Has(MonoBehaviour mb, string name) { return all.Any(e => e.mb == (object)mb && (name == null || e.name == name)); }
 
 		internal static void Run()
 		{
-			foreach (var e in all.Where(e => Time.timeAsDouble >= e.at).OrderBy(e => e.at).ToArray())
+			foreach (var e in all.Where(e => Time.timeAsDouble >= e.at && e.frame != Time.frameCount).OrderBy(e => e.at).ToArray())
 			{
 				if (!all.Contains(e)) continue;
 				if (e.mb.destroyed) { all.Remove(e); continue; }

@@ -86,7 +86,8 @@ namespace UnityEngine
 		public T GetComponentInChildren<T>(bool includeInactive = false) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
 		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
 		{
-			return Tree(includeInactive || template).SelectMany(g => g.GetComponents(type)).ToArray();
+			// The object itself is always searched; its inactive children only with includeInactive.
+			return (includeInactive || template || activeInHierarchy ? Tree(includeInactive || template) : new[] { this }).SelectMany(g => g.GetComponents(type)).ToArray();
 		}
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray(); }
 		public Component GetComponentInParent(Type type) { return GetComponentsInParent(type).FirstOrDefault(); }

@@ -120,7 +120,8 @@ namespace UnityEngine
 			if (e.TryGetProperty("components", out var comps))
 				foreach (var ce in comps.EnumerateArray())
 				{
-					var t = FindType(ce.TryGetProperty("type", out var tn) ? tn.GetString() : null, typeof(Component));
+					// "$type" names the component when the component has a field called "type" of its own.
+					var t = FindType(ce.TryGetProperty("$type", out var tn) || ce.TryGetProperty("type", out tn) ? tn.GetString() : null, typeof(Component));
 					if (t == null) continue;
 					var c = go.components.FirstOrDefault(x => x.GetType() == t && !claimed.Contains(x)) ?? go.AddComponent(t);
 					claimed.Add(c);
@@ -150,7 +151,7 @@ namespace UnityEngine
 			var t = target.GetType();
 			foreach (var prop in e.EnumerateObject())
 			{
-				if (prop.Name == "$type" || target is Component && prop.Name == "type") continue;
+				if (prop.Name == "$type" || target is Component && prop.Name == "type" && !e.TryGetProperty("$type", out _)) continue;
 				var m = Member(t, prop.Name);
 				if (m == null) { Debug.LogWarning("Resources: " + t.Name + " has no field '" + prop.Name + "' (" + ctx.path + ")"); continue; }
 				try

@@ -23,6 +23,8 @@ namespace UnityEngine
 			public bool loop;
 			public List<Transition> transitions = new List<Transition>();
 			public List<Event> events = new List<Event>();
+			// Children (paths under the animator) the state's clip switches on, as an m_IsActive curve does.
+			public List<string> show = new List<string>();
 			[NonSerialized] AnimationClip made;
 			internal AnimationClip Clip() { return made ??= new AnimationClip { name = string.IsNullOrEmpty(clip) ? name : clip, length = length, isLooping = loop }; }
 		}
@@ -113,8 +115,17 @@ namespace UnityEngine
 				if (!triggered || (t.hasExitTime && normalized < t.exitTime) || (string.IsNullOrEmpty(t.trigger) && !t.hasExitTime)) continue;
 				if (!string.IsNullOrEmpty(t.trigger)) triggers[t.trigger] = false;
 				var next = Find(x => x.name == t.to);
-				if (next != null) { state = next; normalized = 0f; }
+				if (next != null) { state = next; normalized = 0f; Show(next); }
 				return;
+			}
+		}
+
+		void Show(RuntimeAnimatorController.State s)
+		{
+			foreach (var path in s.show)
+			{
+				var t = transform.Find(path);
+				if (t != null) t.gameObject.SetActive(true);
 			}
 		}
 

@@ -81,7 +81,8 @@ namespace UnityEngine.SceneManagement
 
 		internal static void MoveToDontDestroy(GameObject root) { root.sceneData = dontDestroy; }
 
-		// Called once a frame by Engine.Step: finishes the loads and unloads asked for before it.
+		// Called once a frame by Engine.Step: finishes the loads and unloads asked for before it. A Single load keeps
+		// the scenes still waiting to load, which load after it (the last one asked for wins, as in Unity).
 		internal static void Progress()
 		{
 			foreach (var p in pending.ToArray())
@@ -96,7 +97,7 @@ namespace UnityEngine.SceneManagement
 		{
 			if (!scenes.Contains(d)) return;
 			if (mode == LoadSceneMode.Single)
-				foreach (var other in scenes.Where(s => s != d).ToArray()) Unload(other);
+				foreach (var other in scenes.Where(s => s != d && !pending.Any(p => p.load && p.scene == s)).ToArray()) Unload(other);
 			d.loaded = true;
 			var prev = active;
 			active = d;

@@ -1,0 +1,89 @@
+using System.Collections.Generic;
+using com.galrarex;
+using UnityEngine;
+using Xunit;
+
+// J11: a dance session runs: presses become moves, the song's cues drive the session, the HUD shows it.
+[Collection("Game")]
+public class DanceSessionTests
+{
+	[Fact]
+	public void PressesOnTheBeatBecomeMovesUntilTheSongEnds()
+	{
+		var cues = new List<string>();
+		System.Action started = () => cues.Add("start"), chorus = () => cues.Add("chorus"), ended = () => cues.Add("end");
+		System.Action<bool> chorusEnd = b => cues.Add("chorus end");
+		System.Action<PlayerId> round = p => cues.Add("round");
+		Dance.OnSongStarted += started; Dance.OnChorusBegan += chorus; Dance.OnChorusEnded += chorusEnd; Dance.OnSongEnded += ended; Dance.OnRoundStart += round;
+		try
+		{
+			using (var scene = DanceScene.Build<SoloFreestyleDance>())
+			{
+				var changes = new List<string>();
+				scene.Begin();
+				var player = scene.player;
+				player.animationController.OnSequenceChanged += s => changes.Add(s.name);
+				DanceScene.RunUntil(() => !player.muteInput, 4f);
+				Assert.Equal("Ready", player.currentSequence.name);
+				Assert.Equal(new[] { "start", "round" }, cues);
+				Assert.True(player.scoring.keepingScore);
+
+				DanceScene.Beats("A", 2);
+				var moveName = scene.hud.GetComponentInChildren<MoveNameDisplay>(true);
+				Assert.Equal("NoogieToprock", player.currentSequence.name);
+				Assert.Equal("TOPROCK", moveName.MoveName.text);
+				Assert.Equal("TOPROCK", scene.hud.GetComponentInChildren<CrowdRequestDisplay>(true).categoryLabel.text);
+
+				DanceScene.Beats("B", 2);
+				Engine.Run(0.5f);
+				Assert.Equal("NoogieShuffle", player.currentSequence.name);
+				Assert.Equal("SHUFFLE", moveName.MoveName.text);
+				// From Toprock the graph's path runs through a transition built by the animation controller.
+				Assert.Equal(new[] { "TRANSITION.NoogieToprock", "NoogieToprock", "NoogieShuffle" }, changes.GetRange(changes.IndexOf("NoogieToprock") + 1, 3));
+
+				DanceScene.RunUntil(() => cues.Contains("end"), 8f);
+				Engine.Step();
+				Assert.Equal(new[] { "start", "round", "chorus", "chorus end", "end" }, cues);
+				Assert.True(scene.dance.resultsDialog.gameObject.activeSelf);
+				Assert.False(moveName.gameObject.activeInHierarchy);
+				Assert.Equal(player.scoring.GetTotalScore().ToString("N0"), scene.hud.GetComponentInChildren<PlayerScoreDisplay>(true).Value.text);
+			}
+		}
+		finally { Dance.OnSongStarted -= started; Dance.OnChorusBegan -= chorus; Dance.OnChorusEnded -= chorusEnd; Dance.OnSongEnded -= ended; Dance.OnRoundStart -= round; }
+	}
+
+	// Held downrock with no taps loses mojo beat by beat; at none the dancer falls, the upkeep failure costs the
+	// round's flow bonus, and the fall recovers to standing. Draining stamina stops at 0 and reports it.
+	[Fact]
+	public void RunningOutOfMojoFallsAndStaminaDrainsToEmpty()
+	{
+		using (var scene = DanceScene.Build<SoloFreestyleDance>())
+		{
+			scene.Begin();
+			var player = scene.player;
+			DanceScene.RunUntil(() => !player.muteInput, 4f);
+			var fell = false;
+			player.OnUpkeepFailure += () => fell = player.currentSequence == player.controlMap.fallDown;
+			player.commandController.SendMoveCommand(player.controlMap.DownrockSlowTap);
+			DanceScene.RunUntil(() => fell, 4f);
+			Assert.True(fell);
+			Assert.Equal(1, player.stats.Get(Statistic.StatisticType.UPKEEP_FAILURE_COUNT).value);
+			Engine.Run(GameData.Get.FallRecoveryTime + 0.1f);
+			Assert.Same(player.controlMap.standing, player.currentSequence);
+
+			int depleted = 0;
+			player.StaminaDepleted += () => depleted++;
+			player.Stamina = 2 * GameData.Get.StaminaDrainValue;
+			player.drainStamina = true;
+			Engine.Run(0.3f);
+			Assert.Equal(0f, player.Stamina);
+			Assert.True(depleted > 0);
+			player.drainStamina = false;
+
+			DanceScene.RunUntil(() => !player.scoring.keepingScore, 4f);
+			Assert.Equal(0, player.stats.Get(Statistic.StatisticType.FLOW_BONUS_COUNT).value);
+			Assert.Equal(1, player.stats.Get(Statistic.StatisticType.FLOW_BONUS_OPPORTUNITIES).value);
+			DanceScene.RunUntil(() => scene.dance.resultsDialog.gameObject.activeSelf, 4f);
+		}
+	}
+}

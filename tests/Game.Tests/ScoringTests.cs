@@ -1,0 +1,50 @@
+using com.galrarex;
+using UnityEngine;
+using Xunit;
+using S = com.galrarex.Statistic.StatisticType;
+
+// J12: scoring: a known run of moves gives the score GameData's values make.
+[Collection("Game")]
+public class ScoringTests
+{
+	// Toprock, Shuffle, Kick on the beat: base points by category times Noogie's toprock stat, a new-move bonus
+	// each, the on-beat taps, the "Step Up" combo, the crowd's toprock request, the round's flow bonus.
+	[Fact]
+	public void AKnownRunOfMovesScoresByTheGameDataValues()
+	{
+		var gd = GameData.Get;
+		using (var scene = DanceScene.Build<SoloFreestyleDance>())
+		{
+			scene.Begin();
+			var player = scene.player;
+			DanceScene.RunUntil(() => !player.muteInput, 4f);
+			DanceScene.Beats("A", 2);
+			DanceScene.Beats("B", 2);
+			DanceScene.Beats("X", 2);
+			DanceScene.RunUntil(() => scene.dance.resultsDialog.gameObject.activeSelf, 6f);
+			var st = player.stats;
+			float V(S t) => st.Get(t).value;
+			Assert.Equal(V(S.BASE_SCORE) * gd.topRockBaseScore * player.config.topRockStat / gd.topRockBaseScore, V(S.TOPROCK_SCORE));
+			Assert.True(V(S.BASE_SCORE) > 0);
+			Assert.Equal(3 * gd.NewMoveBonus, V(S.FLAVOR_SCORE));
+			Assert.Equal(3, V(S.FUNK_ONBEAT_INPUTS));
+			Assert.Equal(3 * gd.rhythmBonus2, V(S.FUNK_SCORE));
+			Assert.Equal(gd.ComboBonus3Move, V(S.COMBO_SCORE));
+			Assert.Equal(gd.FlowBonusScore, V(S.FLOW_BONUS_SCORE));
+			Assert.Equal(gd.CrowdRequestBonus2Sec, V(S.FIRE_SCORE));
+			Assert.Equal(V(S.TOPROCK_SCORE) + V(S.FLAVOR_SCORE) + V(S.FUNK_SCORE) + V(S.COMBO_SCORE) + V(S.FLOW_BONUS_SCORE) + V(S.FIRE_SCORE), V(S.TOTAL_SCORE));
+			Assert.Equal(gd.CrownsForScore(V(S.TOTAL_SCORE), GameState.Get.current.routine.difficulty), V(S.RANK));
+		}
+	}
+
+	// Crowns: the highest threshold reached less the routine's difficulty, kept within 1..5.
+	[Theory]
+	[InlineData(500f, 0, 1)]
+	[InlineData(3000f, 0, 3)]
+	[InlineData(5000f, 0, 5)]
+	[InlineData(5000f, 2, 3)]
+	public void CrownsForScoreGradesByThresholdAndDifficulty(float score, int difficulty, int crowns)
+	{
+		Assert.Equal(crowns, GameData.Get.CrownsForScore(score, (RoutineDifficulty)difficulty));
+	}
+}

@@ -1,0 +1,114 @@
+using System.Linq;
+using com.galrarex;
+using UnityEngine;
+using Xunit;
+
+// J8: world map.
+[Collection("Game")]
+public class WorldMapTests : System.IDisposable
+{
+	public void Dispose() { SelectScenes.Restore(); }
+
+	const TutorialFlag Seen = TutorialFlag.BASICS | TutorialFlag.BASICS_REWARD | TutorialFlag.MAP | TutorialFlag.SOLO_INTRO;
+
+	static MapView OpenMap(TutorialFlag flags)
+	{
+		var state = SelectScenes.NewGame(CharacterId.NOOGIE);
+		state.tutorialFlags = flags;
+		state.current.SetCharacterForPlayer(PlayerId.SINGLE, CharacterId.NOOGIE);
+		var map = SelectScenes.Map();
+		map.gameObject.SetActive(true);
+		Menus.Frames(3);
+		return map;
+	}
+
+	static MapViewLocationButton Button(MapView map, LocationId id)
+	{
+		return map.GetComponentsInChildren<MapViewLocationButton>().Single(b => b.id == id);
+	}
+
+	// The map focuses the unlocked Studio; submit opens the busking popup for its level, Y turns
+	// practice on, submit again confirms and the flow goes on to the dance.
+	[Fact]
+	public void ChosenLocationIsConfirmedIntoTheLevelConfig()
+	{
+		var flow = SelectScenes.FlowAt(Flow.Map);
+		var map = OpenMap(Seen | TutorialFlag.BREAKDECK);
+		var studio = Button(map, LocationId.STUDIO);
+		Assert.Same(studio.gameObject, Menus.Selected);
+		Assert.False(studio.lockedIcon.activeSelf);
+		Assert.True(Button(map, LocationId.CORNER).lockedIcon.activeSelf);
+		Assert.Equal("0", map.crowns.text);
+
+		Menus.Tap("B");
+		Menus.Frames(1);
+		var popup = Object.FindObjectOfType<BuskingConfirmPopup>();
+		var level = GameState.Get.currentLevelPlayConfig;
+		Assert.Same(studio.levelPlayConfig, level);
+		Assert.Equal(LocationId.STUDIO, level.locationId);
+		Assert.Equal(CharacterId.NOOGIE, level.GetCharacterForPlayer(PlayerId.SINGLE));
+		Assert.Equal(CharacterId.SCRIBBLES, level.opponentCharacterId);
+		Assert.Equal("STUDIO", popup.editableTextLabel.text);
+		Assert.StartsWith("Scribbles\n", popup.characterPin.characterName.text);
+		Assert.True(popup.practiceModeButton.activeSelf);
+
+		Menus.Tap("Y");
+		Assert.Equal(DanceMode.PRACTICE, level.danceMode);
+		Assert.False(popup.crowdImage.activeSelf);
+		Menus.Tap("B");
+		Assert.Equal(Flow.AfterMap, flow.ActiveStateName);
+	}
+
+	// A locked location only plays its refusal: no popup, no level. Backing out of an open popup
+	// drops practice and gives the map its input back; cancel on the map goes back.
+	[Fact]
+	public void LockedLocationIsRefusedAndPopupBacksOut()
+	{
+		var flow = SelectScenes.FlowAt(Flow.Map);
+		var map = OpenMap(Seen | TutorialFlag.BREAKDECK);
+		Menus.Push("Horizontal", 1);
+		Assert.Same(Button(map, LocationId.CORNER).gameObject, Menus.Selected);
+		Menus.Tap("B");
+		Menus.Frames(1);
+		Assert.Null(Object.FindObjectOfType<BuskingConfirmPopup>());
+		Assert.Equal(LocationId.NONE, GameState.Get.current.locationId);
+
+		Menus.Push("Horizontal", -1);
+		Menus.Tap("B");
+		Menus.Frames(1);
+		Assert.NotNull(Object.FindObjectOfType<BuskingConfirmPopup>());
+		Menus.Tap("Y");
+		Menus.Tap("A");
+		Menus.Frames(1);
+		Assert.Null(Object.FindObjectOfType<BuskingConfirmPopup>());
+		Assert.Equal(DanceMode.SOLO_FREESTYLE, GameState.Get.currentLevelPlayConfig.danceMode);
+		Assert.True(map.enabled);
+		Assert.Equal(Flow.Map, flow.ActiveStateName);
+
+		Menus.Tap("A");
+		Assert.Equal(Flow.MainMenu, flow.ActiveStateName);
+	}
+
+	// On the first visit after the map tutorial, the breakdeck tutorial runs from its prefab: the
+	// map ignores submit until its lesson is dismissed, and the flag is saved.
+	[Fact]
+	public void BreakdeckTutorialRunsOnceBeforeTheMapTakesInput()
+	{
+		SelectScenes.FlowAt(Flow.Map);
+		var map = OpenMap(Seen);
+		Assert.Equal(TutorialFlag.BREAKDECK, GameState.Get.tutorialFlags & TutorialFlag.BREAKDECK);
+		Assert.NotNull(map.tutorial.GetComponentInChildren<Lesson>());
+		Menus.Tap("B");
+		Assert.Null(Object.FindObjectOfType<BuskingConfirmPopup>());
+
+		Engine.Run(0.5f);
+		Menus.Tap("B");
+		Menus.Frames(1);
+		Assert.True(map.tutorial == null);
+		Assert.Same(Button(map, LocationId.STUDIO).gameObject, Menus.Selected);
+		Menus.Tap("B");
+		Menus.Frames(1);
+		var popup = Object.FindObjectOfType<BuskingConfirmPopup>();
+		Assert.NotNull(popup);
+	}
+}
