@@ -41,7 +41,7 @@ class DanceScene : IDisposable
 		return level;
 	}
 
-	public static DanceScene Build<T>(DanceMode mode = DanceMode.SOLO_FREESTYLE) where T : Dance
+	public static DanceScene Build<T>(DanceMode mode = DanceMode.SOLO_FREESTYLE, Action<DanceScene> more = null) where T : Dance
 	{
 		Level(mode);
 		var s = new DanceScene();
@@ -78,6 +78,7 @@ class DanceScene : IDisposable
 			s.dance.resultsDialog = UnityEngine.Object.Instantiate(results).GetComponent<ResultsDialog>();
 			s.roots.Add(s.dance.resultsDialog.gameObject);
 		}
+		more?.Invoke(s);
 		s.Fill(s.dance, 0);
 		foreach (var r in new[] { playerGo, s.hud, camera, crowd.gameObject, danceGo }) r.SetActive(true);
 		Engine.Step();
@@ -85,12 +86,12 @@ class DanceScene : IDisposable
 	}
 
 	// GlobalSystem.LoadingSequence's end: the scenes are in. Then the start screen's button, if it still waits.
-	public void Begin()
+	public void Begin(bool pressStart = true)
 	{
 		var complete = (Action)typeof(GlobalSystem).GetField("OnLoadScenesComplete", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
 		complete();
 		Engine.Step();
-		if (dance.startScreen && dance.startScreen.gameObject.activeInHierarchy) dance.startScreen.startButton.onClick.Invoke();
+		if (pressStart && dance.startScreen && dance.startScreen.gameObject.activeInHierarchy) dance.startScreen.startButton.onClick.Invoke();
 		Engine.Step();
 	}
 
@@ -127,7 +128,7 @@ class DanceScene : IDisposable
 		Time.timeScale = 1f;
 	}
 
-	GameObject Root(string name)
+	internal GameObject Root(string name)
 	{
 		var go = new GameObject(name);
 		go.SetActive(false);
@@ -135,7 +136,7 @@ class DanceScene : IDisposable
 		return go;
 	}
 
-	static GameObject Node(string name, Transform parent)
+	internal static GameObject Node(string name, Transform parent)
 	{
 		var go = new GameObject(name);
 		go.AddComponent<RectTransform>();
@@ -144,7 +145,7 @@ class DanceScene : IDisposable
 	}
 
 	// Sets every reference the inspector would set and is still empty: a child object with the component asked for.
-	void Fill(Component c, int depth)
+	internal void Fill(Component c, int depth)
 	{
 		var game = typeof(Dance).Assembly;
 		for (var k = c.GetType(); k != null && k.Assembly == game; k = k.BaseType)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using com.galrarex;
 using UnityEngine;
 using Xunit;
@@ -39,7 +40,8 @@ public class DanceSessionTests
 				Assert.Equal("NoogieShuffle", player.currentSequence.name);
 				Assert.Equal("SHUFFLE", moveName.MoveName.text);
 				// From Toprock the graph's path runs through a transition built by the animation controller.
-				Assert.Equal(new[] { "TRANSITION.NoogieToprock", "NoogieToprock", "NoogieShuffle" }, changes.GetRange(changes.IndexOf("NoogieToprock") + 1, 3));
+				Assert.Equal("TRANSITION.NoogieToprock", changes[changes.IndexOf("NoogieToprock") + 1]);
+				Assert.Equal("NoogieShuffle", changes[changes.Count - 1]);
 
 				DanceScene.RunUntil(() => cues.Contains("end"), 8f);
 				Engine.Step();

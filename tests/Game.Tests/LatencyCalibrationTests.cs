@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using com.galrarex;
@@ -35,22 +36,81 @@ public class LatencyCalibrationTests
 
 	static void Leave(LatencyCalibration calibration, float latency)
 	{
-		Object.Destroy(calibration.gameObject);
+		UnityEngine.Object.Destroy(calibration.gameObject);
 		SelectScenes.Restore();
 		GameState.Get.audioLatency = latency;
 		Koreographer.Instance.EventDelayInSeconds = latency;
 	}
 
 	[Fact]
-	public void LeavingAsksOnceAndOnlyAConfirmedExitSaves()
+	public void TheChosenDelayMovesTheChorusBeatAndIsSavedOnLeaving()
 	{
 		int mark = game.Log.Count;
 		var latency = GameState.Get.audioLatency;
+		GameState.Get.audioLatency = 0;
 		var flow = SelectScenes.FlowAt("LatencyCalibration");
+		float began = -1;
+		Action<int, float> onCountdown = (n, d) => began = Time.time;
+		global::Countdown.OnCountdownStarted += onCountdown;
+		LatencyCalibration calibration = null;
+		using (var scene = DanceScene.Build<SoloFreestyleDance>())
+		{
+			try
+			{
+				// The calibration scene holds a character, with its pad input, and no dance.
+				scene.dance.gameObject.SetActive(false);
+				scene.player.gameObject.AddComponent<InputGamepad>();
+				calibration = Build(scene.player);
+				int hits = 0;
+				scene.player.OnChorusHit += t => hits++;
+				Engine.Run(1.2f);
+				Assert.Equal(0f, Koreographer.Instance.EventDelayInSeconds);
+
+				calibration.slider.value = 0.5f;
+				Assert.Equal(0.15f, GameState.Get.audioLatency, 4);
+				Assert.Equal(0.15f, Koreographer.Instance.EventDelayInSeconds, 4);
+				Assert.Equal("0.150", calibration.latencyValue.text);
+
+				// Taps 0.15 s behind each beat of the chorus's first bar land on its targets.
+				DanceScene.RunUntil(() => began >= 0, 2);
+				for (int beat = 0; beat < 4; beat++)
+				{
+					DanceScene.RunUntil(() => Time.time >= began + 2.15f + beat * 0.5f, 3);
+					DanceScene.Tap("B");
+				}
+				Assert.Equal(4, hits);
+
+				File.Delete(SaveFile);
+				Menus.Tap("A");
+				Menus.Tap("B");
+				Assert.True(File.Exists(SaveFile));
+				Assert.Equal("MainMenu", flow.ActiveStateName);
+			}
+			finally
+			{
+				global::Countdown.OnCountdownStarted -= onCountdown;
+				if (calibration) Leave(calibration, latency);
+			}
+		}
+		Assert.False(GlobalSystem.Instance.Paused);
+		Assert.DoesNotContain(game.Log.Skip(mark), l => l.StartsWith("Exception"));
+	}
+
+	// The slider spans 0 to 0.3 s and starts at the saved delay; cancelling the exit resumes play, unsaved.
+	[Fact]
+	public void SliderSpansTheDelayLimitsAndACancelledExitResumesUnsaved()
+	{
+		var latency = GameState.Get.audioLatency;
+		GameState.Get.audioLatency = 0.06f;
 		var calibration = Build(null);
 		try
 		{
 			Menus.Frames(2);
+			Assert.Equal(0.2f, calibration.slider.value, 4);
+			Assert.Equal("0.060", calibration.latencyValue.text);
+			calibration.slider.value = 1;
+			Assert.Equal(0.3f, Koreographer.Instance.EventDelayInSeconds, 4);
+
 			File.Delete(SaveFile);
 			Menus.Tap("A");
 			Assert.True(GlobalSystem.Instance.Paused);
@@ -58,22 +118,11 @@ public class LatencyCalibrationTests
 			Menus.Frames(1);
 			var dialog = Assert.Single(BaseDialog.activeDialogues);
 			Assert.Equal("Exit latency calibration?", dialog.editableTextLabel.text);
-
-			// Cancel on the dialog closes it and play resumes, unsaved.
 			Menus.Tap("A");
 			Assert.Empty(BaseDialog.activeDialogues);
 			Assert.False(GlobalSystem.Instance.Paused);
 			Assert.False(File.Exists(SaveFile));
-
-			calibration.slider.value = 1;
-			Menus.Tap("A");
-			Menus.Tap("B");
-			Assert.True(File.Exists(SaveFile));
-			Assert.NotEqual("LatencyCalibration", flow.ActiveStateName);
 		}
 		finally { Leave(calibration, latency); }
-		Menus.Frames(1);
-		Assert.False(GlobalSystem.Instance.Paused);
-		System.IO.File.WriteAllLines("/tmp/agents/chorus_log.txt", game.Log.Skip(mark));
 	}
 }

@@ -16,8 +16,6 @@ public class MenuScreensTests
 
 	public MenuScreensTests(GameFixture game) { this.game = game; }
 
-	static string FsmState => GlobalSystem.Instance.GlobalFSM.ActiveStateName;
-
 	[Fact]
 	public void SplashGoesToTheMainMenuOnAPressWhoseStoryButtonStartsANewGame()
 	{
@@ -112,6 +110,7 @@ public class MenuScreensTests
 			Assert.Equal(1, Time.timeScale);
 			Assert.InRange(credits.scroller.verticalNormalizedPosition - before, 0.4f, 0.6f);
 
+			// Cancel skips to the end of the scroll; the fade-out then goes on with Next.
 			Menus.Tap("A");
 			Assert.Equal(1, credits.scroller.verticalNormalizedPosition);
 			Assert.Equal("Credits", Menus.FsmState);

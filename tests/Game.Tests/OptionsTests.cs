@@ -46,6 +46,11 @@ public class OptionsTests
 			var saved = Saved();
 			Assert.Equal(0.4f, saved.sfxVolume, 3);
 			Assert.Equal("en", saved.languageCode);
+			int quality = QualitySettings.GetQualityLevel();
+			Menus.Push("Vertical", -1);
+			Menus.Tap("B");
+			Assert.Equal(quality == 1 ? 0 : 1, QualitySettings.GetQualityLevel());
+			QualitySettings.SetQualityLevel(quality);
 
 			Menus.Tap("Pause");
 			Assert.Null(Object.FindObjectOfType<OptionsScreen>());

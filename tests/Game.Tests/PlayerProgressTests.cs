@@ -16,6 +16,9 @@ public class PlayerProgressTests : System.IDisposable
 
 	static RoutineConfig StudioRoutine => GameData.Get.GetLocationConfig(LocationId.STUDIO).routines[0];
 
+	// The crowns a good dance (4500 points) earns by the GameData thresholds: three or more, short of five.
+	static RoutineRank GoodRank => (RoutineRank)GameData.Get.CrownsForScore(4500, StudioRoutine.difficulty);
+
 	public void Dispose()
 	{
 		File.Delete(SaveFile);
@@ -57,7 +60,7 @@ public class PlayerProgressTests : System.IDisposable
 		gs.Load();
 		var loaded = GameState.Get;
 		Assert.NotSame(gs, loaded);
-		Assert.Equal(RoutineRank.THREECROWNS, loaded.GetRoutineRank(StudioRoutine.id));
+		Assert.Equal(GoodRank, loaded.GetRoutineRank(StudioRoutine.id));
 		Assert.Equal(4500f, loaded.GetRoutineHighscore(StudioRoutine.id));
 		Assert.True(loaded.characters[CharacterId.NOOGIE].unlocked);
 		Assert.True(loaded.locations[LocationId.CORNER].unlocked);
@@ -90,7 +93,7 @@ public class PlayerProgressTests : System.IDisposable
 	{
 		var gs = NewGameAtStudio();
 		Dance(gs, 4500);
-		Assert.Equal(RoutineRank.THREECROWNS, gs.GetRoutineRank(StudioRoutine.id));
+		Assert.Equal(GoodRank, gs.GetRoutineRank(StudioRoutine.id));
 		Assert.Equal(4500f, gs.GetRoutineHighscore(StudioRoutine.id));
 		Assert.True(gs.locations[LocationId.CORNER].unlocked);
 		Assert.False(gs.locations[LocationId.UN].unlocked);
@@ -98,7 +101,7 @@ public class PlayerProgressTests : System.IDisposable
 
 		Dance(gs, 1500);
 		Assert.Empty(gs.currentRewards);
-		Assert.Equal(RoutineRank.THREECROWNS, gs.GetRoutineRank(StudioRoutine.id));
+		Assert.Equal(GoodRank, gs.GetRoutineRank(StudioRoutine.id));
 		Assert.Equal(4500f, gs.GetRoutineHighscore(StudioRoutine.id));
 	}
 

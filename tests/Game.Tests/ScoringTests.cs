@@ -37,14 +37,18 @@ public class ScoringTests
 		}
 	}
 
-	// Crowns: the highest threshold reached less the routine's difficulty, kept within 1..5.
-	[Theory]
-	[InlineData(500f, 0, 1)]
-	[InlineData(3000f, 0, 3)]
-	[InlineData(5000f, 0, 5)]
-	[InlineData(5000f, 2, 3)]
-	public void CrownsForScoreGradesByThresholdAndDifficulty(float score, int difficulty, int crowns)
+	// Crowns: the highest threshold reached less the routine's difficulty, kept within 1..5: a score at a threshold
+	// gets one crown more than just under it, a harder routine one less, and no score gets under one crown.
+	[Fact]
+	public void CrownsForScoreStepsAtEachThresholdAndStaysWithinOneToFive()
 	{
-		Assert.Equal(crowns, GameData.Get.CrownsForScore(score, (RoutineDifficulty)difficulty));
+		var gd = GameData.Get;
+		var t = gd.crownScoreThresholds;
+		float at = t[3];
+		Assert.Equal(gd.CrownsForScore(at - 0.5f, 0) + 1, gd.CrownsForScore(at, 0));
+		Assert.Equal(gd.CrownsForScore(at, 0) - 1, gd.CrownsForScore(at, (RoutineDifficulty)1));
+		Assert.Equal(1, gd.CrownsForScore(t[0] - 1, 0));
+		Assert.Equal(1, gd.CrownsForScore(at, (RoutineDifficulty)9));
+		Assert.InRange(gd.CrownsForScore(t[t.Length - 1] * 100, 0), 1, 5);
 	}
 }

@@ -382,7 +382,7 @@ namespace com.galrarex
         // Drawing and scoring therefore agree.
         var currentSegment = (int)((Time.time - startTime - latencyOffset) / (barDuration / 16));
         //Check current bar - update if we need to
-        if (currentSegment / 16f > currentBar + 1)
+        if (currentSegment / 16f >= currentBar + 1)
         {
           currentBar += 1;
           // Bars go in pairs. Pairs 0 and 2 (bars 0–1 and 4–5) are copy bars, and pairs 1 and 3

@@ -88,12 +88,17 @@ namespace com.galrarex
                 input = gameObject.AddComponent(typeof(T)) as InputBase;
             }
             input.playerId = (int) character.pid;
-            inputs.Add(input);
+            RegisterInput(input);
             return input;
         }
 
         public void RegisterInput(InputBase i) {
             inputs.Add(i);
+            OnInputAdded(i);
+        }
+
+        // Lets a subclass listen to each input as it joins, also those added after OnReady.
+        protected virtual void OnInputAdded(InputBase i) {
         }
 
         /// <summary>

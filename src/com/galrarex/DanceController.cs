@@ -68,18 +68,17 @@ namespace com.galrarex
         protected override void OnReady()
         {
             AddBaseInputComponents();
-
-            for (int i = 0; i < inputs.Count; ++i)
-            {
-                var input = inputs[i];
-                input.OnInput += this.ProcessInput;
-                input.OnDirectCommand += this.DirectCommand;
-                input.OnTauntCommand += this.TauntCommand;
-                input.OnShieldCommand += this.ShieldCommand;
-            }
             character.animationController.OnSequenceChanged += this.OnSequenceChanged;
             character.animationController.RegisterPausedCallback(OnSequencePaused);
             character.OnResetToIdle += this.OnResetToIdle;
+        }
+
+        protected override void OnInputAdded(InputBase input)
+        {
+            input.OnInput += this.ProcessInput;
+            input.OnDirectCommand += this.DirectCommand;
+            input.OnTauntCommand += this.TauntCommand;
+            input.OnShieldCommand += this.ShieldCommand;
         }
 
         void OnDisable()
@@ -338,8 +337,8 @@ namespace com.galrarex
                 return;
             }
 
-            // Flip is allowed only from top rock, which is category NONE.
-            if (c == ControlType.FLIP && CurrentSequence.category != MoveCategory.NONE)
+            // Flip is allowed only from top rock.
+            if (c == ControlType.FLIP && CurrentSequence.category != MoveCategory.TOPROCK)
             {
                 Debug.LogWarning("Flip not in Top Rock.");
                 return;
@@ -540,7 +539,7 @@ namespace com.galrarex
             {
                 SendMoveCommand(controlMap.PowerCounterclockwise, ControlType.COUNTERCLOCKWISE);
             }
-            else if (CurrentSequence.category == MoveCategory.NONE)
+            else if (CurrentSequence.category == MoveCategory.TOPROCK)
             {
                 if (v == Vector2.up)
                 {
@@ -823,7 +822,7 @@ namespace com.galrarex
         void CategoryChange(MoveCategory cat)
         {
             Sequence newMove = null;
-            if (cat == MoveCategory.NONE)
+            if (cat == MoveCategory.TOPROCK)
             {
                 if (lastTapControlType != ControlType.NONE)
                 {

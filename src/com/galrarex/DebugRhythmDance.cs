@@ -28,11 +28,14 @@ namespace com.galrarex {
             restart.onClick.AddListener(Restart);
             
             base.OnEnable();
+            // After the base, so RhythmDance has made the input controller when this runs.
+            Dance.OnSongStarted += DebugSongStarted;
         }
         
         protected override void OnDisable() {
             RhythmTarget.OnDebugHit -= OnDebugHit;
             restart.onClick.RemoveListener(Restart);
+            Dance.OnSongStarted -= DebugSongStarted;
 
             base.OnDisable();
         }
@@ -46,7 +49,9 @@ namespace com.galrarex {
             scrubber = FindObjectOfType<ScrubTrackWidget>();
             scrubber.Show(false);
             scrubber.gameObject.SetActive(true);
-            
+        }
+
+        private void DebugSongStarted() {
             // forces continuation into next phase upon input
             inputController.debugMode = true;
         }

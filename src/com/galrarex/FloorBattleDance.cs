@@ -296,8 +296,8 @@ namespace com.galrarex
                     {
                         p.pid = playerStarts ? opponentCharacter.pid : playerCharacter.pid;
                     }
-                    p.endTime = chorusTime/sampleRate;
-                    p.startTime = events[i].StartSample/sampleRate;
+                    p.startTime = value/sampleRate;
+                    p.endTime = (value + newRange)/sampleRate;
                     roundData.Add(p);
 
                     Debug.Log("[NO CHORUS] Add round end event at " + value.ToString());

@@ -23,6 +23,7 @@ namespace com.galrarex
 			Dance.OnSongStarted += SongStarted;
 			Dance.OnChorusBegan += ChorusBegan;
 			Dance.OnChorusEnded += ChorusEnded;
+			Dance.OnSongEnded += EndDance;
 			base.OnEnable();
 		}
 		
@@ -31,6 +32,7 @@ namespace com.galrarex
 			Dance.OnSongStarted -= SongStarted;
 			Dance.OnChorusBegan -= ChorusBegan;
 			Dance.OnChorusEnded -= ChorusEnded;
+			Dance.OnSongEnded -= EndDance;
 			base.OnDisable();
 		}
 

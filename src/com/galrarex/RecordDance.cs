@@ -82,6 +82,7 @@ namespace com.galrarex
 			introInSamples = (int)(introInBeats / 120f * 60 * koreography.SampleRate);
 
 			//setup playback panel
+			locationConfig = GameData.Get.GetLocationConfig(GameState.Get.currentLevelPlayConfig.locationId);
 			routineSelect.ClearOptions();
 			List<string> routineStrings = new List<string>();
 			foreach(RoutineConfig config in locationConfig.routines) {
@@ -107,16 +108,21 @@ namespace com.galrarex
 			routineSelect.gameObject.SetActive(true);
 
 			LoadCharacterData();
+			// As every dance mode does, so the character's scoring has statistics to keep and reset.
+			playerCharacter.LoadStatistics("FreestyleStatistics");
 		}
 
 		protected override void OnEnable() {
 			Debug.Log("OnEnable (Record Dance)");
 			Dance.OnSongEnded += EndDance;
+			// The base registers the Meta track, whose START and END cues drive recording and playback.
+			base.OnEnable();
 		}
 
 		protected override void OnDisable() {
 			Debug.Log("OnDisable (Record Dance)");
 			Dance.OnSongEnded -= EndDance;
+			base.OnDisable();
 		}
 
 		void Update() {
@@ -302,7 +308,7 @@ namespace com.galrarex
        		// Restart.
        		RemoveListeners();
 
-			startButton.GetComponentInChildren<Text>().text = "Restart";
+			startButton.GetComponentInChildren<Text>(true).text = "Restart";
 			startButton.onClick.AddListener(Restart);
 			startButton.gameObject.SetActive(true);
 			scrollbar.gameObject.SetActive(false);
@@ -331,6 +337,8 @@ namespace com.galrarex
         	payload.ColVal = (int)coord.x;
         	payload.RowVal = (int)coord.y;
         	payload.TargetTypeVal = type;
+        	// Recorded onto the selected routine's track, at the press's sample, for playback.
+        	track.AddEvent(new KoreographyEvent { StartSample = (int)(time * koreography.SampleRate), Payload = payload });
         }
 
         void ProcessInput(ControlType type, Vector2 v) {

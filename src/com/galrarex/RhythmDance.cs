@@ -150,10 +150,9 @@ namespace com.galrarex
 			float percentage = (float)targetsHit / (float)totalTargets;
 			RoutineRank rank = RoutineRank.INCOMPLETE;
 
-			// Zero accuracy skips every branch except the last two; only percentages above 0 can
-			// FAIL, and exactly 0 ends as INCOMPLETE via the chain falling through because 0 is
-			// below grade B.
-			if(percentage > 0 && percentage < GameData.Get.accuracyGradeC) {
+			if(!(percentage > 0)) {
+				// Zero accuracy (or NaN with no targets) stays INCOMPLETE: no hit is no success.
+			} else if(percentage < GameData.Get.accuracyGradeC) {
 				rank = RoutineRank.FAIL;
 			} else if(percentage < GameData.Get.accuracyGradeB) {
 				rank = RoutineRank.THREECROWNS;

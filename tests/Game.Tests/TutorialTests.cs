@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using com.galrarex;
+using UnityEngine;
+using Xunit;
+
+// J19: tutorials and lessons.
+[Collection("Game")]
+public class TutorialTests
+{
+	readonly GameFixture game;
+
+	public TutorialTests(GameFixture game) { this.game = game; }
+
+	// The basics tutorial's dance, as GlobalSystemIsFTUE sets it up, in a scene whose HUD canvas takes the tutorial.
+	static DanceScene BasicsScene()
+	{
+		var scene = DanceScene.Build<TutorialDance>(DanceMode.TUTORIAL);
+		var level = DanceConfigUtil.CreateTutorialDanceConfig(TutorialFlag.BASICS);
+		level.SetCharacterForPlayer(PlayerId.SINGLE, CharacterId.NOOGIE);
+		GameState.Get.currentLevelPlayConfig = level;
+		scene.dance.targetCanvas = scene.hud.GetComponent<Canvas>();
+		return scene;
+	}
+
+	// The lesson the tutorial shows now, if any.
+	static string ActiveLesson(DanceScene scene)
+	{
+		var lesson = scene.hud.GetComponentsInChildren<Lesson>().FirstOrDefault();
+		return lesson ? lesson.name : null;
+	}
+
+	[Fact]
+	public void BasicsTutorialRunsItsLessonsAsThePlayerDancesThenSetsItsFlagAndSaves()
+	{
+		int mark = game.Log.Count;
+		var flags = GameState.Get.tutorialFlags;
+		GameState.Get.tutorialFlags &= ~TutorialFlag.BASICS;
+		var flow = SelectScenes.FlowAt("TutorialBasics");
+		bool ended = false;
+		Action onEnd = () => ended = true;
+		com.galrarex.Tutorial.TutorialEnd += onEnd;
+		try
+		{
+			using (var scene = BasicsScene())
+			{
+				File.Delete(Path.Combine(Application.persistentDataPath, "v1_fk.sav"));
+				scene.Begin();
+				var seen = new List<string>();
+				// A press on each beat: it dismisses the press-to-continue lessons; two A's dance toprock, two B's shuffle.
+				for (int beat = 0; beat < 60 && !ended; beat++)
+				{
+					DanceScene.Tap(beat / 2 % 2 == 0 ? "A" : "B");
+					for (int i = 0; i < 29 && !ended; i++)
+					{
+						Engine.Step();
+						var lesson = ActiveLesson(scene);
+						if (lesson != null && (seen.Count == 0 || seen[seen.Count - 1] != lesson)) seen.Add(lesson);
+					}
+				}
+				Assert.Equal(new[] { "Welcome", "Toprock", "Marks", "Moves", "Score", "Freestyle" }, seen);
+				Assert.True(ended);
+				Engine.Step();
+				Assert.True(GameState.Get.tutorialFlags.HasFlag(TutorialFlag.BASICS));
+				Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "v1_fk.sav")));
+				Assert.True(((TutorialDance)scene.dance).tutorialBlur.activeSelf);
+				Assert.Equal("Map", flow.ActiveStateName);
+			}
+		}
+		finally
+		{
+			com.galrarex.Tutorial.TutorialEnd -= onEnd;
+			GameState.Get.tutorialFlags = flags;
+			SelectScenes.Restore();
+		}
+		Assert.DoesNotContain(game.Log.Skip(mark), l => l.StartsWith("Exception"));
+	}
+
+	// A press before the dismissal delay does not skip a lesson; once its prompt shows, a press moves on.
+	[Fact]
+	public void APressBeforeTheDismissalDelaySkipsNoLesson()
+	{
+		using (var scene = BasicsScene())
+		{
+			scene.Begin();
+			// Different buttons, so the two presses make no dance move.
+			DanceScene.Tap("X");
+			Engine.Run(0.3f);
+			Assert.Equal("Welcome", ActiveLesson(scene));
+			Engine.Run(0.3f);
+			Assert.True(scene.hud.transform.Find("BasicTutorial(Clone)/Welcome/Next").gameObject.activeSelf);
+			DanceScene.Tap("Y");
+			Assert.Equal("Toprock", ActiveLesson(scene));
+		}
+	}
+}
