@@ -96,8 +96,15 @@ public class GlobalFlowTests : System.IDisposable
 			Engine.Step();
 			Assert.Equal(then, Flow.ActiveStateName);
 			Assert.Equal(location == LocationId.STUDIO, built);
-			Assert.Equal(location == LocationId.STUDIO ? "StoryStudio" : "Map", SceneManager.GetActiveScene().name);
+			// Without a story the dance state begins the loading sequence at once.
+			Assert.Equal(location == LocationId.STUDIO ? "StoryStudio" : "LoadingScene", SceneManager.GetActiveScene().name);
 			Assert.Equal(location != LocationId.STUDIO, game.Log.Skip(mark).Contains("Error: Failed to load location cutscene, skipping. Original error:"));
+			if (location != LocationId.STUDIO)
+			{
+				Engine.Run(3f);
+				Assert.Equal(GameState.Get.current.locationConfig.sceneName, SceneManager.GetActiveScene().name);
+				Assert.False(SceneManager.GetSceneByName("LoadingScene").IsValid());
+			}
 		}
 		finally
 		{

@@ -66,9 +66,10 @@ namespace UnityEngine
 		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
 		public Coroutine StartCoroutine(string methodName, object value)
 		{
-			var m = Engine.FindMethod(GetType(), methodName, value == null ? 0 : 1);
+			// A method of one parameter may be started without a value: it gets null.
+			var m = (value == null ? Engine.FindMethod(GetType(), methodName, 0) : null) ?? Engine.FindMethod(GetType(), methodName, 1);
 			if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
-			var it = (IEnumerator)m.Invoke(this, value == null ? null : new[] { value });
+			var it = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
 			if (!go.activeInHierarchy) return StartCoroutine(it);
 			return Coroutines.Start(this, it, methodName);
 		}
