@@ -99,14 +99,13 @@ public class BuskingBar : MonoBehaviour
 
         float progress = 0f;
 
-        // Bounds are strict, so a value exactly on a grade threshold, or zero, matches no branch:
-        // progress stays 0 and the current medal is shown empty.
+        // Zero matches no branch: progress stays 0 and the current medal is shown empty.
         if (hitPercentage > 0 && hitPercentage < GameData.Get.accuracyGradeC)
         {
             currentMedalIndex = 0;
             progress = hitPercentage / GameData.Get.accuracyGradeC;
         }
-        else if(hitPercentage > GameData.Get.accuracyGradeC && hitPercentage < GameData.Get.accuracyGradeB)
+        else if(hitPercentage >= GameData.Get.accuracyGradeC && hitPercentage < GameData.Get.accuracyGradeB)
         {
             // Promotion only moves forward; a dip back below C resets the index to 0 but leaves
             // earlier medals white and full.
@@ -121,7 +120,7 @@ public class BuskingBar : MonoBehaviour
             // the second medal.
             progress = (hitPercentage - GameData.Get.accuracyGradeC) / (GameData.Get.accuracyGradeB - GameData.Get.accuracyGradeC);
         }
-        else if(hitPercentage > GameData.Get.accuracyGradeB && hitPercentage < GameData.Get.accuracyGradeA)
+        else if(hitPercentage >= GameData.Get.accuracyGradeB && hitPercentage < GameData.Get.accuracyGradeA)
         {
             if(currentMedalIndex < 2)
             {
@@ -132,7 +131,7 @@ public class BuskingBar : MonoBehaviour
 
             progress = (hitPercentage - GameData.Get.accuracyGradeB) / (GameData.Get.accuracyGradeA - GameData.Get.accuracyGradeB);
         }
-        else if(hitPercentage > GameData.Get.accuracyGradeA)
+        else if(hitPercentage >= GameData.Get.accuracyGradeA)
         {
             // Above A the index is not advanced, so the medal reached last is the one marked
             // complete.

@@ -50,8 +50,9 @@ public class CircularTarget : RhythmTarget {
         yield return new WaitForEndOfFrame();
         dragTarget.ShowHitTimer(introDuration);
         dragTarget.EnableInteraction();
+        // Set before the wait, so a drag started ahead of the beat is judged against this beat.
+        startTime = Time.time + introDuration * introDisplayOffsetPercent;
         yield return new WaitForSeconds(introDuration * introDisplayOffsetPercent);
-        startTime = Time.time;
         dragTarget.ShowEnabled();
         // Interaction stays open for the duration plus whatever remains of the intro after
         // startTime.

@@ -25,9 +25,6 @@ class BuskingScene : IDisposable
 		var b = new BuskingScene();
 		b.scene = DanceScene.Build<T>(DanceMode.RHYTHM, s => {
 			GameState.Get.currentLevelPlayConfig.routine = Routine;
-			// The input metronome's beat markers are sprites.
-			foreach (var m in s.player.GetComponentsInChildren<CharacterInputMetronome>(true))
-				foreach (var beat in m.beats) if (!beat.GetComponent<SpriteRenderer>()) beat.AddComponent<SpriteRenderer>();
 			b.canvas = Bench(s);
 			s.dance.targetCanvas = b.canvas;
 			var hud = s.hud.transform;
@@ -115,6 +112,16 @@ class BuskingScene : IDisposable
 	{
 		ExecuteEvents.Execute(t.gameObject, Pointer(), ExecuteEvents.beginDragHandler);
 		ExecuteEvents.Execute(t.gameObject, Pointer(direction * 40f), ExecuteEvents.endDragHandler);
+	}
+
+	// A finger put on a pinch handle and moved onto a point.
+	public static void DragTo(DragLinearTargetUI d, Vector3 point)
+	{
+		ExecuteEvents.Execute(d.gameObject, Pointer(), ExecuteEvents.beginDragHandler);
+		var p = Pointer();
+		p.position = point;
+		ExecuteEvents.Execute(d.gameObject, p, ExecuteEvents.dragHandler);
+		ExecuteEvents.Execute(d.gameObject, p, ExecuteEvents.endDragHandler);
 	}
 
 	public static KoreographyEvent Event(TouchTargetPayload.TargetType type, int beats = 0)

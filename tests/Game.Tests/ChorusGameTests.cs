@@ -57,6 +57,10 @@ public class ChorusGameTests
 				Assert.Equal(1, stats.Get(FUNK_CHORUS_1_ERRORS).value);
 				Assert.Equal(7.5f, stats.Get(FUNK_CHORUS_1_GRADE).value);
 				Assert.Equal(16, stats.Get(FUNK_CHORUS_FAST_HIT_COUNT).value);
+				// The results detail shows the hit count and the grade as they are, not as percentages.
+				var details = UnityEngine.Object.FindObjectOfType<ChorusGame>().singlePlayerResultsUI.detailsLabel.text;
+				Assert.Contains("\t\t16\n", details);
+				Assert.EndsWith("\t\t" + 7.5f, details);
 			}
 			finally
 			{

@@ -52,6 +52,8 @@ class DanceScene : IDisposable
 		s.player.colorSprite = Node("Color", s.player.characterSpriteContainer.transform).AddComponent<SpriteRenderer>();
 		s.player.shadowSprite = Node("Shadow", s.player.characterSpriteContainer.transform).AddComponent<SpriteRenderer>();
 		s.Fill(s.player, 0);
+		// The input metronome's beat markers are sprites.
+		foreach (var beat in s.player.inputMetronome.beats) beat.AddComponent<SpriteRenderer>();
 
 		s.hud = s.Root("HUD");
 		s.hud.AddComponent<Canvas>();

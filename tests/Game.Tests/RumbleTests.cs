@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using com.galrarex;
 using com.galrarex.rumble;
 using Rewired;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 // J25: rumble (RumbleManager.Get as RewiredRumbleManager and its generators; NullRumbleManager).
@@ -103,6 +105,40 @@ public class RumbleTests
 			Engine.Step();
 			Assert.Equal(0f, pads.pads[0].GetVibration(0));
 			Assert.True(pads.pads[1].GetVibration(0) > 0f);
+		}
+	}
+
+	// The dancer's fall (the fall command the dance controller sends) and an off-beat press in the chorus each rumble
+	// the dancer's pad with their own pattern.
+	[Fact]
+	public void AFallAndAChorusErrorRumbleTheDancersPad()
+	{
+		using (var scene = DanceScene.Build<SoloFreestyleDance>())
+		{
+			scene.Begin();
+			var player = scene.player;
+			DanceScene.RunUntil(() => !player.muteInput, 4f);
+			var chorus = ChorusScene.Build(0);
+			scene.roots.Add(chorus.gameObject);
+			chorus.InitializeFromKoreography(new[] { player }, new List<string> { "10001000100010001000100010001000" });
+			using (var pads = new Pads())
+			{
+				player.commandController.SendFallCommand(player.controlMap.fall);
+				Engine.Run(0.1f);
+				Assert.Equal(new Vector2(1f, 0.65f), pads.peak[0]);
+				Assert.Equal(Vector2.zero, pads.peak[1]);
+
+				chorus.Begin();
+				var firstTop = chorus.chorusBars[0].GetChild(1).GetChild(0).GetChild(1).GetComponent<Image>();
+				DanceScene.RunUntil(() => firstTop.color == chorus.hightlightColor, 3);
+				Assert.Equal(0f, pads.pads[0].GetVibration(0));
+				pads.peak[0] = Vector2.zero;
+				Engine.Run(0.25f - Engine.FrameTime);
+				DanceScene.Tap("B");
+				Engine.Run(0.1f);
+				Assert.Equal(new Vector2(0.3f, 0.7f), pads.peak[0]);
+				Assert.Equal(Vector2.zero, pads.peak[1]);
+			}
 		}
 	}
 

@@ -37,6 +37,23 @@ public class ScoringTests
 		}
 	}
 
+	// A strobe pays PowerStrobeBonus, and the results breakdown values the strobe count at that same bonus.
+	[Fact]
+	public void AStrobeIsPaidAndBrokenDownAtThePowerStrobeBonus()
+	{
+		using (var scene = DanceScene.Build<SoloFreestyleDance>())
+		{
+			scene.Begin();
+			var player = scene.player;
+			DanceScene.RunUntil(() => !player.muteInput, 4f);
+			player.SetStrobeEffect(true);
+			player.scoring.ProcessFMetrics();
+			Assert.Equal(1, player.stats.Get(S.STROBE_COUNT).value);
+			Assert.Equal(GameData.Get.PowerStrobeBonus, player.stats.Get(S.STROBE_SCORE).value);
+			player.SetStrobeEffect(false);
+		}
+	}
+
 	// Crowns: the highest threshold reached less the routine's difficulty, kept within 1..5: a score at a threshold
 	// gets one crown more than just under it, a harder routine one less, and no score gets under one crown.
 	[Fact]

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using com.galrarex;
+using Rewired;
 using UnityEngine;
 using Xunit;
 
@@ -92,6 +93,36 @@ public class TutorialTests
 			Engine.Run(0.3f);
 			Assert.True(scene.hud.transform.Find("BasicTutorial(Clone)/Welcome/Next").gameObject.activeSelf);
 			DanceScene.Tap("Y");
+			Assert.Equal("Toprock", ActiveLesson(scene));
+		}
+	}
+
+	// A move of another category than the lesson asks, here a stick push down from toprock into downrock, fails the
+	// step: its failed prompt replaces the lesson text and the step does not end.
+	[Fact]
+	public void AMoveOfTheWrongCategoryFailsTheLessonStep()
+	{
+		using (var scene = BasicsScene())
+		{
+			scene.Begin();
+			Engine.Run(0.6f);
+			DanceScene.Tap("Y");
+			for (int i = 0; i < 4 && scene.player.currentSequence.category != MoveCategory.TOPROCK; i++)
+			{
+				DanceScene.Tap("A");
+				DanceScene.RunUntil(() => scene.player.currentSequence.category == MoveCategory.TOPROCK, 0.5f);
+			}
+			var pad = ReInput.players.GetPlayer(0);
+			pad.SetAxis("Vertical", -1);
+			Engine.Run(0.15f);
+			pad.SetAxis("Vertical", 0);
+			Engine.Run(0.5f);
+
+			var lesson = scene.hud.transform.Find("BasicTutorial(Clone)/Toprock");
+			Assert.Equal(MoveCategory.DOWNROCK, scene.player.currentSequence.category);
+			Assert.True(lesson.Find("Failed").gameObject.activeSelf);
+			Assert.False(lesson.Find("Text").gameObject.activeSelf);
+			Engine.Run(1.5f);
 			Assert.Equal("Toprock", ActiveLesson(scene));
 		}
 	}

@@ -278,9 +278,7 @@ public class AnimationController : MonoBehaviour {
 		destination = null;
 
         if (sub == SubCategory.NONE) return;
-        // Because of operator precedence, the second clause reads currentSequence.next even when
-        // currentSequence is null.
-        if (currentSequence != null && currentSequence.subCategory == sub || (currentSequence.next != null && currentSequence.next.subCategory == sub)) return;
+        if (currentSequence != null && (currentSequence.subCategory == sub || (currentSequence.next != null && currentSequence.next.subCategory == sub))) return;
 
         List<Sequence> moves = new List<Sequence>();
         // Lists per sub-category are cached until SetMoveList replaces the dictionary.

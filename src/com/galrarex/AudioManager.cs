@@ -365,10 +365,9 @@ namespace com.galrarex
 			ClearBattleMusic();
 			ClearKoreographies();
 
-			int index = 0;
+			int index = currentMenuIndex;
 			// Rerolls until the pick differs from the current menu track, so the same loop never
-			// plays twice in a row; index starts at 0, so when the current index is not 0 the loop
-			// is skipped and track 0 is chosen.
+			// plays twice in a row.
 			while(index == currentMenuIndex)
 				index = UnityEngine.Random.Range(0, menuTracks.Length);
 			currentMenuIndex = index;

@@ -152,9 +152,7 @@ namespace com.galrarex
 		{
 			string path = "Icons/Category_"+category.ToString().ToLower();
             Sprite img = (Sprite) ResourcesUtil.LoadArt(path, typeof(Sprite));
-			// The check is on the Image, not the loaded sprite, so a missing sprite still sets a
-			// null sprite on an active icon.
-			if (categoryIcon != null)
+			if (img != null)
 			{
                 categoryIcon.gameObject.SetActive(true);
                 categoryIcon.sprite = img;

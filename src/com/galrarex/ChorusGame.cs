@@ -636,7 +636,7 @@ namespace com.galrarex
                                         errors[cid] == 1 ? LocalizationManager.GetTranslation("DanceUI/DANCEUI_CHORUS_MISS")
                                         : LocalizationManager.GetTranslation("DanceUI/DANCEUI_CHORUS_MISSES"));
 
-        detailText[cid] = string.Format("{0}\t\t{3:P0}\n{1}\t\t{4}\n{2}\t\t{5:P0}",
+        detailText[cid] = string.Format("{0}\t\t{3}\n{1}\t\t{4}\n{2}\t\t{5}",
                                         LocalizationManager.GetTranslation("DanceUI/DANCEUI_CHORUS_HITS"),
                                         LocalizationManager.GetTranslation("DanceUI/DANCEUI_CHORUS_ERRORS"),
                                         LocalizationManager.GetTranslation("DanceUI/DANCEUI_CHORUS_GRADE"),

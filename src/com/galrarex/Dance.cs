@@ -424,7 +424,7 @@ namespace com.galrarex {
                     // The opponent's sfx is only created when its character differs from the
                     // player's, so the same sound object isn't made twice.
                     if(opponentCharacter.config.id != playerCharacter.config.id && opponentCharacter.sfx != null) {
-                        GameObject.Instantiate(opponentCharacter.sfx);
+                        GameObject.Instantiate(opponentConfig.sfx);
                     }
                 } catch(UnityException e) {
                     Debug.LogWarning("OPPONENT: \n" + e.Message + "\n" + e.StackTrace);

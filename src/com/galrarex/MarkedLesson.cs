@@ -281,6 +281,7 @@ namespace com.galrarex
                 if (character)
                 {
                     character.OnScoreableMoveTriggered -= OnScoreableMoveTriggered;
+                    character.OnScoreableMovePerformed -= OnScoreableMovePerformed;
                     character.OnUpkeepFailure -= OnUpkeepFailure;
                 }
 

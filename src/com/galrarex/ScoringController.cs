@@ -413,9 +413,7 @@ namespace com.galrarex
 			stats.UpdateValue(Statistic.StatisticType.TAUNT_SCORE, stats.Get(Statistic.StatisticType.TAUNT_COUNT).value * GameData.Get.TauntBonus);
 			stats.UpdateValue(Statistic.StatisticType.POWER_SPEED_BONUS_SCORE, stats.Get(Statistic.StatisticType.POWER_SPEED_BONUS_COUNT).value * GameData.Get.PowerSpeedBonus);
 			stats.UpdateValue(Statistic.StatisticType.FLIP_SCORE, stats.Get(Statistic.StatisticType.FLIP_COUNT).value * GameData.Get.flipBaseScore);
-			// Strobes are valued with PowerSpeedBonus, not with PowerStrobeBonus, which is what
-			// OnStrobe pays.
-			stats.UpdateValue(Statistic.StatisticType.STROBE_SCORE, stats.Get(Statistic.StatisticType.STROBE_COUNT).value * GameData.Get.PowerSpeedBonus);
+			stats.UpdateValue(Statistic.StatisticType.STROBE_SCORE, stats.Get(Statistic.StatisticType.STROBE_COUNT).value * GameData.Get.PowerStrobeBonus);
 
 			// Funk
 			float totalOnBeat = stats.Get(Statistic.StatisticType.FUNK_ONBEAT_INPUTS).value;

@@ -55,8 +55,7 @@ namespace com.galrarex.fx
 				}
 
 				var alpha = currentTime / duration;
-				// The scale ends at Vector2.one, which is (1,1,0) as a Vector3, so z ends at 0.
-				transform.localScale = Vector3.Lerp(startingSize, Vector2.one, alpha);
+				transform.localScale = Vector3.Lerp(startingSize, Vector3.one, alpha);
 			}
 		}
 	}
