@@ -65,9 +65,9 @@ namespace com.galrarex
                     {
                         highlight.sprite = DoneSprite;
                         highlight.gameObject.SetActive (true);
-                        // The highlight object is expected to carry an FxCanvasFadeInOut; stopping
+                        // The highlight object is expected to carry an FxFadeInOutCanvasGroup; stopping
                         // it keeps the done highlight visible.
-                        var target = highlight.gameObject.GetComponent<FxCanvasFadeInOut> ();
+                        var target = highlight.gameObject.GetComponent<FxFadeInOutCanvasGroup> ();
                         target.Stop ();
                     }
                 }

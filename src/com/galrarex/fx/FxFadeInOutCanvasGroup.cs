@@ -35,6 +35,13 @@ namespace com.galrarex.fx
 			lastTime = 0;
 		}
 
+		// Ends the fade with the group fully visible.
+		public void Stop()
+		{
+			canvas.alpha = 1;
+			lerp = false;
+		}
+
 		private void Update()
 		{
 			// Unscaled real time is used so the fade still runs while timeScale is zero. A
