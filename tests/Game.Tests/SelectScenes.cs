@@ -41,22 +41,14 @@ public static class SelectScenes
 		fsm.globalTransitions = gameFlow.globalTransitions;
 		fsm.states = gameFlow.states.Select(s => new PlayMakerFSM.StateDef { name = s.name, transitions = s.transitions }).ToList();
 		fsm.Fsm.Start();
-		SetFlow(fsm);
+		RewardsScene.SetFlow(fsm);
 		return fsm;
-	}
-
-	static PlayMakerFSM SetFlow(PlayMakerFSM fsm)
-	{
-		var property = typeof(GlobalSystem).GetProperty("GlobalFSM");
-		var old = (PlayMakerFSM)property.GetValue(GlobalSystem.Instance);
-		property.SetValue(GlobalSystem.Instance, fsm);
-		return old;
 	}
 
 	// Run after each test (the test classes' Dispose): the game's flow back, built roots and open dialogs gone.
 	public static void Restore()
 	{
-		if (gameFlow != null && GlobalSystem.Instance.GlobalFSM != gameFlow) Object.Destroy(SetFlow(gameFlow).gameObject);
+		if (gameFlow != null && GlobalSystem.Instance.GlobalFSM != gameFlow) Object.Destroy(RewardsScene.SetFlow(gameFlow).gameObject);
 		foreach (var o in made)
 			if (o != null) Object.Destroy(o is Component c ? c.gameObject : o);
 		made.Clear();
