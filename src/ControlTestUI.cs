@@ -35,8 +35,8 @@ public class ControlTestUI : InputBase
     {
         this.player = character;
         // Guards against registering twice when Start and the ControllerChanged event both run
-        // Init.
-        if (!controller.inputs.Contains(this))
+        // Init; an unload reports no controller, and there is nothing to register with.
+        if (controller != null && !controller.inputs.Contains(this))
         {
             controller.RegisterInput(this);
         }

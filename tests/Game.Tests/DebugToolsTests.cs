@@ -179,4 +179,58 @@ public class DebugToolsTests
 			Engine.Step();
 		}
 	}
+
+	// The dance scene's debug panel: the chooser widgets swap the dancer's controller and character, and the control
+	// test buttons follow each new controller (an unload reports no controller) and drive the dance.
+	[Fact]
+	public void ChoosersSwapTheDancersControllerAndCharacterAndTheTestButtonsFollow()
+	{
+		using (var scene = DanceScene.Build<SoloFreestyleDance>())
+		{
+			scene.Begin();
+			var player = scene.player;
+			DanceScene.RunUntil(() => !player.muteInput, 4f);
+			int mark = game.Log.Count;
+			var panel = new GameObject("DebugPanel");
+			try
+			{
+				panel.SetActive(false);
+				var buttons = panel.AddComponent<ControlTestUI>();
+				var controllers = ToolsUi.Child<Dropdown>(panel, "ControllerChooser");
+				controllers.captionText = ToolsUi.Child<Text>(controllers.gameObject, "Caption");
+				controllers.gameObject.AddComponent<ControllerChooserWidget>().controllers =
+					new[] { "KeyboardControllerA", "DanceController", "SidelineController" }.Select(n => new ControllerOption { controllerName = n }).ToArray();
+				var characters = ToolsUi.Child<Dropdown>(panel, "CharacterChooser");
+				characters.onValueChanged.AddListener(characters.gameObject.AddComponent<CharacterChooserWidget>().OnCharacterSelect);
+				panel.SetActive(true);
+				Engine.Step();
+				Assert.Equal(new[] { "DanceController", "SidelineController" }, controllers.options.Select(o => o.text));
+				Assert.Equal((int)CharacterId.NOOGIE, characters.value);
+
+				controllers.value = 1;
+				Assert.IsType<SidelineController>(player.commandController);
+				Assert.Contains(buttons, player.commandController.inputs);
+				Engine.Step();
+				characters.value = (int)CharacterId.SCRIBBLES;
+				Engine.Step();
+				Assert.Equal(CharacterId.SCRIBBLES, player.id);
+				Assert.IsType<SidelineController>(player.commandController);
+				controllers.value = 0;
+				Engine.Step();
+				Assert.IsType<DanceController>(player.commandController);
+				Assert.Contains(buttons, player.commandController.inputs);
+				buttons.DoAltTap();
+				Engine.Run(0.5f);
+				buttons.DoAltTap();
+				Engine.Run(0.5f);
+				Assert.Equal("NoogieShuffle", player.currentSequence.name);
+				Assert.DoesNotContain(game.Log.Skip(mark), l => l.StartsWith("Exception"));
+			}
+			finally
+			{
+				Object.Destroy(panel);
+				Engine.Step();
+			}
+		}
+	}
 }
