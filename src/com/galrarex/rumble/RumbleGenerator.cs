@@ -10,7 +10,12 @@ namespace com.galrarex.rumble
 	/// </summary>
 	public abstract class RumbleGenerator {
 		public float Elapsed { get; private set; }
-		public abstract float Duration { get; }
+		public float Duration { get; }
+
+		protected RumbleGenerator( float duration ) {
+			Duration = duration;
+		}
+
 		public bool Finished => Elapsed >= Duration;
 
 		public void Advance( float deltaTime ) {
@@ -26,15 +31,12 @@ namespace com.galrarex.rumble
 	public class SimpleLowRumbleGenerator : RumbleGenerator {
 		public readonly int frequency;
 		public readonly float amplitude;
-		readonly float duration;
 
-		public SimpleLowRumbleGenerator( int frequency, float amplitude, float duration ) {
+		public SimpleLowRumbleGenerator( int frequency, float amplitude, float duration ) : base( duration ) {
 			this.frequency = frequency;
 			this.amplitude = amplitude;
-			this.duration = duration;
 		}
 
-		public override float Duration => duration;
 		public override Vector2 Levels => Finished ? Vector2.zero : new Vector2( amplitude, 0f );
 	}
 
@@ -44,17 +46,14 @@ namespace com.galrarex.rumble
 	public class SimpleDualRumbleGenerator : RumbleGenerator {
 		public readonly int lowFrequency, highFrequency;
 		public readonly float lowAmplitude, highAmplitude;
-		readonly float duration;
 
-		public SimpleDualRumbleGenerator( int lowFrequency, float lowAmplitude, int highFrequency, float highAmplitude, float duration ) {
+		public SimpleDualRumbleGenerator( int lowFrequency, float lowAmplitude, int highFrequency, float highAmplitude, float duration ) : base( duration ) {
 			this.lowFrequency = lowFrequency;
 			this.lowAmplitude = lowAmplitude;
 			this.highFrequency = highFrequency;
 			this.highAmplitude = highAmplitude;
-			this.duration = duration;
 		}
 
-		public override float Duration => duration;
 		public override Vector2 Levels => Finished ? Vector2.zero : new Vector2( lowAmplitude, highAmplitude );
 	}
 
@@ -64,16 +63,13 @@ namespace com.galrarex.rumble
 	public class DecayLowRumbleGenerator : RumbleGenerator {
 		public readonly int frequency;
 		public readonly float amplitude;
-		readonly float duration;
 
-		public DecayLowRumbleGenerator( int frequency, float amplitude, float duration ) {
+		public DecayLowRumbleGenerator( int frequency, float amplitude, float duration ) : base( duration ) {
 			this.frequency = frequency;
 			this.amplitude = amplitude;
-			this.duration = duration;
 		}
 
-		public override float Duration => duration;
-		public override Vector2 Levels => Finished ? Vector2.zero : new Vector2( amplitude * ( 1f - Elapsed / duration ), 0f );
+		public override Vector2 Levels => Finished ? Vector2.zero : new Vector2( amplitude * ( 1f - Elapsed / Duration ), 0f );
 	}
 
 	/// <summary>
@@ -81,13 +77,9 @@ namespace com.galrarex.rumble
 	///     threshold in seconds after which the move fails, then stops.
 	/// </summary>
 	public class UpkeepRumbleGenerator : RumbleGenerator {
-		readonly float threshold;
-
-		public UpkeepRumbleGenerator( float threshold ) {
-			this.threshold = threshold;
+		public UpkeepRumbleGenerator( float threshold ) : base( threshold ) {
 		}
 
-		public override float Duration => threshold;
-		public override Vector2 Levels => Finished ? Vector2.zero : new Vector2( Mathf.Clamp01( Elapsed / threshold ), 0f );
+		public override Vector2 Levels => Finished ? Vector2.zero : new Vector2( Mathf.Clamp01( Elapsed / Duration ), 0f );
 	}
 }
