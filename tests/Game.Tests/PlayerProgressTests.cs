@@ -62,8 +62,9 @@ public class PlayerProgressTests : System.IDisposable
 		Assert.NotSame(gs, loaded);
 		Assert.Equal(GoodRank, loaded.GetRoutineRank(StudioRoutine.id));
 		Assert.Equal(4500f, loaded.GetRoutineHighscore(StudioRoutine.id));
-		Assert.True(loaded.characters[CharacterId.NOOGIE].unlocked);
-		Assert.True(loaded.locations[LocationId.CORNER].unlocked);
+		Assert.Equal(new[] { CharacterId.NOOGIE }, loaded.GetUnlockedCharacters().Select(c => c.id));
+		Assert.Equal(new[] { CharacterId.SCRIBBLES }, loaded.GetLockedCharacters().Select(c => c.id));
+		Assert.Equal(new[] { LocationId.STUDIO, LocationId.CORNER }, loaded.GetUnlockedLocations().Select(l => l.id));
 		Assert.True(loaded.GetMoveCard(CharacterId.NOOGIE, "NoogieWindmill").awarded);
 		Assert.Equal(1, loaded.GetRecruitmentProgress(CharacterId.SCRIBBLES));
 		Assert.Equal(CharacterId.SCRIBBLES, loaded.lastPartialRecruit);

@@ -59,6 +59,8 @@ public class GameState : IDeserializationCallback
   public void OnDeserialization(object sender)
   {
     Debug.Log("<color='yellow'>Deserialized!</color>");
+    characters.OnDeserialization(sender);
+    locations.OnDeserialization(sender);
     ValidateState();
   }
 
