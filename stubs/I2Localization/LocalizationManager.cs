@@ -1,4 +1,4 @@
-// Stand-in for I2 Localization: LocalizationManager, with its terms read from the engine's Resources/I2Languages.json (English).
+// Stand-in for I2 Localization: LocalizationManager, with its languages and terms read from the engine's Resources/I2Languages.json.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,22 +12,30 @@ namespace I2.Loc
 		public delegate void OnLocalizeCallback();
 		public static event OnLocalizeCallback OnLocalizeEvent;
 
-		// The shipped table holds one language; its terms map to English text.
-		static readonly string[] languages = { "English" };
-		static readonly string[] languageCodes = { "en" };
-		static Dictionary<string, string> terms;
+		// The shipped table in I2's shape: its languages (name and code) and its terms, each with one text a language.
+		class LanguageSource { public List<LanguageData> mLanguages; public List<TermData> mTerms; }
+		class LanguageData { public string Name, Code; }
+		class TermData { public string Term; public string[] Languages; }
+
+		static readonly List<string> languages = new List<string>();
+		static readonly List<string> languageCodes = new List<string>();
+		static Dictionary<string, string[]> terms;
 		static string currentLanguage;
 
 		public static void InitializeIfNeeded()
 		{
 			if (terms != null) return;
-			terms = new Dictionary<string, string>();
+			terms = new Dictionary<string, string[]>();
 			string path = Path.Combine(Engine.ResourcesPath, "I2Languages.json");
-			if (File.Exists(path))
-				terms = JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(path));
-			else
+			if (!File.Exists(path))
+			{
 				Debug.LogWarning("I2 Localization: no language table at " + path);
-			if (currentLanguage == null) currentLanguage = languages[0];
+				return;
+			}
+			var source = JsonSerializer.Deserialize<LanguageSource>(File.ReadAllText(path), new JsonSerializerOptions { IncludeFields = true });
+			foreach (var language in source.mLanguages) { languages.Add(language.Name); languageCodes.Add(language.Code); }
+			foreach (var term in source.mTerms) terms[term.Term] = term.Languages;
+			if (currentLanguage == null && languages.Count > 0) currentLanguage = languages[0];
 		}
 
 		public static string CurrentLanguage
@@ -50,32 +58,36 @@ namespace I2.Loc
 
 		public static List<string> GetAllLanguages(bool SkipDisabled = true)
 		{
+			InitializeIfNeeded();
 			return new List<string>(languages);
 		}
 
 		public static bool HasLanguage(string Language)
 		{
-			return Array.IndexOf(languages, Language) >= 0;
+			InitializeIfNeeded();
+			return languages.Contains(Language);
 		}
 
 		public static string GetLanguageCode(string Language)
 		{
-			int i = Array.IndexOf(languages, Language);
+			InitializeIfNeeded();
+			int i = languages.IndexOf(Language);
 			return i < 0 ? string.Empty : languageCodes[i];
 		}
 
 		// Null when no loaded language has the code.
 		public static string GetLanguageFromCode(string Code, bool exactMatch = true)
 		{
+			InitializeIfNeeded();
 			if (string.IsNullOrEmpty(Code)) return null;
-			for (int i = 0; i < languageCodes.Length; i++)
+			for (int i = 0; i < languageCodes.Count; i++)
 				if (string.Equals(languageCodes[i], Code, StringComparison.OrdinalIgnoreCase)
 					|| (!exactMatch && Code.StartsWith(languageCodes[i] + "-", StringComparison.OrdinalIgnoreCase)))
 					return languages[i];
 			return null;
 		}
 
-		// A term the table lacks gives null, as I2 does; RTL fixing does not apply to English.
+		// A term the table lacks gives null, as I2 does; RTL fixing does not apply to the shipped languages.
 		public static string GetTranslation(string Term, bool FixForRTL = true, int maxLineLengthForRTL = 0,
 			bool ignoreRTLnumbers = true, bool applyParameters = false, GameObject localParametersRoot = null,
 			string overrideLanguage = null)
@@ -90,9 +102,12 @@ namespace I2.Loc
 		{
 			InitializeIfNeeded();
 			Translation = null;
-			if (string.IsNullOrEmpty(Term)) return false;
-			if (overrideLanguage != null && !HasLanguage(overrideLanguage)) return false;
-			return terms.TryGetValue(Term, out Translation);
+			string[] texts;
+			if (string.IsNullOrEmpty(Term) || !terms.TryGetValue(Term, out texts)) return false;
+			int i = languages.IndexOf(overrideLanguage ?? currentLanguage);
+			if (i < 0) return false;
+			Translation = texts[i];
+			return true;
 		}
 
 		// Replaces each {[NAME]} with the value a LocalizationParamsManager on root holds for NAME.

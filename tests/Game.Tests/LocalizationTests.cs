@@ -65,6 +65,11 @@ public class LocalizationTests
 		var language = Localized<DynamicLocalize>("LANGUAGE", "OnModifyLocalization");
 		Assert.Equal("Language", language.text);
 		Assert.Contains("Log: LOC Language", game.Log.Skip(logged));
+		var localization = Singleton<Localization>.Instance;
+		Assert.Equal("ja", localization.ChangeLanguage());
+		Assert.Equal(("言語", "バージョン " + Application.version), (language.text, version.text));
+		Assert.Equal("en", localization.ChangeLanguage());
+		Assert.Equal("Language", language.text);
 
 		var layout = Layout("fr", "en");
 		layout.gameObject.SetActive(true);

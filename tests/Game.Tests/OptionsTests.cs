@@ -42,10 +42,14 @@ public class OptionsTests
 			Assert.Equal(0.4f, GameState.Get.sfxVolume, 3);
 			Menus.Push("Vertical", -1);
 			Assert.Equal("Language", Menus.Selected.name);
+			var settings = Object.FindObjectOfType<SettingsTab>();
 			Menus.Tap("B");
+			Assert.Equal(("言語を変更", "日本語"), (settings.displayPanelHeader.text, settings.displayPanelBody.text));
 			var saved = Saved();
 			Assert.Equal(0.4f, saved.sfxVolume, 3);
-			Assert.Equal("en", saved.languageCode);
+			Assert.Equal("ja", saved.languageCode);
+			Menus.Tap("B");
+			Assert.Equal(("Change language", "English"), (settings.displayPanelHeader.text, settings.displayPanelBody.text));
 			int quality = QualitySettings.GetQualityLevel();
 			Menus.Push("Vertical", -1);
 			Menus.Tap("B");
@@ -56,9 +60,17 @@ public class OptionsTests
 			Assert.Null(Object.FindObjectOfType<OptionsScreen>());
 			Assert.False(GlobalSystem.Instance.Paused);
 			Assert.True(menu.enabled);
+
+			// The next start loads the saved state, and the main menu restores its language.
+			GameState.Get.Load();
+			Object.Destroy(menu.gameObject);
+			menu = Menus.BuildMainMenu();
+			Menus.Frames(1);
+			Assert.Equal("ja", I2.Loc.LocalizationManager.CurrentLanguageCode);
 		}
 		finally
 		{
+			Singleton<Localization>.Instance.ChangeLanguage(GameState.Get.languageCode = "en");
 			Engine.SceneBuilders.Remove("MainMenu");
 			if (menu != null) Object.Destroy(menu.gameObject);
 			Menus.CloseAll();
