@@ -1,4 +1,4 @@
-// Stand-in for Unity UI: layout interfaces, layout groups (settings held), AspectRatioFitter, LayoutUtility, LayoutRebuilder (end-of-frame rebuilds).
+// Stand-in for Unity UI: layout interfaces, layout groups (placing their active children), AspectRatioFitter, LayoutUtility, LayoutRebuilder (end-of-frame rebuilds).
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.EventSystems;
@@ -10,22 +10,64 @@ namespace UnityEngine.UI
 	public interface ILayoutGroup : ILayoutController { }
 	public interface ILayoutSelfController : ILayoutController { }
 
-	// Children are not arranged headless: the groups keep their settings and take part in rebuilds.
+	// The groups place their active children when the layout is rebuilt, from the group's upper left corner.
 	public abstract class LayoutGroup : UIBehaviour, ILayoutGroup
 	{
 		public virtual void SetLayoutHorizontal() { }
 		public virtual void SetLayoutVertical() { }
 		protected override void OnEnable() { base.OnEnable(); LayoutRebuilder.MarkLayoutForRebuild(transform as RectTransform); }
+
+		protected List<RectTransform> rectChildren
+		{
+			get
+			{
+				var list = new List<RectTransform>();
+				for (int i = 0; i < transform.childCount; i++)
+					if (transform.GetChild(i) is RectTransform rt && rt.gameObject.activeInHierarchy) list.Add(rt);
+				return list;
+			}
+		}
+
+		// A child at pos from the upper left corner along the axis (x rightward, y downward), sized to size.
+		protected void SetChildAlongAxis(RectTransform rect, int axis, float pos, float size)
+		{
+			var p = rect.anchoredPosition;
+			p[axis] = axis == 0 ? pos + size * rect.pivot.x : -pos - size * (1 - rect.pivot.y);
+			rect.anchoredPosition = p;
+			var s = rect.sizeDelta;
+			s[axis] = size;
+			rect.sizeDelta = s;
+		}
 	}
 
 	public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
 	{
 		[SerializeField] protected float m_Spacing;
 		public float spacing { get { return m_Spacing; } set { m_Spacing = value; } }
+
+		// The children one after another along the axis, spacing apart, each keeping its size.
+		protected void PlaceAlong(int axis)
+		{
+			float pos = 0;
+			foreach (var child in rectChildren)
+			{
+				float size = child.rect.size[axis];
+				SetChildAlongAxis(child, axis, pos, size);
+				SetChildAlongAxis(child, 1 - axis, 0, child.rect.size[1 - axis]);
+				pos += size + m_Spacing;
+			}
+		}
 	}
 
-	public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-	public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+	public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
+	{
+		public override void SetLayoutHorizontal() { PlaceAlong(0); }
+	}
+
+	public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
+	{
+		public override void SetLayoutVertical() { PlaceAlong(1); }
+	}
 
 	public class GridLayoutGroup : LayoutGroup
 	{
@@ -33,6 +75,19 @@ namespace UnityEngine.UI
 		[SerializeField] protected Vector2 m_Spacing = Vector2.zero;
 		public Vector2 cellSize { get { return m_CellSize; } set { m_CellSize = value; } }
 		public Vector2 spacing { get { return m_Spacing; } set { m_Spacing = value; } }
+
+		// Rows from the upper left at cellSize + spacing steps, as many columns as the width holds (at least one).
+		public override void SetLayoutVertical()
+		{
+			var width = ((RectTransform)transform).rect.width;
+			int columns = Mathf.Max(1, (int)System.Math.Floor((width + m_Spacing.x + 0.001f) / (m_CellSize.x + m_Spacing.x)));
+			var children = rectChildren;
+			for (int i = 0; i < children.Count; i++)
+			{
+				SetChildAlongAxis(children[i], 0, i % columns * (m_CellSize.x + m_Spacing.x), m_CellSize.x);
+				SetChildAlongAxis(children[i], 1, i / columns * (m_CellSize.y + m_Spacing.y), m_CellSize.y);
+			}
+		}
 	}
 
 	// Sizes its own rect to the aspect ratio, one axis driving the other.

@@ -14,9 +14,6 @@ static class BattleScene
 	{
 		return DanceScene.Build<FloorBattleDance>(DanceMode.FLOOR_BATTLE, s =>
 		{
-			var level = GameState.Get.currentLevelPlayConfig;
-			level.routine = GameData.Get.GetLocationConfig(LocationId.STUDIO).routines[1];
-			level.opponentCharacterId = CharacterId.SCRIBBLES;
 			var battle = (FloorBattleDance)s.dance;
 
 			foreach (var (tag, x) in new[] { ("PlayerMarker", -2f), ("OpponentMarker", 2f), ("BattleMarker", 0f) })

@@ -24,7 +24,6 @@ class BuskingScene : IDisposable
 	{
 		var b = new BuskingScene();
 		b.scene = DanceScene.Build<T>(DanceMode.RHYTHM, s => {
-			GameState.Get.currentLevelPlayConfig.routine = Routine;
 			b.canvas = Bench(s);
 			s.dance.targetCanvas = b.canvas;
 			var hud = s.hud.transform;

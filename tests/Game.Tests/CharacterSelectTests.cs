@@ -9,24 +9,23 @@ public class CharacterSelectTests : System.IDisposable
 {
 	public void Dispose() { SelectScenes.Restore(); }
 
-	// A new game's first select: the pad moves to Scribbles, a press held over is ignored, then the
-	// pick is unlocked and taken for the single player and the flow goes on.
+	// The main menu's story button, the basics not done, starts a new game at the first select: the pad
+	// moves to Scribbles, a press held over is ignored, then the pick is unlocked and taken for the
+	// single player and the flow goes on.
 	[Fact]
 	public void FirstCharacterPickedByPadStartsTheGame()
 	{
 		var state = SelectScenes.NewGame();
-		var flow = SelectScenes.FlowAt(Flow.NewGame);
-		var root = SelectScenes.Made(new GameObject("FirstCharacterSelect"));
-		root.SetActive(false);
-		var first = root.AddComponent<NewGameFirstCharacterSelect>();
-		first.instructions = Menus.Child(root, "Instructions");
-		var selector = SelectScenes.Selector(root, PlayerId.SINGLE, CharacterSelectorMode.ALL);
-		root.SetActive(true);
+		Menus.GoTo("GlobalMainMenu");
+		Menus.Frames(1);
+		Menus.Tap("B");
 		Menus.Frames(2);
+		Assert.Equal(Flow.NewGame, Menus.FsmState);
+		var selector = Object.FindObjectOfType<CharacterSelector>();
 
 		Menus.Push("Horizontal", 1);
 		Menus.Tap("B");
-		Assert.Equal(Flow.NewGame, flow.ActiveStateName);
+		Assert.Equal(Flow.NewGame, Menus.FsmState);
 		Assert.False(state.characters[CharacterId.SCRIBBLES].unlocked);
 
 		Engine.Run(2f);
@@ -40,22 +39,23 @@ public class CharacterSelectTests : System.IDisposable
 		Assert.Equal(CharacterId.SCRIBBLES, state.current.GetCharacterForPlayer(PlayerId.SINGLE));
 		Assert.Equal(CharacterId.NOOGIE, state.current.opponentCharacterId);
 		Assert.Equal(TutorialFlag.INTRO, state.tutorialFlags & TutorialFlag.INTRO);
-		Assert.Equal(Flow.AfterNewGame, flow.ActiveStateName);
+		Assert.Equal(Flow.AfterNewGame, Menus.FsmState);
 	}
 
-	// In UNLOCKED mode a locked character is shown with its lock and recruit progress but not
-	// stored, and the menu refuses to go on until an unlocked one is back in focus.
+	// Once the basics are done the story button leads to the select of the unlocked characters: a
+	// locked one is shown with its lock and recruit progress but not stored, and the menu refuses to
+	// go on until an unlocked one is back in focus.
 	[Fact]
 	public void LockedCharacterIsShownButRefused()
 	{
 		var state = SelectScenes.NewGame(CharacterId.NOOGIE);
-		var flow = SelectScenes.FlowAt(Flow.CharacterSelect);
-		var root = SelectScenes.Made(new GameObject("CharacterSelect"));
-		root.SetActive(false);
-		root.AddComponent<CharacterSelectMenu>();
-		var selector = SelectScenes.Selector(root, PlayerId.SINGLE, CharacterSelectorMode.UNLOCKED);
-		root.SetActive(true);
+		state.tutorialFlags = TutorialFlag.BASICS;
+		Menus.GoTo("GlobalMainMenu");
+		Menus.Frames(1);
+		Menus.Tap("B");
 		Menus.Frames(2);
+		Assert.Equal(Flow.CharacterSelect, Menus.FsmState);
+		var selector = Object.FindObjectOfType<CharacterSelector>();
 		Assert.Equal(CharacterId.NOOGIE, state.currentLevelPlayConfig.GetCharacterForPlayer(PlayerId.SINGLE));
 
 		Menus.Push("Horizontal", 1);
@@ -67,11 +67,11 @@ public class CharacterSelectTests : System.IDisposable
 		Assert.False(selector.ValidSelection);
 		Assert.Equal(CharacterId.NOOGIE, state.currentLevelPlayConfig.GetCharacterForPlayer(PlayerId.SINGLE));
 		Menus.Tap("B");
-		Assert.Equal(Flow.CharacterSelect, flow.ActiveStateName);
+		Assert.Equal(Flow.CharacterSelect, Menus.FsmState);
 
 		Menus.Push("Horizontal", -1);
 		Assert.False(view.lockIcon.activeSelf);
 		Menus.Tap("B");
-		Assert.Equal(Flow.Map, flow.ActiveStateName);
+		Assert.Equal(Flow.Map, Menus.FsmState);
 	}
 }

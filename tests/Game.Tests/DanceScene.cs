@@ -11,8 +11,8 @@ using UnityEngine.UI;
 
 // What a dance scene holds (J11 and the dance modes after it): the Dance subclass, the player Character with its
 // feedback pieces, the HUD pieces Dance finds, the camera, the crowd, the chorus game and the results dialog.
-// Build sets the level config, Begin raises OnLoadScenesComplete and presses start as the game does; Tap/Beats
-// press on the beat through Rewired; Dispose clears it all away.
+// Build takes the global flow into the dance, the scene built when GlobalSystem.LoadingSequence loads it; Begin
+// presses start as the game does; Tap/Beats press on the beat through Rewired; Dispose clears it all away.
 class DanceScene : IDisposable
 {
 	public Dance dance;
@@ -31,23 +31,65 @@ class DanceScene : IDisposable
 		{ "MoveDisplay.flavorBonusPrefab", typeof(FlavorBonusVisual) }, { "MoveDisplay.flynessBonusPrefab", typeof(FlynessBonusVisual) },
 		{ "FlowDisplay.flowBonusPrefab", typeof(FlowBonusVisual) }, { "FlowDisplay.flowFailurePrefab", typeof(FlowFailureVisual) } };
 
-	// The level the map sets up: Noogie solo at the studio, the routine with the Studio_Dance Koreography.
-	public static LevelPlayConfig Level(DanceMode mode = DanceMode.SOLO_FREESTYLE)
+	// The level the map's popup confirms: Noogie at the studio, on the studio routine the mode plays (the battle and
+	// busking ones for those modes), against Scribbles in a battle.
+	public static LevelPlayConfig Level(DanceMode mode = DanceMode.SOLO_FREESTYLE, int routine = -1)
 	{
 		var level = new LevelPlayConfig { locationId = LocationId.STUDIO, danceMode = mode };
 		level.SetCharacterForPlayer(PlayerId.SINGLE, CharacterId.NOOGIE);
-		level.routine = GameData.Get.GetLocationConfig(LocationId.STUDIO).routines[0];
+		if (routine < 0) routine = mode == DanceMode.FLOOR_BATTLE ? 1 : mode == DanceMode.RHYTHM ? 2 : 0;
+		level.routine = GameData.Get.GetLocationConfig(LocationId.STUDIO).routines[routine];
+		if (mode == DanceMode.FLOOR_BATTLE) level.opponentCharacterId = CharacterId.SCRIBBLES;
 		GameState.Get.currentLevelPlayConfig = level;
 		return level;
 	}
 
-	public static DanceScene Build<T>(DanceMode mode = DanceMode.SOLO_FREESTYLE, Action<DanceScene> more = null) where T : Dance
+	// The flow into the dance: a tutorial through a new game's first pick, its intro story ended and the tutorial
+	// check; any other mode from the map, its popup confirmed and the location's story ended. The dance state's
+	// LoadingSequence loads the scenes; this returns once they are in.
+	public static DanceScene Build<T>(DanceMode mode = DanceMode.SOLO_FREESTYLE, Action<DanceScene> more = null, int routine = -1) where T : Dance
 	{
-		Level(mode);
+		DanceScene s = null;
+		bool loaded = false;
+		Action complete = () => loaded = true;
+		var sceneName = GameData.Get.GetDanceModeConfig(mode).sceneName;
+		Engine.SceneBuilders[sceneName] = scene => s = Make<T>(more);
+		GlobalSystem.OnLoadScenesComplete += complete;
+		try
+		{
+			if (mode == DanceMode.TUTORIAL)
+			{
+				Menus.GoTo("GlobalMainMenu", "NewGame");
+				Engine.Run(2f);
+				Menus.Tap("B");
+				Menus.GoTo("Next");
+			}
+			else
+			{
+				Menus.GoTo("GlobalMap");
+				Level(mode, routine);
+				Menus.GoTo("Next", "Next");
+			}
+			RunUntil(() => loaded, 4f);
+			Engine.Step();
+		}
+		finally
+		{
+			GlobalSystem.OnLoadScenesComplete -= complete;
+			Engine.SceneBuilders.Remove(sceneName);
+		}
+		return s;
+	}
+
+	// The dance scene's objects, built as the scene loads.
+	public static DanceScene Make<T>(Action<DanceScene> more) where T : Dance
+	{
 		var s = new DanceScene();
+		Menus.EnsureEventSystem();
 		var playerGo = s.Root("Player");
 		playerGo.tag = "Player";
 		s.player = playerGo.AddComponent<Character>();
+		s.player.id = CharacterId.NOOGIE;
 		s.player.characterSpriteContainer = Node("Sprites", playerGo.transform);
 		s.player.colorSprite = Node("Color", s.player.characterSpriteContainer.transform).AddComponent<SpriteRenderer>();
 		s.player.shadowSprite = Node("Shadow", s.player.characterSpriteContainer.transform).AddComponent<SpriteRenderer>();
@@ -83,16 +125,12 @@ class DanceScene : IDisposable
 		more?.Invoke(s);
 		s.Fill(s.dance, 0);
 		foreach (var r in new[] { playerGo, s.hud, camera, crowd.gameObject, danceGo }) r.SetActive(true);
-		Engine.Step();
 		return s;
 	}
 
-	// GlobalSystem.LoadingSequence's end: the scenes are in. Then the start screen's button, if it still waits.
+	// The start screen's button, if it still waits.
 	public void Begin(bool pressStart = true)
 	{
-		var complete = (Action)typeof(GlobalSystem).GetField("OnLoadScenesComplete", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-		complete();
-		Engine.Step();
 		if (pressStart && dance.startScreen && dance.startScreen.gameObject.activeInHierarchy) dance.startScreen.startButton.onClick.Invoke();
 		Engine.Step();
 	}

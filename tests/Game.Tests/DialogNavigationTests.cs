@@ -149,6 +149,9 @@ public class DialogNavigationTests
 	[Fact]
 	public void HeldDirectionRepeatsAfterTheHoldDelay()
 	{
+		// A scene of its own holding the list and an event system.
+		SceneManager.LoadScene("List");
+		Menus.Frames(1);
 		Menus.EnsureEventSystem();
 		var root = new GameObject("List");
 		var buttons = Enumerable.Range(0, 8).Select(i => Menus.Button(root.transform, "Item" + i)).ToList();

@@ -17,7 +17,7 @@ public class GameFixture
 	public GameFixture()
 	{
 		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-		Debug.Echo = false;
+		Debug.Echo = System.Environment.GetEnvironmentVariable("ECHO") != null;
 		Application.logMessageReceived += (message, stack, type) => Log.Add(type + ": " + message);
 		GlobalSystem.OnGlobalSystemLoadComplete += () => LoadCompleteRaised = true;
 
@@ -25,6 +25,7 @@ public class GameFixture
 		new GameObject("EventSystem").AddComponent<EventSystem>();
 		new GameObject("FloorKidsInitializer").AddComponent<FloorKidsInitializer>();
 		Engine.Run(0.1f);
+		SelectScenes.RegisterScenes();
 	}
 }
 

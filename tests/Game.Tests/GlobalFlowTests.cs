@@ -21,7 +21,6 @@ public class GlobalFlowTests : System.IDisposable
 	{
 		Flow.SendEvent("GlobalMainMenu");
 		Engine.Step();
-		Menus.EnsureEventSystem();
 	}
 
 	public void Dispose()
@@ -84,31 +83,22 @@ public class GlobalFlowTests : System.IDisposable
 	[InlineData(LocationId.CORNER, "Dance")]
 	public void TheLocationCutsceneLoadsTheStorySceneOrIsSkipped(LocationId location, string then)
 	{
-		bool built = false;
-		Engine.SceneBuilders["StoryStudio"] = scene => built = true;
-		try
+		Flow.SendEvent("GlobalMap");
+		Engine.Step();
+		GameState.Get.current.locationId = location;
+		int mark = game.Log.Count;
+		Flow.SendEvent("Next");
+		Engine.Step();
+		Assert.Equal(then, Flow.ActiveStateName);
+		Assert.Equal(location == LocationId.STUDIO, Object.FindObjectOfType<StoryController>() != null);
+		// Without a story the dance state begins the loading sequence at once.
+		Assert.Equal(location == LocationId.STUDIO ? "StoryStudio" : "LoadingScene", SceneManager.GetActiveScene().name);
+		Assert.Equal(location != LocationId.STUDIO, game.Log.Skip(mark).Contains("Error: Failed to load location cutscene, skipping. Original error:"));
+		if (location != LocationId.STUDIO)
 		{
-			Flow.SendEvent("GlobalMap");
-			Engine.Step();
-			GameState.Get.current.locationId = location;
-			int mark = game.Log.Count;
-			Flow.SendEvent("Next");
-			Engine.Step();
-			Assert.Equal(then, Flow.ActiveStateName);
-			Assert.Equal(location == LocationId.STUDIO, built);
-			// Without a story the dance state begins the loading sequence at once.
-			Assert.Equal(location == LocationId.STUDIO ? "StoryStudio" : "LoadingScene", SceneManager.GetActiveScene().name);
-			Assert.Equal(location != LocationId.STUDIO, game.Log.Skip(mark).Contains("Error: Failed to load location cutscene, skipping. Original error:"));
-			if (location != LocationId.STUDIO)
-			{
-				Engine.Run(3f);
-				Assert.Equal(GameState.Get.current.locationConfig.sceneName, SceneManager.GetActiveScene().name);
-				Assert.False(SceneManager.GetSceneByName("LoadingScene").IsValid());
-			}
-		}
-		finally
-		{
-			Engine.SceneBuilders.Remove("StoryStudio");
+			Engine.Run(3f);
+			Assert.Equal(GameState.Get.current.locationConfig.sceneName, SceneManager.GetActiveScene().name);
+			Assert.False(SceneManager.GetSceneByName("LoadingScene").IsValid());
 		}
 	}
 

@@ -34,9 +34,31 @@ public class LatencyCalibrationTests
 		return calibration;
 	}
 
+	// The settings' calibration button (GlobalLatencyCalibration): the flow loads the calibration scene, which holds
+	// a dancer with its pad input, and no dance, if dancer is set.
+	static LatencyCalibration Open(bool dancer, out DanceScene scene)
+	{
+		LatencyCalibration calibration = null;
+		DanceScene built = null;
+		Engine.SceneBuilders["LatencyCalibration"] = s =>
+		{
+			if (dancer)
+			{
+				built = DanceScene.Make<SoloFreestyleDance>(null);
+				built.dance.gameObject.SetActive(false);
+				built.player.gameObject.AddComponent<InputGamepad>();
+			}
+			calibration = Build(built?.player);
+		};
+		Menus.GoTo("GlobalLatencyCalibration");
+		Engine.SceneBuilders.Remove("LatencyCalibration");
+		scene = built;
+		return calibration;
+	}
+
 	static void Leave(LatencyCalibration calibration, float latency)
 	{
-		UnityEngine.Object.Destroy(calibration.gameObject);
+		if (calibration) UnityEngine.Object.Destroy(calibration.gameObject);
 		SelectScenes.Restore();
 		GameState.Get.audioLatency = latency;
 		Koreographer.Instance.EventDelayInSeconds = latency;
@@ -48,19 +70,15 @@ public class LatencyCalibrationTests
 		int mark = game.Log.Count;
 		var latency = GameState.Get.audioLatency;
 		GameState.Get.audioLatency = 0;
-		var flow = SelectScenes.FlowAt("LatencyCalibration");
 		float began = -1;
 		Action<int, float> onCountdown = (n, d) => began = Time.time;
 		global::Countdown.OnCountdownStarted += onCountdown;
-		LatencyCalibration calibration = null;
-		using (var scene = DanceScene.Build<SoloFreestyleDance>())
+		var calibration = Open(true, out var scene);
+		using (scene)
 		{
 			try
 			{
-				// The calibration scene holds a character, with its pad input, and no dance.
-				scene.dance.gameObject.SetActive(false);
-				scene.player.gameObject.AddComponent<InputGamepad>();
-				calibration = Build(scene.player);
+				Assert.Equal("LatencyCalibration", Menus.FsmState);
 				int hits = 0;
 				scene.player.OnChorusHit += t => hits++;
 				Engine.Run(1.2f);
@@ -84,12 +102,12 @@ public class LatencyCalibrationTests
 				Menus.Tap("A");
 				Menus.Tap("B");
 				Assert.True(File.Exists(SaveFile));
-				Assert.Equal("MainMenu", flow.ActiveStateName);
+				Assert.Equal("MainMenu", Menus.FsmState);
 			}
 			finally
 			{
 				global::Countdown.OnCountdownStarted -= onCountdown;
-				if (calibration) Leave(calibration, latency);
+				Leave(calibration, latency);
 			}
 		}
 		Assert.False(GlobalSystem.Instance.Paused);
@@ -102,7 +120,7 @@ public class LatencyCalibrationTests
 	{
 		var latency = GameState.Get.audioLatency;
 		GameState.Get.audioLatency = 0.06f;
-		var calibration = Build(null);
+		var calibration = Open(false, out _);
 		try
 		{
 			Menus.Frames(2);

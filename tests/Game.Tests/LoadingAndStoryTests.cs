@@ -10,43 +10,25 @@ using Xunit;
 [Collection("Game")]
 public class LoadingAndStoryTests : System.IDisposable
 {
-	static readonly string[] Scenes = { "LoadingScene", "DanceSoloFreestyle", "EnvStudio", "EnvCorner", "DanceFloorBattle" };
-	readonly System.Collections.Generic.Dictionary<string, System.Action<Scene>> builders = new System.Collections.Generic.Dictionary<string, System.Action<Scene>>();
-
-	// Scene loads replace the open scenes: the event system is kept, other tests' builders for these scenes are set aside.
-	public LoadingAndStoryTests()
-	{
-		Object.DontDestroyOnLoad(Menus.EnsureEventSystem().gameObject);
-		foreach (var name in Scenes)
-			if (Engine.SceneBuilders.Remove(name, out var b)) builders[name] = b;
-	}
-
 	public void Dispose()
 	{
-		foreach (var name in Scenes)
-		{
-			SceneManager.UnloadSceneAsync(name);
-			Engine.SceneBuilders.Remove(name);
-		}
-		foreach (var b in builders) Engine.SceneBuilders[b.Key] = b.Value;
 		SelectScenes.Restore();
 	}
 
-	// A level with no dance mode set plays solo freestyle: the loading scene shows its view, the dance
-	// and location scenes come in additively with the location active, the view fades when they are
-	// in, and the loading scene goes.
+	// The flow's dance state after the map: a level with no dance mode set plays solo freestyle, the
+	// loading scene shows its view, the dance and location scenes come in additively with the location
+	// active, the view fades when they are in, and the loading scene goes.
 	[Fact]
 	public void LoadingSequenceBringsInTheDanceAndLocationScenes()
 	{
+		Menus.GoTo("GlobalMap");
 		var level = GameState.Get.currentLevelPlayConfig = new LevelPlayConfig { locationId = LocationId.STUDIO };
-		LoadingSceneView view = null;
-		Engine.SceneBuilders["LoadingScene"] = scene => view = SelectScenes.LoadingView();
 		int completed = 0;
 		System.Action count = () => completed++;
 		GlobalSystem.OnLoadScenesComplete += count;
-		bool done = false;
-		var system = GlobalSystem.Instance;
-		system.StartCoroutine(system.LoadingSequence(() => done = true));
+		Menus.GoTo("Next", "Next");
+		Assert.Equal("Dance", Menus.FsmState);
+		var view = Object.FindObjectOfType<LoadingSceneView>();
 
 		Engine.Run(1.2f);
 		Assert.Equal(DanceMode.SOLO_FREESTYLE, level.danceMode);
@@ -61,7 +43,6 @@ public class LoadingAndStoryTests : System.IDisposable
 		Assert.Equal("EnvStudio", SceneManager.GetActiveScene().name);
 		Assert.False(view.art.activeSelf);
 		Engine.Run(0.6f);
-		Assert.True(done);
 		Assert.False(SceneManager.GetSceneByName("LoadingScene").IsValid());
 	}
 
@@ -85,15 +66,19 @@ public class LoadingAndStoryTests : System.IDisposable
 		Assert.Equal(new[] { "DanceFloorBattle" }, Enumerable.Range(0, SceneManager.sceneCount).Select(i => SceneManager.GetSceneAt(i).name));
 	}
 
-	// The intro story: submit completes the typing screen, then steps to the crew screen (showing
-	// the unlocked crew), then to the end, and a last submit finishes it and the flow goes on.
+	// A new game's first pick leads to the intro story: submit completes the typing screen, then steps
+	// to the crew screen (showing the unlocked crew), then to the end, and a last submit finishes it
+	// and the flow goes on.
 	[Fact]
 	public void StoryAdvancesOnSubmitAndGoesOnAtTheEnd()
 	{
-		SelectScenes.NewGame(CharacterId.NOOGIE);
-		var flow = SelectScenes.FlowAt(Flow.AfterNewGame);
-		var story = SelectScenes.Story();
-		story.gameObject.SetActive(true);
+		SelectScenes.NewGame();
+		Menus.GoTo("GlobalMainMenu", "NewGame");
+		Engine.Run(2f);
+		Menus.Tap("B");
+		Menus.Frames(1);
+		Assert.Equal(Flow.AfterNewGame, Menus.FsmState);
+		var story = Object.FindObjectOfType<StoryController>();
 		Engine.Run(0.6f);
 		var text = story.GetComponentInChildren<StoryTextPanel>();
 		var crew = story.transform.Find("Crew").gameObject;
@@ -111,8 +96,8 @@ public class LoadingAndStoryTests : System.IDisposable
 		Menus.Tap("B");
 		Engine.Run(0.3f);
 		Menus.Tap("B");
-		Assert.Equal(Flow.AfterNewGame, flow.ActiveStateName);
+		Assert.Equal(Flow.AfterNewGame, Menus.FsmState);
 		Engine.Run(0.5f);
-		Assert.Equal(Flow.AfterStory, flow.ActiveStateName);
+		Assert.Equal(Flow.AfterStory, Menus.FsmState);
 	}
 }

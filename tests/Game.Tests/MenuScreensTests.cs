@@ -22,8 +22,6 @@ public class MenuScreensTests
 		Menus.GoTo("GlobalMainMenu");
 		var flags = GameState.Get.tutorialFlags;
 		GameState.Get.tutorialFlags &= ~TutorialFlag.BASICS;
-		MainMenu menu = null;
-		Engine.SceneBuilders["MainMenu"] = scene => menu = Menus.BuildMainMenu();
 		var splash = BuildSplash();
 		try
 		{
@@ -35,6 +33,7 @@ public class MenuScreensTests
 			Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
 			Assert.True(splash == null);
 			Menus.Frames(1);
+			var menu = Object.FindObjectOfType<MainMenu>();
 			Assert.Same(menu.storyButton.gameObject, Menus.Selected);
 			Assert.False(menu.multiplayerButton.interactable);
 			Assert.False(menu.extrasButton.gameObject.activeSelf);
@@ -45,9 +44,7 @@ public class MenuScreensTests
 		finally
 		{
 			GameState.Get.tutorialFlags = flags;
-			Engine.SceneBuilders.Remove("MainMenu");
 			if (splash != null) Object.Destroy(splash.gameObject);
-			if (menu != null) Object.Destroy(menu.gameObject);
 			Menus.Frames(1);
 		}
 	}
@@ -61,8 +58,6 @@ public class MenuScreensTests
 	{
 		var flags = GameState.Get.tutorialFlags;
 		GameState.Get.tutorialFlags = tutorialDone ? flags | TutorialFlag.BASICS : flags & ~TutorialFlag.BASICS;
-		MainMenu menu = null;
-		Engine.SceneBuilders["MainMenu"] = scene => menu = Menus.BuildMainMenu();
 		try
 		{
 			Menus.GoTo("GlobalMainMenu");
@@ -74,8 +69,6 @@ public class MenuScreensTests
 		finally
 		{
 			GameState.Get.tutorialFlags = flags;
-			Engine.SceneBuilders.Remove("MainMenu");
-			if (menu != null) Object.Destroy(menu.gameObject);
 			Menus.Frames(1);
 		}
 	}
@@ -83,20 +76,8 @@ public class MenuScreensTests
 	[Fact]
 	public void CreditsScrollFastForwardWhileSubmitIsHeldThenGoOn()
 	{
-		CreditsView credits = null;
-		Engine.SceneBuilders["Credits"] = scene =>
-		{
-			var root = new GameObject("Credits");
-			root.SetActive(false);
-			root.AddComponent<CanvasGroup>();
-			credits = root.AddComponent<CreditsView>();
-			credits.initialPause = 0.5f;
-			credits.totalScrollDurationSec = 2;
-			credits.endDelayBeforeClosing = 0.5f;
-			credits.scroller = Menus.Child(root, "Scroll").AddComponent<ScrollRect>();
-			root.SetActive(true);
-		};
 		Menus.GoTo("GlobalCredits");
+		var credits = Object.FindObjectOfType<CreditsView>();
 		try
 		{
 			Engine.Run(1f);
@@ -120,9 +101,6 @@ public class MenuScreensTests
 		}
 		finally
 		{
-			Engine.SceneBuilders.Remove("Credits");
-			if (credits != null) Object.Destroy(credits.gameObject);
-			Menus.Frames(1);
 			Time.timeScale = 1;
 		}
 	}
@@ -130,12 +108,10 @@ public class MenuScreensTests
 	[Fact]
 	public void ExtrasCancelStepsBackAndACutsceneReplayReturnsToTheList()
 	{
-		ExtrasMenu extras = null;
-		Engine.SceneBuilders["Extras"] = scene => extras = BuildExtras();
-		try
+		Menus.GoTo("GlobalMainMenu", "Extras");
+		Assert.Equal("Extras", Menus.FsmState);
+		var extras = Object.FindObjectOfType<ExtrasMenu>();
 		{
-			Menus.GoTo("GlobalMainMenu", "Extras");
-			Assert.Equal("Extras", Menus.FsmState);
 			OpenCutscenes(extras);
 			Menus.Tap("A");
 			Assert.Equal(new[] { extras.topMenu }, extras.menuStack.ToArray());
@@ -144,6 +120,7 @@ public class MenuScreensTests
 			Assert.Equal("MainMenu", Menus.FsmState);
 
 			Menus.GoTo("Extras");
+			extras = Object.FindObjectOfType<ExtrasMenu>();
 			OpenCutscenes(extras);
 			var buttons = extras.cutscenesMenu.GetComponentsInChildren<Button>();
 			Assert.Equal("Location/INTRO", buttons.First().name);
@@ -160,12 +137,6 @@ public class MenuScreensTests
 			Assert.Same(extras.cutscenesMenu, extras.menuStack.Peek());
 			Assert.True(extras.cutscenesMenu.gameObject.activeSelf);
 		}
-		finally
-		{
-			Engine.SceneBuilders.Remove("Extras");
-			if (extras != null) Object.Destroy(extras.transform.parent.gameObject);
-			Menus.Frames(1);
-		}
 	}
 
 	// Pad input counts half a second after the screen opens; the top menu's focus helper brings the pad back
@@ -179,37 +150,6 @@ public class MenuScreensTests
 		Menus.Tap("B");
 		Assert.Equal(new[] { extras.cutscenesMenu, extras.topMenu }, extras.menuStack.ToArray());
 		Assert.True(extras.cutscenesMenu.gameObject.activeSelf);
-	}
-
-	// What the Extras scene holds: the top menu (with its focus helper) and its three buttons wired to the
-	// menu, the three sub-menus, the button template, the description panel, and the ExtrasMenu itself.
-	static ExtrasMenu BuildExtras()
-	{
-		Menus.EnsureEventSystem();
-		var root = new GameObject("Extras");
-		root.SetActive(false);
-		var top = Menus.Child(root, "Top");
-		top.AddComponent<GamepadFocusHelper>();
-		var buttons = new[] { "TutorialButton", "PracticeButton", "CutsceneButton" }.Select(n => Menus.Button(top.transform, n)).ToArray();
-		var cutscenes = Menus.Child(root, "Cutscenes").AddComponent<MenuGroup>();
-		var template = Menus.Button(root.transform, "ButtonTemplate");
-		template.gameObject.SetActive(false);
-		var descriptions = Menus.Child(root, "Descriptions");
-		var label = Menus.Child(descriptions, "Label");
-		label.AddComponent<FxTypeIn>();
-		var extras = Menus.Child(root, "Controller").AddComponent<ExtrasMenu>();
-		extras.topMenu = top.AddComponent<MenuGroup>();
-		extras.cutscenesMenu = cutscenes;
-		extras.characterSelectMenu = Menus.Child(root, "CharacterSelect").AddComponent<MenuGroup>();
-		extras.trackSelectMenu = Menus.Child(root, "TrackSelect").AddComponent<MenuGroup>();
-		extras.buttonPrefabSource = template;
-		extras.descriptionsContainer = descriptions;
-		extras.descriptionLabel = label.AddComponent<TextMeshProUGUI>();
-		buttons[0].onClick.AddListener(extras.OnTutorialPress);
-		buttons[1].onClick.AddListener(extras.OnPracticePress);
-		buttons[2].onClick.AddListener(extras.OnCutscenePress);
-		root.SetActive(true);
-		return extras;
 	}
 
 	static SplashMenu BuildSplash()

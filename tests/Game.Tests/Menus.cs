@@ -36,8 +36,7 @@ public static class Menus
 
 	public static string FsmState => GlobalSystem.Instance.GlobalFSM.ActiveStateName;
 
-	// Sends the global FSM's events one frame apart (the scenes its states load come in on the next frame),
-	// then makes sure the loaded scene has an EventSystem.
+	// Sends the global FSM's events one frame apart (the scenes its states load come in on the next frame).
 	public static void GoTo(params string[] events)
 	{
 		foreach (var e in events)
@@ -45,7 +44,6 @@ public static class Menus
 			GlobalSystem.Instance.GlobalFSM.SendEvent(e);
 			Frames(1);
 		}
-		EnsureEventSystem();
 	}
 
 	public static GameObject Selected => EventSystem.current.currentSelectedGameObject;
@@ -86,6 +84,53 @@ public static class Menus
 		menu.focusHelper = root.AddComponent<GamepadFocusHelper>();
 		root.SetActive(true);
 		return menu;
+	}
+
+	// What the Extras scene holds: the top menu (with its focus helper) and its three buttons wired to the
+	// menu, the three sub-menus, the button template, the description panel, and the ExtrasMenu itself.
+	public static ExtrasMenu BuildExtras()
+	{
+		EnsureEventSystem();
+		var root = new GameObject("Extras");
+		root.SetActive(false);
+		var top = Child(root, "Top");
+		top.AddComponent<GamepadFocusHelper>();
+		var buttons = new[] { "TutorialButton", "PracticeButton", "CutsceneButton" }.Select(n => Button(top.transform, n)).ToArray();
+		var cutscenes = Child(root, "Cutscenes").AddComponent<MenuGroup>();
+		var template = Button(root.transform, "ButtonTemplate");
+		template.gameObject.SetActive(false);
+		var descriptions = Child(root, "Descriptions");
+		var label = Child(descriptions, "Label");
+		label.AddComponent<FxTypeIn>();
+		var extras = Child(root, "Controller").AddComponent<ExtrasMenu>();
+		extras.topMenu = top.AddComponent<MenuGroup>();
+		extras.cutscenesMenu = cutscenes;
+		extras.characterSelectMenu = Child(root, "CharacterSelect").AddComponent<MenuGroup>();
+		extras.trackSelectMenu = Child(root, "TrackSelect").AddComponent<MenuGroup>();
+		extras.buttonPrefabSource = template;
+		extras.descriptionsContainer = descriptions;
+		extras.descriptionLabel = label.AddComponent<TextMeshProUGUI>();
+		buttons[0].onClick.AddListener(extras.OnTutorialPress);
+		buttons[1].onClick.AddListener(extras.OnPracticePress);
+		buttons[2].onClick.AddListener(extras.OnCutscenePress);
+		root.SetActive(true);
+		return extras;
+	}
+
+	// What the Credits scene holds: the view (a short scroll) over its scroller.
+	public static CreditsView BuildCredits()
+	{
+		EnsureEventSystem();
+		var root = new GameObject("Credits");
+		root.SetActive(false);
+		root.AddComponent<CanvasGroup>();
+		var credits = root.AddComponent<CreditsView>();
+		credits.initialPause = 0.5f;
+		credits.totalScrollDurationSec = 2;
+		credits.endDelayBeforeClosing = 0.5f;
+		credits.scroller = Child(root, "Scroll").AddComponent<ScrollRect>();
+		root.SetActive(true);
+		return credits;
 	}
 
 	public static GameObject Child(GameObject parent, string name)

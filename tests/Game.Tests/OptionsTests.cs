@@ -22,12 +22,11 @@ public class OptionsTests
 		// SettingsTab saves at most once a second of unscaled time, counted from zero.
 		while (Time.unscaledTime < 1.5f) Menus.Frames(1);
 		AudioManager.Get.sfxVolume = 0.5f;
-		MainMenu menu = null;
-		Engine.SceneBuilders["MainMenu"] = scene => menu = Menus.BuildMainMenu();
 		try
 		{
 			Menus.GoTo("GlobalMainMenu");
 			Menus.Frames(1);
+			var menu = Object.FindObjectOfType<MainMenu>();
 			Menus.Push("Vertical", -1);
 			Menus.Push("Vertical", -1);
 			Assert.Same(menu.optionsButton.gameObject, Menus.Selected);
@@ -63,16 +62,12 @@ public class OptionsTests
 
 			// The next start loads the saved state, and the main menu restores its language.
 			GameState.Get.Load();
-			Object.Destroy(menu.gameObject);
-			menu = Menus.BuildMainMenu();
-			Menus.Frames(1);
+			Menus.GoTo("GlobalMainMenu");
 			Assert.Equal("ja", I2.Loc.LocalizationManager.CurrentLanguageCode);
 		}
 		finally
 		{
 			Singleton<Localization>.Instance.ChangeLanguage(GameState.Get.languageCode = "en");
-			Engine.SceneBuilders.Remove("MainMenu");
-			if (menu != null) Object.Destroy(menu.gameObject);
 			Menus.CloseAll();
 		}
 	}

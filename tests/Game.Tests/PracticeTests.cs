@@ -12,21 +12,17 @@ public class PracticeTests
 
 	public PracticeTests(GameFixture game) { this.game = game; }
 
-	static DanceScene Build(string koreography, Color tint)
+	// Practice from the map's popup on the studio routine given, in a scene whose ambient tint is the one given.
+	static DanceScene Build(int routine, Color tint)
 	{
-		return DanceScene.Build<PracticeDance>(DanceMode.PRACTICE, s =>
-		{
-			if (koreography != null)
-				GameState.Get.currentLevelPlayConfig.routine = new RoutineConfig { routineName = "Practice", koreographyResource = koreography };
-			((PracticeDance)s.dance).colors = new[] { tint };
-		});
+		return DanceScene.Build<PracticeDance>(DanceMode.PRACTICE, s => ((PracticeDance)s.dance).colors = new[] { tint }, routine);
 	}
 
 	[Fact]
 	public void APracticeSessionDancesUnscoredUntilTheSongEndsTheDancerExits()
 	{
 		var tint = new Color(0.2f, 0.4f, 0.6f, 1f);
-		using (var scene = Build("Koreography/Studio_Freestyle", tint))
+		using (var scene = Build(1, tint))
 		{
 			var player = scene.player;
 			scene.Begin();
@@ -39,7 +35,7 @@ public class PracticeTests
 			var beatMeter = scene.hud.GetComponentInChildren<BeatMeter>(true);
 			Assert.True(beatMeter.gameObject.activeSelf);
 
-			DanceScene.RunUntil(() => player.muteInput, 2f);
+			DanceScene.RunUntil(() => player.muteInput, 20f);
 			Engine.Run(0.2f);
 			Assert.True(player.muteInput);
 			Assert.Equal(player.controlMap.what.name, player.currentSequence.name);
@@ -57,7 +53,7 @@ public class PracticeTests
 		Dance.OnSongEnded += end;
 		try
 		{
-			using (var scene = Build(null, Color.white))
+			using (var scene = Build(0, Color.white))
 			{
 				scene.Begin();
 				var music = AudioManager.Get.GetActiveAudioSourceFromDancePlaylist();

@@ -3,19 +3,31 @@ using System.Linq;
 using com.galrarex;
 using TMPro;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 // Shared helpers for J7-J10: the objects the select, map, track select and story scenes hold, a fresh save, the flow.
 public static class SelectScenes
 {
-	static PlayMakerFSM gameFlow;
-	static readonly List<Object> made = new List<Object>();
-
-	// A root the test built, destroyed by Restore.
-	public static T Made<T>(T root) where T : Object
+	// What the new game's first select holds: the menu, its instructions and a selector over every character.
+	public static NewGameFirstCharacterSelect FirstCharacterSelect()
 	{
-		made.Add(root);
-		return root;
+		var root = new GameObject("FirstCharacterSelect");
+		root.SetActive(false);
+		var first = root.AddComponent<NewGameFirstCharacterSelect>();
+		first.instructions = Menus.Child(root, "Instructions");
+		Selector(root, PlayerId.SINGLE, CharacterSelector.CharacterSelectorMode.ALL);
+		return first;
+	}
+
+	// What the story's character select holds: the menu and a selector over the unlocked characters.
+	public static CharacterSelectMenu CharacterSelect()
+	{
+		var root = new GameObject("CharacterSelect");
+		root.SetActive(false);
+		var menu = root.AddComponent<CharacterSelectMenu>();
+		Selector(root, PlayerId.SINGLE, CharacterSelector.CharacterSelectorMode.UNLOCKED);
+		return menu;
 	}
 
 	// A new game with the given characters unlocked, no dialog open and an event system.
@@ -29,29 +41,32 @@ public static class SelectScenes
 		return state;
 	}
 
-	// The game's global flow (GlobalFSM.json) without its state actions, standing in `state`, so the
-	// events a screen sends move it as the game defines; Restore puts the game's own back.
-	public static PlayMakerFSM FlowAt(string state)
+	// The scenes the global flow loads, built as each scene holds them when it loads (the engine's scene
+	// builders); each menu scene has its own event system.
+	public static void RegisterScenes()
 	{
-		gameFlow = gameFlow ?? GlobalSystem.Instance.GlobalFSM;
-		var go = new GameObject("GlobalFSM");
-		go.SetActive(false);
-		var fsm = go.AddComponent<PlayMakerFSM>();
-		fsm.startState = state;
-		fsm.globalTransitions = gameFlow.globalTransitions;
-		fsm.states = gameFlow.states.Select(s => new PlayMakerFSM.StateDef { name = s.name, transitions = s.transitions }).ToList();
-		fsm.Fsm.Start();
-		RewardsScene.SetFlow(fsm);
-		return fsm;
+		Engine.SceneBuilders["MainMenu"] = scene => Menus.BuildMainMenu();
+		Engine.SceneBuilders["Extras"] = scene => Menus.BuildExtras();
+		Engine.SceneBuilders["Credits"] = scene => Menus.BuildCredits();
+		Engine.SceneBuilders["NewGameCharacterSelect"] = scene => Show(FirstCharacterSelect());
+		Engine.SceneBuilders["CharacterSelect"] = scene => Show(CharacterSelect());
+		Engine.SceneBuilders["Map"] = scene => Show(Map());
+		Engine.SceneBuilders["Multiplayer"] = scene => Show(Multiplayer());
+		Engine.SceneBuilders["StoryIntro"] = Engine.SceneBuilders["StoryStudio"] = scene => Show(Story());
+		Engine.SceneBuilders["LoadingScene"] = Engine.SceneBuilders["LoadingSceneMultiplayer"] = scene => LoadingView();
 	}
 
-	// Run after each test (the test classes' Dispose): the game's flow back, built roots and open dialogs gone.
+	static void Show(Component root)
+	{
+		Menus.EnsureEventSystem();
+		root.gameObject.SetActive(true);
+	}
+
+	// Run after each test (the test classes' Dispose): a loading sequence the flow began run to its end, open dialogs gone.
 	public static void Restore()
 	{
-		if (gameFlow != null && GlobalSystem.Instance.GlobalFSM != gameFlow) Object.Destroy(RewardsScene.SetFlow(gameFlow).gameObject);
-		foreach (var o in made)
-			if (o != null) Object.Destroy(o is Component c ? c.gameObject : o);
-		made.Clear();
+		for (int i = 0; i < 300 && (SceneManager.GetSceneByName("LoadingScene").IsValid() || SceneManager.GetSceneByName("LoadingSceneMultiplayer").IsValid()); i++)
+			Engine.Step();
 		Menus.CloseAll();
 	}
 
@@ -102,10 +117,10 @@ public static class SelectScenes
 	}
 
 	// What the Map scene holds: one container per location (Studio, then the locked Corner), the button
-	// and pin templates, the scroll snap, the scene's own tutorial, the crown count and the buttons.
+	// and pin templates, the scroll snap, the scene's own tutorial (one lesson), the crown count and the buttons.
 	public static MapView Map()
 	{
-		var templates = Made(new GameObject("Templates"));
+		var templates = new GameObject("Templates");
 		templates.SetActive(false);
 		var button = Add<Image>(templates, "LocationButton").gameObject;
 		Add<Image>(button, "LabelBg");
@@ -115,7 +130,7 @@ public static class SelectScenes
 		location.rankSummaryGroup = Add<Text>(button, "Ranks").gameObject;
 		location.lockedLabelGroup = Add<Text>(button, "Required").gameObject;
 
-		var root = Made(new GameObject("Map"));
+		var root = new GameObject("Map");
 		root.SetActive(false);
 		var map = root.AddComponent<MapView>();
 		map.locationButtonPrefab = location;
@@ -125,7 +140,10 @@ public static class SelectScenes
 		foreach (var id in new[] { LocationId.STUDIO, LocationId.CORNER })
 			map.mapLocationContainers.Add(new MapLocationContainer { id = id, container = Add<Image>(root, id.ToString()).gameObject });
 		map.tutorial = Add<Tutorial>(root, "MapTutorial");
-		map.tutorial.tutorial = new List<TutorialStep>();
+		map.tutorial.flag = TutorialFlag.MAP;
+		var lesson = Add<Lesson>(map.tutorial.gameObject, "Lesson");
+		lesson.nextObject = Add<TextMeshProUGUI>(lesson.gameObject, "PressToContinue").gameObject;
+		map.tutorial.tutorial = new List<TutorialStep> { new TutorialStep { lessonObject = lesson, dismisalDelay = 0.5f } };
 		map.crowns = Add<TextMeshProUGUI>(root, "Crowns");
 		map.backButton = Menus.Button(root.transform, "Back");
 		map.nextButton = Menus.Button(root.transform, "Next");
@@ -133,29 +151,12 @@ public static class SelectScenes
 		return map;
 	}
 
-	// What the single player track select holds: the menu, its item template (icon, button, title, five stars) and the list.
-	public static SinglePlayerTrackSelect TrackSelect()
-	{
-		var root = Made(new GameObject("TrackSelect"));
-		root.SetActive(false);
-		var select = root.AddComponent<SinglePlayerTrackSelect>();
-		select.routineContainer = Menus.Child(root, "Routines");
-		var item = Add<SinglePlayerTrackSelectItem>(root, "Item");
-		item.routineIcon = Add<Image>(item.gameObject, "Icon");
-		item.button = Menus.Button(item.transform, "Button");
-		item.titleText = Add<TextMeshProUGUI>(item.gameObject, "Title");
-		item.stars = Add<AbstractGraphicRankView>(item.gameObject, "Stars");
-		for (int i = 0; i < 5; i++) Add<Image>(item.stars.gameObject, "Star" + i);
-		select.routineItemPrefab = item;
-		return select;
-	}
-
 	// What the local multiplayer scene holds: the menu over its character, track and confirmation
 	// panels, a selector for each player, the track grid and its item template, and the camera.
 	public static MultiplayerMenu Multiplayer()
 	{
-		Made(new GameObject("Camera") { tag = "MainCamera" }).AddComponent<Camera>();
-		var root = Made(new GameObject("Multiplayer"));
+		new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+		var root = new GameObject("Multiplayer");
 		root.SetActive(false);
 		var menu = root.AddComponent<MultiplayerMenu>();
 		menu.cancelButton = Menus.Button(root.transform, "Cancel");
@@ -169,6 +170,7 @@ public static class SelectScenes
 		tracks.gridLayout = Add<GridLayoutGroup>(tracks.gameObject, "Grid");
 		tracks.scroller = tracks.gameObject.AddComponent<ScrollRect>();
 		tracks.scroller.content = tracks.gridLayout.gameObject.AddComponent<RectTransform>();
+		tracks.scroller.content.sizeDelta = new Vector2(300, 200);
 		tracks.scroller.viewport = tracks.gameObject.AddComponent<RectTransform>();
 		var item = Add<Image>(tracks.gameObject, "Item").gameObject.AddComponent<MultiPlayerTrackSelectItem>();
 		item.targetGraphic = item.GetComponent<Image>();
@@ -214,7 +216,7 @@ public static class SelectScenes
 	// screen, done) and the two panels, the crew one with an image per character id up to Scribbles.
 	public static StoryController Story()
 	{
-		var root = Made(new GameObject("StoryIntro"));
+		var root = new GameObject("StoryIntro");
 		root.SetActive(false);
 		root.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { states = {
 			Screen("Idle", "Text"), Screen("Text", "Crew", "Text"), Screen("Crew", "Done", "Crew"), Screen("Done", null) } };
@@ -242,7 +244,7 @@ public static class SelectScenes
 // The global flow's states (GlobalFSM.json) the select screens stand in, and those their events lead to.
 public static class Flow
 {
-	public const string NewGame = "NewGame", AfterNewGame = "Intro", AfterStory = "IsFTUE";
+	public const string NewGame = "NewGame", AfterNewGame = "Intro", AfterStory = "TutorialBasics";
 	public const string CharacterSelect = "CharacterSelect", Map = "Map", AfterMap = "Location Cutscene", MainMenu = "MainMenu";
 	public const string Multiplayer = "Multiplayer", AfterMultiplayer = "Multiplayer Dance";
 }

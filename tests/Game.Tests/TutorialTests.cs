@@ -15,15 +15,10 @@ public class TutorialTests
 
 	public TutorialTests(GameFixture game) { this.game = game; }
 
-	// The basics tutorial's dance, as GlobalSystemIsFTUE sets it up, in a scene whose HUD canvas takes the tutorial.
+	// The basics tutorial's dance, as a new game's GlobalSystemIsFTUE sets it up, in a scene whose HUD canvas takes the tutorial.
 	static DanceScene BasicsScene()
 	{
-		var scene = DanceScene.Build<TutorialDance>(DanceMode.TUTORIAL);
-		var level = DanceConfigUtil.CreateTutorialDanceConfig(TutorialFlag.BASICS);
-		level.SetCharacterForPlayer(PlayerId.SINGLE, CharacterId.NOOGIE);
-		GameState.Get.currentLevelPlayConfig = level;
-		scene.dance.targetCanvas = scene.hud.GetComponent<Canvas>();
-		return scene;
+		return DanceScene.Build<TutorialDance>(DanceMode.TUTORIAL, s => s.dance.targetCanvas = s.hud.GetComponent<Canvas>());
 	}
 
 	// The lesson the tutorial shows now, if any.
@@ -37,9 +32,6 @@ public class TutorialTests
 	public void BasicsTutorialRunsItsLessonsAsThePlayerDancesThenSetsItsFlagAndSaves()
 	{
 		int mark = game.Log.Count;
-		var flags = GameState.Get.tutorialFlags;
-		GameState.Get.tutorialFlags &= ~TutorialFlag.BASICS;
-		var flow = SelectScenes.FlowAt("TutorialBasics");
 		bool ended = false;
 		Action onEnd = () => ended = true;
 		com.galrarex.Tutorial.TutorialEnd += onEnd;
@@ -67,13 +59,12 @@ public class TutorialTests
 				Assert.True(GameState.Get.tutorialFlags.HasFlag(TutorialFlag.BASICS));
 				Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "v1_fk.sav")));
 				Assert.True(((TutorialDance)scene.dance).tutorialBlur.activeSelf);
-				Assert.Equal("Map", flow.ActiveStateName);
+				Assert.Equal("Map", Menus.FsmState);
 			}
 		}
 		finally
 		{
 			com.galrarex.Tutorial.TutorialEnd -= onEnd;
-			GameState.Get.tutorialFlags = flags;
 			SelectScenes.Restore();
 		}
 		Assert.DoesNotContain(game.Log.Skip(mark), l => l.StartsWith("Exception"));

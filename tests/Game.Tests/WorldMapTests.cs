@@ -11,15 +11,15 @@ public class WorldMapTests : System.IDisposable
 
 	const TutorialFlag Seen = TutorialFlag.BASICS | TutorialFlag.BASICS_REWARD | TutorialFlag.MAP | TutorialFlag.SOLO_INTRO;
 
+	// The Map scene as the flow loads it (GlobalMap, as the pause screen's return to the map sends).
 	static MapView OpenMap(TutorialFlag flags)
 	{
 		var state = SelectScenes.NewGame(CharacterId.NOOGIE);
 		state.tutorialFlags = flags;
 		state.current.SetCharacterForPlayer(PlayerId.SINGLE, CharacterId.NOOGIE);
-		var map = SelectScenes.Map();
-		map.gameObject.SetActive(true);
+		Menus.GoTo("GlobalMap");
 		Menus.Frames(3);
-		return map;
+		return Object.FindObjectOfType<MapView>();
 	}
 
 	static MapViewLocationButton Button(MapView map, LocationId id)
@@ -27,12 +27,12 @@ public class WorldMapTests : System.IDisposable
 		return map.GetComponentsInChildren<MapViewLocationButton>().Single(b => b.id == id);
 	}
 
-	// The map focuses the unlocked Studio; submit opens the busking popup for its level, Y turns
-	// practice on, submit again confirms and the flow goes on to the dance.
+	// The map focuses the unlocked Studio; submit opens the busking popup for its level, a solo
+	// dance, Y turns practice on, submit goes on to the track panel and again confirms, and the flow
+	// goes on to the dance.
 	[Fact]
 	public void ChosenLocationIsConfirmedIntoTheLevelConfig()
 	{
-		var flow = SelectScenes.FlowAt(Flow.Map);
 		var map = OpenMap(Seen | TutorialFlag.BREAKDECK);
 		var studio = Button(map, LocationId.STUDIO);
 		Assert.Same(studio.gameObject, Menus.Selected);
@@ -48,6 +48,7 @@ public class WorldMapTests : System.IDisposable
 		Assert.Equal(LocationId.STUDIO, level.locationId);
 		Assert.Equal(CharacterId.NOOGIE, level.GetCharacterForPlayer(PlayerId.SINGLE));
 		Assert.Equal(CharacterId.SCRIBBLES, level.opponentCharacterId);
+		Assert.Equal(DanceMode.SOLO_FREESTYLE, level.danceMode);
 		Assert.Equal("STUDIO", popup.editableTextLabel.text);
 		Assert.StartsWith("Scribbles\n", popup.characterPin.characterName.text);
 		Assert.True(popup.practiceModeButton.activeSelf);
@@ -56,7 +57,10 @@ public class WorldMapTests : System.IDisposable
 		Assert.Equal(DanceMode.PRACTICE, level.danceMode);
 		Assert.False(popup.crowdImage.activeSelf);
 		Menus.Tap("B");
-		Assert.Equal(Flow.AfterMap, flow.ActiveStateName);
+		Engine.Run(0.5f);
+		Assert.Equal(Flow.Map, Menus.FsmState);
+		Menus.Tap("B");
+		Assert.Equal(Flow.AfterMap, Menus.FsmState);
 	}
 
 	// A locked location only plays its refusal: no popup, no level. Backing out of an open popup
@@ -64,7 +68,6 @@ public class WorldMapTests : System.IDisposable
 	[Fact]
 	public void LockedLocationIsRefusedAndPopupBacksOut()
 	{
-		var flow = SelectScenes.FlowAt(Flow.Map);
 		var map = OpenMap(Seen | TutorialFlag.BREAKDECK);
 		Menus.Push("Horizontal", 1);
 		Assert.Same(Button(map, LocationId.CORNER).gameObject, Menus.Selected);
@@ -83,10 +86,10 @@ public class WorldMapTests : System.IDisposable
 		Assert.Null(Object.FindObjectOfType<BuskingConfirmPopup>());
 		Assert.Equal(DanceMode.SOLO_FREESTYLE, GameState.Get.currentLevelPlayConfig.danceMode);
 		Assert.True(map.enabled);
-		Assert.Equal(Flow.Map, flow.ActiveStateName);
+		Assert.Equal(Flow.Map, Menus.FsmState);
 
 		Menus.Tap("A");
-		Assert.Equal(Flow.MainMenu, flow.ActiveStateName);
+		Assert.Equal(Flow.MainMenu, Menus.FsmState);
 	}
 
 	// On the first visit after the map tutorial, the breakdeck tutorial runs from its prefab: the
@@ -94,7 +97,6 @@ public class WorldMapTests : System.IDisposable
 	[Fact]
 	public void BreakdeckTutorialRunsOnceBeforeTheMapTakesInput()
 	{
-		SelectScenes.FlowAt(Flow.Map);
 		var map = OpenMap(Seen);
 		Assert.Equal(TutorialFlag.BREAKDECK, GameState.Get.tutorialFlags & TutorialFlag.BREAKDECK);
 		Assert.NotNull(map.tutorial.GetComponentInChildren<Lesson>());
