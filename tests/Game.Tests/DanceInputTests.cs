@@ -1,5 +1,6 @@
 using System.Linq;
 using com.galrarex;
+using Rewired;
 using UnityEngine;
 using Xunit;
 
@@ -34,6 +35,34 @@ public class DanceInputTests
 			Assert.Equal("NoogieKick", touch.sequence.name);
 			DanceScene.RunUntil(() => scene.Player.currentSequence.name == "NoogieKick", 1f);
 			Assert.Equal("NoogieKick", scene.Player.currentSequence.name);
+		}
+	}
+
+	// In the dance, the Standard scheme's stick patterns: up takes the dancer from downrock back to toprock; a face
+	// button tapped while the stick is held down, then the stick let go, is the freeze control; a lone press sends nothing.
+	[Fact]
+	public void TheStickPatternsLeaveDownrockAndFreeze()
+	{
+		using (var scene = new InputScene())
+		{
+			DanceScene.Beats("A", 2);
+			InputScene.Hold("Vertical", 0.15f, -1f);
+			DanceScene.RunUntil(() => scene.Player.currentSequence.name == "NoogieSweep", 1f);
+			Assert.Equal("NoogieSweep", scene.Player.currentSequence.name);
+			InputScene.Hold("Vertical", 0.15f);
+			DanceScene.RunUntil(() => scene.Player.currentSequence.name == "NoogieToprock", 1f);
+			Assert.Equal("NoogieToprock", scene.Player.currentSequence.name);
+
+			var pad = ReInput.players.GetPlayer(0);
+			pad.SetAxis("Vertical", -1f);
+			Engine.Run(0.15f);
+			DanceScene.Tap("B");
+			pad.SetAxis("Vertical", 0f);
+			DanceScene.RunUntil(() => scene.commands.Last().controlType == ControlType.DOWN2, 0.5f);
+			DanceScene.Tap("X");
+			DanceScene.RunUntil(() => scene.Player.currentSequence.name == "NoogieChair", 1.5f);
+			Assert.Equal("NoogieChair", scene.Player.currentSequence.name);
+			Assert.Equal(ControlType.DOWN2, scene.commands.Last().controlType);
 		}
 	}
 

@@ -86,10 +86,9 @@ public class FloorBattleTests
 
 			DanceScene.Tap("A");
 			Assert.False(burn.burnChargeIndicator.activeSelf);
-			var falls = 0;
-			ai.OnFall += c => falls++;
-			DanceScene.RunUntil(() => falls > 0, 3f);
-			Assert.Equal(1, falls);
+			// The AI may be in downrock, whose fall raises no OnFall, so the fall is read from its sequence.
+			DanceScene.RunUntil(() => ai.currentSequence == ai.controlMap.fall, 3f);
+			Assert.Same(ai.controlMap.fall, ai.currentSequence);
 			Assert.Equal(ai, battle.dancingCharacter);
 			Assert.Equal(0f, burn.slider.value);
 			Assert.True(battle.playerBurnController.burnMsgLabel.gameObject.activeInHierarchy);

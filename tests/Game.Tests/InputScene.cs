@@ -43,11 +43,11 @@ class InputScene : IDisposable
 		Input.SetTouches();
 	}
 
-	// A pad button held for the given time, then let go.
-	public static void Hold(string action, float seconds)
+	// A pad button held (or the stick pushed to the value given) for the given time, then let go.
+	public static void Hold(string action, float seconds, float value = 1f)
 	{
 		var pad = ReInput.players.GetPlayer(0);
-		pad.Press(action);
+		pad.SetAxis(action, value);
 		Engine.Run(seconds);
 		pad.Release(action);
 		Engine.Step();

@@ -142,6 +142,25 @@ public class RumbleTests
 		}
 	}
 
+	// A stick circle in downrock spins the dancer into the power move, whose upkeep rumble (CharacterSFX) starts on the pad.
+	[Fact]
+	public void APowerMoveByPadRumblesTheDancersPad()
+	{
+		using (var scene = new InputScene())
+		using (var pads = new Pads())
+		{
+			scene.Player.sfx = DanceScene.Node("SFX", scene.Player.transform).AddComponent<CharacterSFX>();
+			DanceScene.Beats("A", 2);
+			InputScene.Hold("Vertical", 0.15f, -1f);
+			DanceScene.RunUntil(() => scene.Player.currentSequence.name == "NoogieSweep", 1f);
+			InputScene.TurnStick(15);
+			DanceScene.RunUntil(() => scene.Player.currentSequence.name == "NoogieWindmill", 1f);
+			Engine.Run(0.5f);
+			Assert.Equal("NoogieWindmill", scene.Player.currentSequence.name);
+			Assert.InRange(pads.pads[0].GetVibration(0), 0.01f, 0.99f);
+		}
+	}
+
 	[Fact]
 	public void TheNullRumbleManagerPlaysNothing()
 	{

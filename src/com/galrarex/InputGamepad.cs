@@ -491,6 +491,13 @@ namespace com.galrarex {
 						performingFreeze = false;
 					} else {
 						timedInput.Add(rotationPressed);
+						// The rotation move clears the timeline every frame, so a turn is matched
+						// against the scheme's patterns at once, as a pattern of its own.
+						ButtonPattern turn = (downOrUp > 0) ? new ButtonPattern { Clockwise = 1 } : new ButtonPattern { CounterClockwise = 1 };
+						if (combos.ContainsKey(turn)) {
+							OnPattern(true);
+							SendInput(combos[turn]);
+						}
 					}
 
 					SendAcceptedInput(rotationPressed);
