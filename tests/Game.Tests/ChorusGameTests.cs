@@ -33,12 +33,9 @@ public class ChorusGameTests
 		{
 			try
 			{
-				var routine = GameState.Get.current.routine;
-				// The studio routine's chorus data, with a song whose chorus runs its full eight bars.
-				GameState.Get.current.routine = new RoutineConfig { routineName = routine.routineName, enabled = true,
-					chorusData = routine.chorusData, koreographyResource = "Koreography/Studio_Chorus" };
+				// The studio routine as shipped: its song's chorus runs the lead-in and the full eight bars.
 				scene.Begin();
-				DanceScene.RunUntil(() => began >= 0, 5);
+				DanceScene.RunUntil(() => began >= 0, 9);
 				Assert.True(began >= 0);
 
 				// After the one-bar lead-in, a tap on every beat of the eight bars and one between beats.

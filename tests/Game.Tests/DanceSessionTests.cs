@@ -43,7 +43,7 @@ public class DanceSessionTests
 				Assert.Equal("TRANSITION.NoogieToprock", changes[changes.IndexOf("NoogieToprock") + 1]);
 				Assert.Equal("NoogieShuffle", changes[changes.Count - 1]);
 
-				DanceScene.RunUntil(() => cues.Contains("end"), 8f);
+				DanceScene.RunUntil(() => cues.Contains("end"), 24f);
 				Engine.Step();
 				Assert.Equal(new[] { "start", "round", "chorus", "chorus end", "end" }, cues);
 				Assert.True(scene.dance.resultsDialog.gameObject.activeSelf);

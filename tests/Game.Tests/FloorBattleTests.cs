@@ -59,14 +59,11 @@ public class FloorBattleTests
 
 	// On the sideline the player's on-beat taps fill the burn meter; once full, a press during the charge is ignored,
 	// and once charged a press throws the burn, which hits the dancing AI (a burn of no category always hits): it falls, the thrower's success shows, and the
-	// meter starts filling again. (Meter tuning sped up: a quarter a tap, half a second to charge.)
+	// meter starts filling again. All within the AI's first round, with the shipped tuning; the landed burn scores.
 	[Fact]
 	public void OnBeatTapsFillTheBurnMeterAndTheChargedBurnFellsTheDancer()
 	{
 		var gd = GameData.Get;
-		float increment = gd.burnIncrement, charge = gd.burnChargeDuration;
-		gd.burnIncrement = 0.25f;
-		gd.burnChargeDuration = 0.5f;
 		var scene = BattleScene.Build();
 		try
 		{
@@ -88,16 +85,15 @@ public class FloorBattleTests
 			Assert.False(burn.burnChargeIndicator.activeSelf);
 			var falls = 0;
 			ai.OnFall += c => falls++;
-			DanceScene.RunUntil(() => falls > 0, 3f);
+			Engine.Run(1.2f);
 			Assert.Equal(1, falls);
 			Assert.Equal(ai, battle.dancingCharacter);
 			Assert.Equal(0f, burn.slider.value);
 			Assert.True(battle.playerBurnController.burnMsgLabel.gameObject.activeInHierarchy);
+			Assert.True(player.stats.Get(Statistic.StatisticType.BATTLE_BURN_SCORE).value > 0);
 		}
 		finally
 		{
-			gd.burnIncrement = increment;
-			gd.burnChargeDuration = charge;
 			BattleScene.Dispose(scene);
 		}
 	}

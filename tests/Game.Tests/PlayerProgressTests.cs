@@ -16,8 +16,8 @@ public class PlayerProgressTests : System.IDisposable
 
 	static RoutineConfig StudioRoutine => GameData.Get.GetLocationConfig(LocationId.STUDIO).routines[0];
 
-	// The crowns a good dance (4500 points) earns by the GameData thresholds: three or more, short of five.
-	static RoutineRank GoodRank => (RoutineRank)GameData.Get.CrownsForScore(4500, StudioRoutine.difficulty);
+	// The crowns a good dance (900 points) earns by the GameData thresholds: three or more, short of five.
+	static RoutineRank GoodRank => (RoutineRank)GameData.Get.CrownsForScore(900, StudioRoutine.difficulty);
 
 	public void Dispose()
 	{
@@ -49,7 +49,7 @@ public class PlayerProgressTests : System.IDisposable
 	{
 		var gs = NewGameAtStudio();
 		gs.UnlockFirstPlayer(CharacterId.NOOGIE);
-		Dance(gs, 4500, "NoogieWindmill");
+		Dance(gs, 900, "NoogieWindmill");
 		gs.tutorialFlags |= TutorialFlag.INTRO;
 		gs.musicVolume = 0.4f;
 		gs.sfxVolume = 0.3f;
@@ -61,7 +61,7 @@ public class PlayerProgressTests : System.IDisposable
 		var loaded = GameState.Get;
 		Assert.NotSame(gs, loaded);
 		Assert.Equal(GoodRank, loaded.GetRoutineRank(StudioRoutine.id));
-		Assert.Equal(4500f, loaded.GetRoutineHighscore(StudioRoutine.id));
+		Assert.Equal(900f, loaded.GetRoutineHighscore(StudioRoutine.id));
 		Assert.Equal(new[] { CharacterId.NOOGIE }, loaded.GetUnlockedCharacters().Select(c => c.id));
 		Assert.Equal(new[] { CharacterId.SCRIBBLES }, loaded.GetLockedCharacters().Select(c => c.id));
 		Assert.Equal(new[] { LocationId.STUDIO, LocationId.CORNER }, loaded.GetUnlockedLocations().Select(l => l.id));
@@ -93,17 +93,17 @@ public class PlayerProgressTests : System.IDisposable
 	public void ABetterDanceRanksScoresAndUnlocksAndAWorseOneKeepsThem()
 	{
 		var gs = NewGameAtStudio();
-		Dance(gs, 4500);
+		Dance(gs, 900);
 		Assert.Equal(GoodRank, gs.GetRoutineRank(StudioRoutine.id));
-		Assert.Equal(4500f, gs.GetRoutineHighscore(StudioRoutine.id));
+		Assert.Equal(900f, gs.GetRoutineHighscore(StudioRoutine.id));
 		Assert.True(gs.locations[LocationId.CORNER].unlocked);
 		Assert.False(gs.locations[LocationId.UN].unlocked);
 		Assert.Equal(1, gs.GetRecruitmentProgress(CharacterId.SCRIBBLES));
 
-		Dance(gs, 1500);
+		Dance(gs, 300);
 		Assert.Empty(gs.currentRewards);
 		Assert.Equal(GoodRank, gs.GetRoutineRank(StudioRoutine.id));
-		Assert.Equal(4500f, gs.GetRoutineHighscore(StudioRoutine.id));
+		Assert.Equal(900f, gs.GetRoutineHighscore(StudioRoutine.id));
 	}
 
 	[Fact]
@@ -111,12 +111,12 @@ public class PlayerProgressTests : System.IDisposable
 	{
 		var gs = NewGameAtStudio();
 		gs.tutorialFlags = TutorialFlag.BASICS;
-		Dance(gs, 1500);
+		Dance(gs, 300);
 		Assert.Equal(3, gs.GetRecruitmentProgress(CharacterId.SCRIBBLES));
 		Assert.True((gs.tutorialFlags & TutorialFlag.BASICS_REWARD) != 0);
 		Assert.False(gs.characters[CharacterId.SCRIBBLES].unlocked);
 
-		Dance(gs, 4500);
+		Dance(gs, 900);
 		Assert.Equal(4, gs.GetRecruitmentProgress(CharacterId.SCRIBBLES));
 		Assert.True(gs.characters[CharacterId.SCRIBBLES].unlocked);
 		Assert.Contains(gs.currentRewards, r => r is CharacterRecruitedReward);

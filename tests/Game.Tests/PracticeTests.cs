@@ -48,7 +48,7 @@ public class PracticeTests
 		}
 	}
 
-	// The studio routine's song closes with a chorus (CHORUS2_END at 8 s): practice rewinds it to 4 s and goes on.
+	// The studio routine's song closes with a chorus (CHORUS2_END at 24.5 s): practice rewinds it to 4 s and goes on.
 	[Fact]
 	public void AChorusThatDoesNotResumeTheDanceRewindsTheSong()
 	{
@@ -61,7 +61,7 @@ public class PracticeTests
 			{
 				scene.Begin();
 				var music = AudioManager.Get.GetActiveAudioSourceFromDancePlaylist();
-				DanceScene.RunUntil(() => music.time > 7.9f, 9f);
+				DanceScene.RunUntil(() => music.time > 24.4f, 25f);
 				Engine.Run(0.3f);
 				Assert.InRange(music.time, 4f, 4.5f);
 				Engine.Run(1.5f);

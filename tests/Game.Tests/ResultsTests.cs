@@ -59,7 +59,7 @@ public class ResultsTests
 		int mark = game.Log.Count;
 		var gs = GameState.Get;
 		SetCards(gs);
-		AfterSoloDance(4200, new[] { "NoogieToprock", "NoogieWindmill" }, TutorialFlag.NEW, (dialog, stats) =>
+		AfterSoloDance(1100, new[] { "NoogieToprock", "NoogieWindmill" }, TutorialFlag.NEW, (dialog, stats) =>
 		{
 			int crowns = (int)stats.Get(Statistic.StatisticType.RANK).value;
 			Assert.True(crowns > 0);
@@ -75,7 +75,7 @@ public class ResultsTests
 			Assert.Equal("Noogie", details.playerNames[0].text);
 			var summary = details.summaryViews[0].rowContainer.GetComponentsInChildren<ResultDetailRow>();
 			Assert.Equal(new[] { "      TOTAL SCORE", "      DIFFERENT MOVES" }, summary.Select(r => r.descriptionLabel.text));
-			Assert.Equal(new[] { "4,200", "2" }, summary.Select(r => r.valueLabel.text));
+			Assert.Equal(new[] { "1,100", "2" }, summary.Select(r => r.valueLabel.text));
 			var breakdown = details.detailsViews[0].rowContainer.GetComponentsInChildren<ResultDetailRow>(true);
 			Assert.Equal("      CROWD REQUESTS MET", breakdown[1].descriptionLabel.text);
 			Assert.Equal("3", breakdown[1].valueLabel.text);
@@ -114,7 +114,7 @@ public class ResultsTests
 	public void WithNoCardsEarnedBothRewardMomentsAreSkipped()
 	{
 		SetCards(GameState.Get);
-		AfterSoloDance(1500, new string[0], TutorialFlag.BASICS_REWARD, (dialog, stats) =>
+		AfterSoloDance(300, new string[0], TutorialFlag.BASICS_REWARD, (dialog, stats) =>
 		{
 			Assert.Equal(2, dialog.panels.Count);
 			Press("B", 1f);

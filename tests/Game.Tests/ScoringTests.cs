@@ -21,7 +21,7 @@ public class ScoringTests
 			DanceScene.Beats("A", 2);
 			DanceScene.Beats("B", 2);
 			DanceScene.Beats("X", 2);
-			DanceScene.RunUntil(() => scene.dance.resultsDialog.gameObject.activeSelf, 6f);
+			DanceScene.RunUntil(() => scene.dance.resultsDialog.gameObject.activeSelf, 22f);
 			var st = player.stats;
 			float V(S t) => st.Get(t).value;
 			Assert.Equal(V(S.BASE_SCORE) * gd.topRockBaseScore * player.config.topRockStat / gd.topRockBaseScore, V(S.TOPROCK_SCORE));

@@ -15,8 +15,12 @@ public class SoloFreestyleTests
 
 	public SoloFreestyleTests(GameFixture game) { this.game = game; }
 
-	[Fact]
-	public void ASessionRunsItsRoundsAndEndsRankedWithRewardsAndResults()
+	// Played well (on-beat taps through the round, then the chorus's beats after its one-bar lead-in) the shipped
+	// song and thresholds give more than one crown; left alone, one.
+	[Theory]
+	[InlineData(0, 0)]
+	[InlineData(4, 32)]
+	public void ASessionRunsItsRoundsAndEndsRankedWithRewardsAndResults(int beats, int chorusBeats)
 	{
 		var cues = new List<string>();
 		Action<PlayerId> round = p => cues.Add("round");
@@ -34,15 +38,19 @@ public class SoloFreestyleTests
 				scene.Begin();
 				var player = scene.player;
 				DanceScene.RunUntil(() => !player.muteInput, 4f);
-				DanceScene.Beats("A", 2);
-				DanceScene.Beats("B", 2);
-				DanceScene.RunUntil(() => scene.dance.resultsDialog.gameObject.activeSelf, 8f);
+				DanceScene.Beats("A", beats);
+				DanceScene.Beats("B", beats);
+				DanceScene.RunUntil(() => cues.Contains("chorus"), 5f);
+				Engine.Run(2f);
+				DanceScene.Beats("B", chorusBeats);
+				DanceScene.RunUntil(() => scene.dance.resultsDialog.gameObject.activeSelf, 24f);
 
 				Assert.Equal(new[] { "round", "chorus", "chorus end" }, cues);
 				float total = player.stats.Get(S.TOTAL_SCORE).value;
 				int crowns = (int)player.stats.Get(S.RANK).value;
 				Assert.True(total > 0);
 				Assert.Equal(GameData.Get.CrownsForScore(total, routine.difficulty), crowns);
+				Assert.Equal(chorusBeats > 0, crowns > 1);
 				Assert.Equal((RoutineRank)Math.Max((int)oldRank, crowns), gs.GetRoutineRank(routine.id));
 				Assert.Equal(Math.Max(oldHigh, total), gs.GetRoutineHighscore(routine.id));
 				Assert.True(gs.currentRewards.All(r => r.processed));
