@@ -10,10 +10,12 @@ using UnityEngine.UI;
 // against Scribbles on the studio's battle routine (Koreography/Studio_Battle).
 static class BattleScene
 {
-	public static DanceScene Build()
+	// The Random seed is set as the scene loads, so the randomizer's coin flip gives the first round to the player, or to the AI.
+	public static DanceScene Build(bool playerStarts)
 	{
 		return DanceScene.Build<FloorBattleDance>(DanceMode.FLOOR_BATTLE, s =>
 		{
+			UnityEngine.Random.InitState(playerStarts ? 1 : 2);
 			var battle = (FloorBattleDance)s.dance;
 
 			foreach (var (tag, x) in new[] { ("PlayerMarker", -2f), ("OpponentMarker", 2f), ("BattleMarker", 0f) })

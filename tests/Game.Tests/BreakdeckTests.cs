@@ -14,15 +14,19 @@ public class BreakdeckTests
 
 	public BreakdeckTests(GameFixture game) { this.game = game; }
 
-	// Opens the breakdeck as the map's button does, with the given cards awarded and Noogie last played.
+	// Opens the breakdeck by the map's X button (the map's tutorials seen), with the given cards awarded and Noogie last played.
 	static void InBreakdeck(BaseCharacterCardState[] awarded, Action<BreakdeckView> body)
 	{
 		var gs = GameState.Get;
 		var level = gs.currentLevelPlayConfig;
+		var flags = gs.tutorialFlags;
 		var cards = gs.GetAllCards().Where(c => c.awarded).ToArray();
 		gs.currentLevelPlayConfig = SoloLevel();
+		gs.tutorialFlags = TutorialFlag.ALL;
 		SetCards(gs, awarded);
-		GlobalSystem.ShowBreakdeckView();
+		Menus.GoTo("GlobalMap");
+		Menus.Frames(2);
+		Menus.Tap("X");
 		Engine.Run(0.2f);
 		var view = UnityEngine.Object.FindObjectOfType<BreakdeckView>();
 		try
@@ -32,6 +36,7 @@ public class BreakdeckTests
 		finally
 		{
 			gs.currentLevelPlayConfig = level;
+			gs.tutorialFlags = flags;
 			SetCards(gs, cards);
 			// BreakdeckDetailView.Start leaves a copy of its recruitment card at the scene root.
 			DestroyAll(UnityEngine.Object.FindObjectsOfType<CharacterRecruitmentCardReverseView>().Where(v => v.transform.parent == null)

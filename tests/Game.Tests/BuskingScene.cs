@@ -23,7 +23,7 @@ class BuskingScene : IDisposable
 	public static BuskingScene Build<T>() where T : Dance
 	{
 		var b = new BuskingScene();
-		b.scene = DanceScene.Build<T>(DanceMode.RHYTHM, s => {
+		Action<DanceScene> scene = s => {
 			b.canvas = Bench(s);
 			s.dance.targetCanvas = b.canvas;
 			var hud = s.hud.transform;
@@ -60,7 +60,9 @@ class BuskingScene : IDisposable
 				record.startButton = Node("StartButton", s.dance.transform).AddComponent<Button>();
 				Node("Label", record.startButton.transform).AddComponent<Text>();
 			}
-		});
+		};
+		// The record tool is a scene of its own that starts itself; a busking dance comes through the flow.
+		b.scene = typeof(RecordDance).IsAssignableFrom(typeof(T)) ? DanceScene.Open<T>(DanceMode.RHYTHM, scene) : DanceScene.Build<T>(DanceMode.RHYTHM, scene);
 		return b;
 	}
 

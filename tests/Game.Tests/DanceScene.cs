@@ -7,6 +7,7 @@ using com.galrarex;
 using Rewired;
 using TMPro;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 // What a dance scene holds (J11 and the dance modes after it): the Dance subclass, the player Character with its
@@ -31,15 +32,15 @@ class DanceScene : IDisposable
 		{ "MoveDisplay.flavorBonusPrefab", typeof(FlavorBonusVisual) }, { "MoveDisplay.flynessBonusPrefab", typeof(FlynessBonusVisual) },
 		{ "FlowDisplay.flowBonusPrefab", typeof(FlowBonusVisual) }, { "FlowDisplay.flowFailurePrefab", typeof(FlowFailureVisual) } };
 
-	// The level the map's popup confirms: Noogie at the studio, on the studio routine the mode plays (the battle and
-	// busking ones for those modes), against Scribbles in a battle.
+	// The level the map's popup confirms: Noogie at the studio against Scribbles, on the studio routine the mode
+	// plays (the battle and busking ones for those modes).
 	public static LevelPlayConfig Level(DanceMode mode = DanceMode.SOLO_FREESTYLE, int routine = -1)
 	{
 		var level = new LevelPlayConfig { locationId = LocationId.STUDIO, danceMode = mode };
 		level.SetCharacterForPlayer(PlayerId.SINGLE, CharacterId.NOOGIE);
 		if (routine < 0) routine = mode == DanceMode.FLOOR_BATTLE ? 1 : mode == DanceMode.RHYTHM ? 2 : 0;
 		level.routine = GameData.Get.GetLocationConfig(LocationId.STUDIO).routines[routine];
-		if (mode == DanceMode.FLOOR_BATTLE) level.opponentCharacterId = CharacterId.SCRIBBLES;
+		level.opponentCharacterId = CharacterId.SCRIBBLES;
 		GameState.Get.currentLevelPlayConfig = level;
 		return level;
 	}
@@ -78,6 +79,19 @@ class DanceScene : IDisposable
 			GlobalSystem.OnLoadScenesComplete -= complete;
 			Engine.SceneBuilders.Remove(sceneName);
 		}
+		return s;
+	}
+
+	// A dance scene the engine opens as its first scene, named after its Dance (no flow leads to it), on the map's level.
+	public static DanceScene Open<T>(DanceMode mode, Action<DanceScene> more) where T : Dance
+	{
+		Level(mode);
+		DanceScene s = null;
+		Engine.SceneBuilders[typeof(T).Name] = scene => s = Make<T>(more);
+		SceneManager.LoadScene(typeof(T).Name);
+		Engine.Step();
+		Engine.SceneBuilders.Remove(typeof(T).Name);
+		Engine.Step();
 		return s;
 	}
 

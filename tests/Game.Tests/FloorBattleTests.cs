@@ -19,7 +19,7 @@ public class FloorBattleTests
 	[Fact]
 	public void TheDancersTakeTurnsUntilTheSongEndsAndTheHigherScoreWins()
 	{
-		var scene = BattleScene.Build();
+		var scene = BattleScene.Build(true);
 		var battle = (FloorBattleDance)scene.dance;
 		var dancers = new List<Character>();
 		Action<PlayerId> round = p => dancers.Add(battle.dancingCharacter);
@@ -64,7 +64,7 @@ public class FloorBattleTests
 	public void OnBeatTapsFillTheBurnMeterAndTheChargedBurnFellsTheDancer()
 	{
 		var gd = GameData.Get;
-		var scene = BattleScene.Build();
+		var scene = BattleScene.Build(false);
 		try
 		{
 			var battle = Start(scene, false);
@@ -83,8 +83,9 @@ public class FloorBattleTests
 
 			DanceScene.Tap("A");
 			Assert.False(burn.burnChargeIndicator.activeSelf);
-			// The AI may be in downrock, whose fall raises no OnFall, so the fall is read from its sequence.
-			DanceScene.RunUntil(() => ai.currentSequence == ai.controlMap.fall, 3f);
+			// The AI may be in downrock, whose fall raises no OnFall, so the fall is read from its sequence; the meter
+			// empties as the burn lands.
+			DanceScene.RunUntil(() => ai.currentSequence == ai.controlMap.fall && burn.slider.value == 0, 3f);
 			Assert.Same(ai.controlMap.fall, ai.currentSequence);
 			Assert.Equal(ai, battle.dancingCharacter);
 			Assert.Equal(0f, burn.slider.value);
@@ -102,7 +103,7 @@ public class FloorBattleTests
 	[Fact]
 	public void ATieIsADrawAndTheOpponentTakesTheWinningPose()
 	{
-		var scene = BattleScene.Build();
+		var scene = BattleScene.Build(true);
 		try
 		{
 			var battle = Start(scene, true);
@@ -123,11 +124,10 @@ public class FloorBattleTests
 		}
 	}
 
-	// The randomizer's coin flip follows the seeded Random: 1 gives the player the first round, 2 the AI.
+	// The randomizer's coin flip, seeded as the scene loads, gave the first round to the player or the AI.
 	static FloorBattleDance Start(DanceScene scene, bool playerStarts)
 	{
 		var battle = (FloorBattleDance)scene.dance;
-		UnityEngine.Random.InitState(playerStarts ? 1 : 2);
 		scene.Begin(false);
 		DanceScene.RunUntil(() => battle.dancingCharacter != null, 6f);
 		Assert.Equal(playerStarts ? scene.player : battle.opponentCharacter, battle.dancingCharacter);

@@ -21,6 +21,7 @@ public class LatencyCalibrationTests
 	// What the calibration scene holds: the screen with its slider and label, the chorus game and the count-in.
 	static LatencyCalibration Build(Character character)
 	{
+		Menus.EnsureEventSystem();
 		var root = new GameObject("LatencyCalibration");
 		root.SetActive(false);
 		ChorusScene.Build(0).transform.SetParent(root.transform, false);

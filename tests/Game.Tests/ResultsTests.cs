@@ -15,39 +15,37 @@ public class ResultsTests
 
 	public ResultsTests(GameFixture game) { this.game = game; }
 
-	// Ends a solo dance as SoloFreestyleDance.EndDance does: rewards processed, statistics and rewards handed to the
-	// results dialog the dance scene holds, which is then shown; the body presses through it.
+	// A solo dance from the map, loaded by the flow's dance state, ended as SoloFreestyleDance.EndDance ends it: rewards
+	// processed, statistics and rewards handed to the results dialog the dance scene holds, which is then shown; the
+	// body presses through it.
 	static void AfterSoloDance(float score, string[] movesDone, TutorialFlag flags, Action<ResultsDialog, StatisticsConfig> body)
 	{
 		var gs = GameState.Get;
-		var level = gs.currentLevelPlayConfig;
 		var wasFlags = gs.tutorialFlags;
 		var cards = gs.GetAllCards().Where(c => c.awarded).ToArray();
 		var unlocked = gs.locations.Values.Where(l => l.unlocked).Cast<object>().Concat(gs.characters.Values.Where(c => c.unlocked)).ToList();
-		var playlist = new GameObject("DancePlaylist").AddComponent<PlaylistController>();
-		gs.currentLevelPlayConfig = SoloLevel();
-		gs.tutorialFlags = flags;
-		var flow = SwapFlow();
-		var stats = Dancer(CharacterId.NOOGIE, score);
-		var dialog = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/ResultsDialog")).GetComponent<ResultsDialog>();
-		try
+		using (var scene = DanceScene.Build<SoloFreestyleDance>())
 		{
-			gs.ProcessRewards(gs.GenerateSoloFreestyleRewards(gs.currentLevelPlayConfig, stats, movesDone));
-			dialog.SetStatistics(stats);
-			dialog.SetRewards(gs.currentRewards);
-			dialog.gameObject.SetActive(true);
-			Engine.Run(1.5f);
-			body(dialog, stats);
-		}
-		finally
-		{
-			var stood = SetFlow(flow);
-			gs.currentLevelPlayConfig = level;
-			gs.tutorialFlags = wasFlags;
-			SetCards(gs, cards);
-			gs.locations.Values.Each(l => l.unlocked = unlocked.Contains(l));
-			gs.characters.Values.Each(c => c.unlocked = unlocked.Contains(c));
-			DestroyAll(dialog, stats.character, playlist, stood);
+			gs.tutorialFlags = flags;
+			var stats = Dancer(CharacterId.NOOGIE, score);
+			var dialog = scene.dance.resultsDialog;
+			try
+			{
+				gs.ProcessRewards(gs.GenerateSoloFreestyleRewards(gs.currentLevelPlayConfig, stats, movesDone));
+				dialog.SetStatistics(stats);
+				dialog.SetRewards(gs.currentRewards);
+				dialog.gameObject.SetActive(true);
+				Engine.Run(1.5f);
+				body(dialog, stats);
+			}
+			finally
+			{
+				gs.tutorialFlags = wasFlags;
+				SetCards(gs, cards);
+				gs.locations.Values.Each(l => l.unlocked = unlocked.Contains(l));
+				gs.characters.Values.Each(c => c.unlocked = unlocked.Contains(c));
+				DestroyAll(stats.character);
+			}
 		}
 	}
 
@@ -64,7 +62,7 @@ public class ResultsTests
 			int crowns = (int)stats.Get(Statistic.StatisticType.RANK).value;
 			Assert.True(crowns > 0);
 			var crown = dialog.GetComponentInChildren<ResultsCrownPanel>();
-			Assert.Equal("\"Studio Jam\"", crown.trackName.text);
+			Assert.Equal("\"Studio Freestyle\"", crown.trackName.text);
 			Assert.Contains(crown.resultText.text, Enumerable.Range(0, crowns).Select(i => I2.Loc.LocalizationManager.GetTranslation("Results/Crown" + crowns + "Result_" + i)));
 			Assert.Equal(crowns, crown.medalView.GetComponentsInChildren<Image>().Count(i => i.color == Color.white));
 
@@ -103,7 +101,7 @@ public class ResultsTests
 			Assert.Equal("2", moves.counterLabel.text);
 			Assert.All(gs.GetMoveCardsForCharacter(CharacterId.NOOGIE), c => Assert.True(c.awarded));
 
-			Assert.Equal("Results", Flow());
+			Assert.Equal("Dance", Flow());
 			Press("B", 1f);
 			Assert.Equal("Map", Flow());
 		});
@@ -143,7 +141,7 @@ public class ResultsTests
 			Press("B", 1f);
 			Assert.True(recruit.characterNameLabel.gameObject.activeSelf);
 			Assert.Equal("Scribbles", recruit.characterNameLabel.text);
-			Assert.Equal("Results", Flow());
+			Assert.Equal("Dance", Flow());
 			Press("B", 1f);
 			Assert.Equal("Map", Flow());
 		});

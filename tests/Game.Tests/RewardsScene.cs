@@ -80,28 +80,6 @@ static class RewardsScene
 		return level;
 	}
 
-	// The global flow at the results: a stand-in FSM whose results state goes on with Next, in place of the game's one.
-	public static PlayMakerFSM SwapFlow()
-	{
-		var go = new GameObject("GlobalFSM");
-		go.SetActive(false);
-		var fsm = go.AddComponent<PlayMakerFSM>();
-		fsm.startState = "Results";
-		fsm.states = new List<PlayMakerFSM.StateDef> {
-			new PlayMakerFSM.StateDef { name = "Results", transitions = { new PlayMakerFSM.TransitionDef { eventName = "Next", toState = "Map" } } },
-			new PlayMakerFSM.StateDef { name = "Map" } };
-		fsm.Fsm.Start();
-		return SetFlow(fsm);
-	}
-
-	public static PlayMakerFSM SetFlow(PlayMakerFSM fsm)
-	{
-		var property = typeof(GlobalSystem).GetProperty("GlobalFSM");
-		var old = (PlayMakerFSM)property.GetValue(GlobalSystem.Instance);
-		property.SetValue(GlobalSystem.Instance, fsm);
-		return old;
-	}
-
 	public static void DestroyAll(params Object[] objects)
 	{
 		foreach (var o in objects)

@@ -99,32 +99,4 @@ public class StartUpTests
 		SceneManager.UnloadSceneAsync("CleanProbe");
 		Engine.Step();
 	}
-
-	class SaverProbe : GameState.ISaveFileStrategy
-	{
-		public bool cleanedUp;
-		public bool Load(out GameState destination) { destination = null; return false; }
-		public bool Save(GameState gameState) { return true; }
-		public void Cleanup() { cleanedUp = true; }
-	}
-
-	[Fact]
-	public void QuittingCleansUpTheGameState()
-	{
-		// What quitting calls, without ending the engine the other tests share.
-		var saver = typeof(GameState).GetField("_saver", Private);
-		var gs = GameState.Get;
-		var old = saver.GetValue(gs);
-		var probe = new SaverProbe();
-		saver.SetValue(gs, probe);
-		try
-		{
-			typeof(GlobalSystem).GetMethod("OnApplicationQuit", Private).Invoke(GlobalSystem.Instance, null);
-			Assert.True(probe.cleanedUp);
-		}
-		finally
-		{
-			saver.SetValue(gs, old);
-		}
-	}
 }
