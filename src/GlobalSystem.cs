@@ -332,11 +332,10 @@ public class GlobalSystem : Singleton<GlobalSystem>
 		// The old location is cleared even when loc is NONE, so NONE simply removes the current
 		// location.
 		ClearScenesWithPrefix("Env");
-		// GetLocationConfig is called with NONE too, so it must return a config for that id.
-		Debug.Log("Loading location: " + GameData.Get.GetLocationConfig(loc).name + " (scene=" + GameData.Get.GetLocationConfig(loc).sceneName + ")");
 
 		if (loc != LocationId.NONE)
 		{
+			Debug.Log("Loading location: " + GameData.Get.GetLocationConfig(loc).name + " (scene=" + GameData.Get.GetLocationConfig(loc).sceneName + ")");
 			StartCoroutine(StartSceneAsActive(GameData.Get.GetLocationConfig(loc).sceneName));
 		}
 	}

@@ -10,7 +10,7 @@ namespace UnityEngine.Events
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
 
-	// A listener wired in the inspector (a prefab's data): target's method, with a fixed argument or the event's own.
+	// A listener wired in the inspector (a prefab's data): target's method, with a fixed argument or (none given) the event's own.
 	[Serializable]
 	public class PersistentCall
 	{
@@ -41,14 +41,14 @@ namespace UnityEngine.Events
 		static void CallPersistent(PersistentCall p, object[] args)
 		{
 			var ms = p.target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Where(m => m.Name == p.methodName).ToArray();
-			var one = ms.FirstOrDefault(m => m.GetParameters().Length == 1 && (p.argument != null || (args.Length == 1 && m.GetParameters()[0].ParameterType.IsInstanceOfType(args[0]))));
+			var one = ms.FirstOrDefault(m => m.GetParameters().Length == 1 && (!string.IsNullOrEmpty(p.argument) || (args.Length == 1 && m.GetParameters()[0].ParameterType.IsInstanceOfType(args[0]))));
 			var method = one ?? ms.FirstOrDefault(m => m.GetParameters().Length == 0);
 			if (method == null) { Debug.LogError("Persistent call " + p.methodName + " not found on " + p.target); return; }
 			object[] a = null;
 			if (method == one)
 			{
 				var t = one.GetParameters()[0].ParameterType;
-				a = new[] { p.argument == null ? args[0] : t.IsEnum ? Enum.Parse(t, p.argument) : Convert.ChangeType(p.argument, t, System.Globalization.CultureInfo.InvariantCulture) };
+				a = new[] { string.IsNullOrEmpty(p.argument) ? args[0] : t.IsEnum ? Enum.Parse(t, p.argument) : Convert.ChangeType(p.argument, t, System.Globalization.CultureInfo.InvariantCulture) };
 			}
 			try { method.Invoke(p.target, a); }
 			catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }

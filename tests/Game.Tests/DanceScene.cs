@@ -32,23 +32,24 @@ class DanceScene : IDisposable
 		{ "MoveDisplay.flavorBonusPrefab", typeof(FlavorBonusVisual) }, { "MoveDisplay.flynessBonusPrefab", typeof(FlynessBonusVisual) },
 		{ "FlowDisplay.flowBonusPrefab", typeof(FlowBonusVisual) }, { "FlowDisplay.flowFailurePrefab", typeof(FlowFailureVisual) } };
 
-	// The level the map's popup confirms: Noogie at the studio against Scribbles, on the studio routine the mode
-	// plays (the battle and busking ones for those modes).
-	public static LevelPlayConfig Level(DanceMode mode = DanceMode.SOLO_FREESTYLE, int routine = -1)
+	// The level the map's popup confirms: Noogie at the studio (or the location given) against Scribbles, on the
+	// routine the mode plays (the studio's battle and busking ones for those modes).
+	public static LevelPlayConfig Level(DanceMode mode = DanceMode.SOLO_FREESTYLE, int routine = -1, LocationId location = LocationId.STUDIO)
 	{
-		var level = new LevelPlayConfig { locationId = LocationId.STUDIO, danceMode = mode };
+		var level = new LevelPlayConfig { locationId = location, danceMode = mode };
 		level.SetCharacterForPlayer(PlayerId.SINGLE, CharacterId.NOOGIE);
 		if (routine < 0) routine = mode == DanceMode.FLOOR_BATTLE ? 1 : mode == DanceMode.RHYTHM ? 2 : 0;
-		level.routine = GameData.Get.GetLocationConfig(LocationId.STUDIO).routines[routine];
+		level.routine = GameData.Get.GetLocationConfig(location).routines[routine];
 		level.opponentCharacterId = CharacterId.SCRIBBLES;
 		GameState.Get.currentLevelPlayConfig = level;
 		return level;
 	}
 
 	// The flow into the dance: a tutorial through a new game's first pick, its intro story ended and the tutorial
-	// check; any other mode from the map, its popup confirmed and the location's story ended. The dance state's
+	// check; any other mode from the map, its popup confirmed and the location's story, where it has one, ended. The dance state's
 	// LoadingSequence loads the scenes; this returns once they are in.
-	public static DanceScene Build<T>(DanceMode mode = DanceMode.SOLO_FREESTYLE, Action<DanceScene> more = null, int routine = -1) where T : Dance
+	public static DanceScene Build<T>(DanceMode mode = DanceMode.SOLO_FREESTYLE, Action<DanceScene> more = null, int routine = -1,
+		LocationId location = LocationId.STUDIO) where T : Dance
 	{
 		DanceScene s = null;
 		bool loaded = false;
@@ -68,8 +69,9 @@ class DanceScene : IDisposable
 			else
 			{
 				Menus.GoTo("GlobalMap");
-				Level(mode, routine);
-				Menus.GoTo("Next", "Next");
+				Level(mode, routine, location);
+				Menus.GoTo("Next");
+				if (Menus.FsmState == "Location Cutscene") Menus.GoTo("Next");
 			}
 			RunUntil(() => loaded, 4f);
 			Engine.Step();
@@ -138,7 +140,14 @@ class DanceScene : IDisposable
 		}
 		more?.Invoke(s);
 		s.Fill(s.dance, 0);
-		foreach (var r in new[] { playerGo, s.hud, camera, crowd.gameObject, danceGo }) r.SetActive(true);
+		// The scene's roots come in as a scene loads: all active before any of them wakes (the dancer, then the dance).
+		var loading = new GameObject("Loading");
+		loading.SetActive(false);
+		var all = new[] { playerGo, danceGo, s.hud, camera, crowd.gameObject };
+		foreach (var r in all) { r.transform.SetParent(loading.transform, false); r.SetActive(true); }
+		loading.SetActive(true);
+		foreach (var r in all) r.transform.SetParent(null, false);
+		UnityEngine.Object.DestroyImmediate(loading);
 		return s;
 	}
 

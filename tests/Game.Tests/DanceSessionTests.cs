@@ -88,4 +88,39 @@ public class DanceSessionTests
 			DanceScene.RunUntil(() => scene.dance.resultsDialog.gameObject.activeSelf, 4f);
 		}
 	}
+
+	// The Corner's song dances a second round after its first chorus: the HUD hides the flow display as the first
+	// round ends and shows it as the second begins, where downrock held with no taps still shows the flow failure.
+	[Fact]
+	public void TheFlowFailureStillShowsInTheSecondRound()
+	{
+		using (var scene = DanceScene.Build<SoloFreestyleDance>(location: LocationId.CORNER))
+		{
+			int rounds = 0;
+			System.Action<PlayerId> count = p => rounds++;
+			Dance.OnRoundStart += count;
+			try
+			{
+				scene.Begin();
+				var player = scene.player;
+				var flow = scene.hud.GetComponentInChildren<FlowDisplay>(true);
+				DanceScene.RunUntil(() => rounds == 2 && !player.muteInput, 40f);
+				Assert.True(flow.gameObject.activeInHierarchy);
+				bool failed = false, shown = false;
+				player.OnUpkeepFailure += () => { failed = true; shown = flow.GetComponentsInChildren<FlowFailureVisual>().Any(); };
+				DanceScene.Beats("A", 2);
+				var pad = Rewired.ReInput.players.GetPlayer(0);
+				pad.SetAxis("Vertical", -1);
+				Engine.Run(0.15f);
+				pad.SetAxis("Vertical", 0);
+				DanceScene.RunUntil(() => failed, 6f);
+				Assert.True(failed);
+				Assert.True(shown);
+			}
+			finally
+			{
+				Dance.OnRoundStart -= count;
+			}
+		}
+	}
 }

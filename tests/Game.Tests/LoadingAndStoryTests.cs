@@ -46,8 +46,8 @@ public class LoadingAndStoryTests : System.IDisposable
 		Assert.False(SceneManager.GetSceneByName("LoadingScene").IsValid());
 	}
 
-	// LoadLocation swaps the location scene and makes it active; LoadDanceMode loads its dance scene
-	// alone, and asking for the open one again loads nothing.
+	// LoadLocation swaps the location scene and makes it active, and NONE only clears it; LoadDanceMode
+	// loads its dance scene alone, and asking for the open one again loads nothing.
 	[Fact]
 	public void LocationAndDanceModeScenesAreSwapped()
 	{
@@ -58,6 +58,9 @@ public class LoadingAndStoryTests : System.IDisposable
 		Menus.Frames(2);
 		Assert.False(SceneManager.GetSceneByName("EnvStudio").IsValid());
 		Assert.Equal("EnvCorner", SceneManager.GetActiveScene().name);
+		system.LoadLocation(LocationId.NONE);
+		Menus.Frames(2);
+		Assert.False(SceneManager.GetSceneByName("EnvCorner").IsValid());
 
 		system.LoadDanceMode(DanceMode.FLOOR_BATTLE);
 		Menus.Frames(1);

@@ -31,8 +31,14 @@ public class RecordDanceTests
 			{
 				var record = (RecordDance)b.scene.dance;
 				var label = record.startButton.GetComponentInChildren<Text>(true);
-				Assert.Equal(new[] { "Studio Freestyle", "Studio Battle", "Studio Busking" }, record.routineSelect.options.Select(o => o.text));
-				record.routineSelect.value = 2;
+				var routines = GameData.Get.GetLocationConfig(LocationId.STUDIO).routines;
+				Assert.Equal(routines.Select(r => r.routineName), record.routineSelect.options.Select(o => o.text));
+				// Each routine can be chosen; the busking one, whose targets track the tool writes, is recorded.
+				foreach (var i in new[] { 1, 0, 2 })
+				{
+					record.routineSelect.value = i;
+					Assert.Same(routines[i], GameState.Get.current.routine);
+				}
 				record.startButton.onClick.Invoke();
 				DanceScene.RunUntil(() => !b.scene.player.muteInput, 4f);
 				// The control test panel, shown once the dance controller is in, feeds it moves; a grid cell sets where.

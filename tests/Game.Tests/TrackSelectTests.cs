@@ -125,7 +125,9 @@ public class TrackSelectTests : System.IDisposable
 	{
 		var state = SelectScenes.NewGame(CharacterId.NOOGIE);
 		var menu = ReadyBothPlayers(state.currentLevelPlayConfig);
-		var locked = menu.trackSelect.GetComponentsInChildren<MultiPlayerTrackSelectItem>().Single(i => i.locked);
+		// Three tracks a row: the studio's, then the locked ones.
+		var locked = menu.trackSelect.GetComponentsInChildren<MultiPlayerTrackSelectItem>()[3];
+		Assert.True(locked.locked);
 		Assert.Equal("???", locked.label.text);
 		Menus.Push("Vertical", -1);
 		Assert.Same(locked.gameObject, Menus.Selected);

@@ -28,9 +28,10 @@ namespace com.galrarex
 
         void OnDisable()
         {
-            // Passing null unsubscribes the current character and also clears the stored
-            // reference.
+            // Unsubscribes the current character but keeps it, so OnEnable can subscribe it again.
+            var kept = character;
             Initialize(null);
+            character = kept;
 
             flowBonusPooler.DeactivateAll();
             flowFailurePooler.DeactivateAll();

@@ -161,6 +161,10 @@ namespace UnityEngine
 				}
 				catch (Exception x) { Debug.LogError("Resources: " + ctx.path + ": " + t.Name + "." + prop.Name + ": " + (x.InnerException ?? x).Message); }
 			}
+			// As Unity's serializer does, a serialized string field the JSON leaves out reads as "", not null.
+			foreach (var f in t.GetFields(All))
+				if (f.FieldType == typeof(string) && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && !f.IsNotSerialized && !f.IsInitOnly && f.GetValue(target) == null)
+					f.SetValue(target, "");
 			AfterDeserialize(target);
 		}
 
