@@ -52,7 +52,7 @@ namespace HutongGames.PlayMaker
 			Name = owner.fsmName;
 			startState = owner.startState;
 			foreach (var v in owner.variables ?? new List<PlayMakerFSM.VariableDef>())
-				Variables.Add(v.name, v.type, v.value);
+				Variables.Add(v.name, v.type, v.value, v.objectType);
 			foreach (var t in owner.globalTransitions ?? new List<PlayMakerFSM.TransitionDef>())
 				globalTransitions[t.eventName] = t.toState;
 			foreach (var sd in owner.states ?? new List<PlayMakerFSM.StateDef>())

@@ -1,7 +1,8 @@
-// Stand-in for PlayMaker: the FSM variable types (FsmString, FsmBool, FsmInt, FsmFloat, FsmGameObject) and FsmVariables.
+// Stand-in for PlayMaker: the FSM variable types (FsmString, FsmBool, FsmInt, FsmFloat, FsmGameObject, FsmObject), FsmVar and FsmVariables.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using UnityEngine;
 
 namespace HutongGames.PlayMaker
@@ -46,6 +47,19 @@ namespace HutongGames.PlayMaker
 		public static implicit operator FsmGameObject(GameObject v) { return new FsmGameObject { Value = v }; }
 	}
 
+	// An object of the type its variable names (ObjectType), as GetComponent stores one.
+	public class FsmObject : FsmVar<UnityEngine.Object>
+	{
+		public Type ObjectType { get; set; }
+	}
+
+	// A value of any type, as CallMethod's parameters hold it: its text, read as the type the call needs.
+	public class FsmVar
+	{
+		public string stringValue;
+		public object GetValue(Type type) { return FsmVariables.Convert(type, stringValue); }
+	}
+
 	public class FsmVariables
 	{
 		readonly Dictionary<string, NamedVariable> byName = new Dictionary<string, NamedVariable>();
@@ -70,7 +84,7 @@ namespace HutongGames.PlayMaker
 		public FsmFloat GetFsmFloat(string name) { return Get<FsmFloat>(name); }
 		public FsmGameObject GetFsmGameObject(string name) { return Get<FsmGameObject>(name); }
 
-		internal void Add(string name, string type, string value)
+		internal void Add(string name, string type, string value, string objectType)
 		{
 			var t = Type.GetType("HutongGames.PlayMaker.Fsm" + (type ?? "String"));
 			if (t == null || !typeof(NamedVariable).IsAssignableFrom(t))
@@ -81,6 +95,8 @@ namespace HutongGames.PlayMaker
 			var v = (NamedVariable)Convert(t, value) ?? (NamedVariable)Activator.CreateInstance(t);
 			v.Name = name;
 			v.UseVariable = true;
+			if (v is FsmObject o && objectType != null)
+				o.ObjectType = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(objectType)).FirstOrDefault(found => found != null);
 			byName[name] = v;
 		}
 
@@ -96,6 +112,14 @@ namespace HutongGames.PlayMaker
 				return v;
 			}
 			if (type == typeof(FsmEvent)) return text == null ? null : new FsmEvent(text);
+			if (type == typeof(FsmVar)) return new FsmVar { stringValue = text };
+			if (type.IsArray && text != null)
+			{
+				var parts = text.Split(',');
+				var array = Array.CreateInstance(type.GetElementType(), parts.Length);
+				for (int i = 0; i < parts.Length; i++) array.SetValue(Convert(type.GetElementType(), parts[i].Trim()), i);
+				return array;
+			}
 			if (text == null) return type.IsValueType ? Activator.CreateInstance(type) : null;
 			if (type.IsEnum) return Enum.Parse(type, text, true);
 			return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);

@@ -24,7 +24,7 @@ public class PlayMakerFSM : MonoBehaviour
 	}
 
 	[Serializable]
-	public class VariableDef { public string name; public string type = "String"; public string value; }
+	public class VariableDef { public string name; public string type = "String"; public string value; public string objectType; }
 
 	public string fsmName = "FSM";
 	public string startState;

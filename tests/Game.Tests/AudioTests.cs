@@ -39,10 +39,14 @@ public class AudioTests
 		var audio = AudioManager.Get;
 		var menu = Controller("MenuPlaylist");
 		var dance = Controller("DancePlaylist");
-		audio.SetCutsceneMusic("StoryLoops/FK_STORY_09_ROOFTOP");
-		audio.SetMenuMusic(0);
-		Assert.StartsWith("FK_GAME_MENU_", menu.ActiveAudioSource.clip.name);
-		Assert.True(menu.ActiveAudioSource.isPlaying);
+		// The global flow's main menu, extras and map each start the menu loop over what played before.
+		foreach (var e in new[] { "GlobalMainMenu", "Extras", "GlobalMap" })
+		{
+			audio.SetCutsceneMusic("StoryLoops/FK_STORY_09_ROOFTOP");
+			Menus.GoTo(e);
+			Assert.StartsWith("FK_GAME_MENU_", menu.ActiveAudioSource.clip.name);
+			Assert.True(menu.ActiveAudioSource.isPlaying);
+		}
 
 		var current = GameState.Get.current;
 		current.locationId = LocationId.STUDIO;
@@ -229,6 +233,25 @@ public class AudioTests
 		c.sfx = Child(go, "SFX").AddComponent<CharacterSFX>();
 		go.SetActive(true);
 		return c;
+	}
+
+	// A dancer with its sound effects in the solo dance: the move a transition leads to clicks, then its foley
+	// and its new-move bonus sound.
+	[Fact]
+	public void AScoredMoveClicksAndItsBonusSounds()
+	{
+		using (var scene = DanceScene.Build<SoloFreestyleDance>(more: s => s.player.sfx = DanceScene.Node("SFX", s.player.transform).AddComponent<CharacterSFX>()))
+		{
+			scene.Begin();
+			DanceScene.RunUntil(() => !scene.player.muteInput, 4f);
+			DanceScene.Beats("A", 2);
+			DanceScene.Beats("B", 2);
+			DanceScene.RunUntil(() => scene.player.currentSequence.name == "NoogieShuffle", 1f);
+			Assert.Equal("NoogieShuffle", scene.player.currentSequence.name);
+			Assert.True(MasterAudio.IsSoundGroupPlaying("FK_SFX_A55_CLICK_TOPROCK"));
+			Assert.True(MasterAudio.IsSoundGroupPlaying("FK_SFX_Noogie_TOPROCK_NoogieShuffle"));
+			Assert.True(MasterAudio.IsSoundGroupPlaying("FK_SFX_FLAVOR_BONUS"));
+		}
 	}
 
 	[Fact]

@@ -22,6 +22,7 @@ public class OptionsTests
 		// SettingsTab saves at most once a second of unscaled time, counted from zero.
 		while (Time.unscaledTime < 1.5f) Menus.Frames(1);
 		AudioManager.Get.sfxVolume = 0.5f;
+		AudioManager.Get.musicVolume = 0.6f;
 		try
 		{
 			Menus.GoTo("GlobalMainMenu");
@@ -46,6 +47,7 @@ public class OptionsTests
 			Assert.Equal(("言語を変更", "日本語"), (settings.displayPanelHeader.text, settings.displayPanelBody.text));
 			var saved = Saved();
 			Assert.Equal(0.4f, saved.sfxVolume, 3);
+			Assert.Equal(0.6f, saved.musicVolume);
 			Assert.Equal("ja", saved.languageCode);
 			Menus.Tap("B");
 			Assert.Equal(("Change language", "English"), (settings.displayPanelHeader.text, settings.displayPanelBody.text));
@@ -68,6 +70,7 @@ public class OptionsTests
 		finally
 		{
 			Singleton<Localization>.Instance.ChangeLanguage(GameState.Get.languageCode = "en");
+			AudioManager.Get.musicVolume = 1f;
 			Menus.CloseAll();
 		}
 	}

@@ -23,6 +23,7 @@ namespace com.galrarex
 			set
 			{
 				MasterAudio.PlaylistMasterVolume = value;
+				GameState.Get.musicVolume = value;
 			}
 		}
         public float sfxVolume
