@@ -95,7 +95,7 @@ namespace HutongGames.PlayMaker
 			var v = (NamedVariable)Convert(t, value) ?? (NamedVariable)Activator.CreateInstance(t);
 			v.Name = name;
 			v.UseVariable = true;
-			if (v is FsmObject o && objectType != null)
+			if (v is FsmObject o && !string.IsNullOrEmpty(objectType))
 				o.ObjectType = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(objectType)).FirstOrDefault(found => found != null);
 			byName[name] = v;
 		}
@@ -108,7 +108,7 @@ namespace HutongGames.PlayMaker
 			{
 				var v = (NamedVariable)Activator.CreateInstance(type);
 				var inner = type.BaseType.GetGenericArguments()[0];
-				if (text != null && inner != typeof(GameObject)) v.RawValue = Convert(inner, text);
+				if (text != null && !typeof(UnityEngine.Object).IsAssignableFrom(inner)) v.RawValue = Convert(inner, text);
 				return v;
 			}
 			if (type == typeof(FsmEvent)) return text == null ? null : new FsmEvent(text);
