@@ -46,8 +46,8 @@ class DanceScene : IDisposable
 	}
 
 	// The flow into the dance: a tutorial through a new game's first pick, its intro story ended and the tutorial
-	// check; any other mode from the map, its popup confirmed and the location's story, where it has one, ended. The dance state's
-	// LoadingSequence loads the scenes; this returns once they are in.
+	// check; any other mode from the map, its popup confirmed and the location's story, where it has one, ended.
+	// The dance state's LoadingSequence loads the scenes; this returns once they are in.
 	public static DanceScene Build<T>(DanceMode mode = DanceMode.SOLO_FREESTYLE, Action<DanceScene> more = null, int routine = -1,
 		LocationId location = LocationId.STUDIO) where T : Dance
 	{

@@ -17,7 +17,7 @@ public class GameFixture
 	public GameFixture()
 	{
 		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-		Debug.Echo = System.Environment.GetEnvironmentVariable("ECHO") != null;
+		Debug.Echo = false;
 		Application.logMessageReceived += (message, stack, type) => Log.Add(type + ": " + message);
 		GlobalSystem.OnGlobalSystemLoadComplete += () => LoadCompleteRaised = true;
 

@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-// Shared helpers for J7-J10: the objects the select, map, track select and story scenes hold, a fresh save, the flow.
+// Shared helpers for J7-J10: the scenes the global flow loads and the objects they hold, a fresh save, the flow's states.
 public static class SelectScenes
 {
 	// What the new game's first select holds: the menu, its instructions and a selector over every character.
@@ -246,5 +246,5 @@ public static class Flow
 {
 	public const string NewGame = "NewGame", AfterNewGame = "Intro", AfterStory = "TutorialBasics";
 	public const string CharacterSelect = "CharacterSelect", Map = "Map", AfterMap = "Location Cutscene", MainMenu = "MainMenu";
-	public const string Multiplayer = "Multiplayer", AfterMultiplayer = "Multiplayer Dance";
+	public const string AfterMultiplayer = "Multiplayer Dance";
 }
