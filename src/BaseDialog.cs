@@ -76,9 +76,9 @@ public class BaseDialog : UIBehaviour
 
         private void VisibilityChanged(BaseDialog d, bool b)
         {
-            // Throws if the list is empty, which can happen when the last dialog is destroyed
-            // while other dialogs are still subscribed.
-            if (activeDialogues[activeDialogues.Count - 1] == this)
+            // The list can be empty when the last dialog is destroyed while other dialogs are
+            // still subscribed.
+            if (activeDialogues.Count > 0 && activeDialogues[activeDialogues.Count - 1] == this)
             {
                 UpdateFirstSelected();
             }

@@ -60,9 +60,8 @@ public class BuskingConfirmPopup : NavigationDialog
 
         protected override void OnGamepadButtonPressed(PressedButton button, int cid)
         {
-                // Unlike the base check, this indexes the stack without first checking that it is
-                // non-empty.
-                if (BaseDialog.activeDialogues[BaseDialog.activeDialogues.Count - 1] != this)
+                // As in the base check, only the top dialog of a non-empty stack takes input.
+                if (BaseDialog.activeDialogues.Count > 0 && BaseDialog.activeDialogues[BaseDialog.activeDialogues.Count - 1] != this)
                         return;
 
                 if (button == GameData.Get.SubmitButton)

@@ -98,6 +98,25 @@ public class DialogNavigationTests
 		}
 	}
 
+	// A dialog opened as the last one closes takes over, and the closed one's pause ends.
+	[Fact]
+	public void ADialogOpenedWhileTheLastClosesTakesOverAndThePauseEnds()
+	{
+		Menus.GoTo("GlobalMainMenu");
+		try
+		{
+			GlobalSystem.ShowDialog<PauseScreenSimplified>(() => GlobalSystem.ShowAlertDialog("Saved"));
+			Menus.Frames(1);
+			Menus.Tap("Pause");
+			Assert.Equal(new[] { "AlertDialog(Clone)" }, Names());
+			Assert.False(GlobalSystem.Instance.Paused);
+		}
+		finally
+		{
+			Menus.CloseAll();
+		}
+	}
+
 	// Every confirmation refuses to open while one is open; its Yes does what it asked about.
 	[Theory]
 	[InlineData("ReturnToMenu", "Return to the main menu?\nCurrent progress will be lost!", "MainMenu")]
