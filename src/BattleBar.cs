@@ -170,14 +170,14 @@ public class BattleBar : MonoBehaviour
         UpdateSlider(playerBaseScoreSlider, playerBaseScore);
         UpdateSlider(opponentBaseScoreSlider, opponentBaseScore);
 
-		// The stamina bars are reached here without a null check, unlike in Initialize.
-		if (playerStaminaSlider.gameObject.activeInHierarchy) {
+		// The stamina bars are checked for null here, as in Initialize.
+		if (playerStaminaSlider && playerStaminaSlider.gameObject.activeInHierarchy) {
 			playerStaminaSlider.UpdateSlider(PlayerStamina);
             playerPulse.SetAlpha(playerScorePercentage);
             playerPulse.Pulse(1);
 		}
 
-		if (opponentStaminaSlider.gameObject.activeInHierarchy) {
+		if (opponentStaminaSlider && opponentStaminaSlider.gameObject.activeInHierarchy) {
 			opponentStaminaSlider.UpdateSlider(OpponentStamina);
             opponentPulse.SetAlpha(opponentScorePercentage);
             opponentPulse.Pulse(-1);
