@@ -36,15 +36,13 @@ public class ButtonPatternToggleView : MonoBehaviour {
     }
 
     /// <summary>
-    /// Only sets toggles on, never off, so a cleared bit leaves an already-on toggle on; flag still
+    /// Sets each toggle on or off to match its bit in num; flag
     /// takes num as given.
     /// </summary>
     public void SetFlag(int num) {
         for (int i = 0; i < toggles.Count; i++) {
             int index = toggles.Count - i - 1;
-            if ((num & (1 << index)) != 0) {
-                toggles[i].isOn = true;
-            }
+            toggles[i].isOn = (num & (1 << index)) != 0;
         }
         flag = num;
     }

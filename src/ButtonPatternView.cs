@@ -94,7 +94,7 @@ public class ButtonPatternView : MonoBehaviour {
     }
 
     /// <summary>
-    /// SetFlag on each toggle view only turns toggles on, so bits that are already on stay on.
+    /// SetFlag on each toggle view turns its toggles on or off to match the pattern's bits.
     /// </summary>
     public void SetPattern(ButtonPattern p) {
         A.SetFlag(p.A);
