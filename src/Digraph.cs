@@ -12,7 +12,7 @@ public class Digraph {
         if (V < 0) throw new UnityException("Number of vertices in Digraph must be nonnegative");
         this.v = V;
         this.e = 0;
-        // Entries stay null until AddEdges is called, and Adj returns an empty array for them.
+        // Entries stay null until an edge is added, and Adj returns an empty array for them.
         adj = new int[V][];
     }
 
@@ -30,6 +30,7 @@ public class Digraph {
 
     public int AddVertex()
     {
+        Array.Resize(ref adj, v + 1);
         return ++v;
     }
 
@@ -38,6 +39,10 @@ public class Digraph {
     {
         if (v < 0 || v >= this.v) throw new UnityException("Vertex v " + v + " is not between 0 and " + (this.v - 1));
         if (w < 0 || w >= this.v) throw new UnityException("Vertex w " + w + " is not between 0 and " + (this.v - 1));
+        int[] list = adj[v] ?? new int[0];
+        Array.Resize(ref list, list.Length + 1);
+        list[list.Length - 1] = w;
+        adj[v] = list;
         e++;
     }
 
