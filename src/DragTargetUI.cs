@@ -84,7 +84,8 @@ public class DragTargetUI : TapTargetUI,
                     // Only a collider named "EndMarker" completes a path drag.
                     if (overlap != null && overlap.name == "EndMarker") {
                         hit = true;
-                        rb.AddForce(eventData.delta, ForceMode2D.Impulse);
+                        rb.AddForce(averageDelta, ForceMode2D.Impulse);
+                        break;
                     }
                 }
             }
