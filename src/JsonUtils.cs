@@ -133,6 +133,7 @@ public class JsonUtils {
                 continue;
             }
 
+            if (val.Value == null) continue;
             TypeConverter valueConverter = TypeDescriptor.GetConverter(typeof(TValue));
             // MiniJSON numbers arrive as long or double, which converters often reject, so numeric
             // values fall back to Convert.ChangeType.
