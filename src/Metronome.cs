@@ -53,6 +53,9 @@ public class Metronome : MonoBehaviour {
         // the bar at step 1.
         if (cNote != note || cSteps != steps || cBPM != BPM) {
             ChangeSignature(note, steps, BPM);
+            numTicks = 0;
+            numHalfTicks = 0;
+            startTime = Time.time;
         }
 
         if (isRunning) {
