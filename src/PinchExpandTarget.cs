@@ -140,10 +140,14 @@ public class PinchExpandTarget : RhythmTarget {
         }
         else if(!hit1) {
             drag2.SpringBack();
+            hit2 = false;
+            drag2.OnHitTarget += this.HitTarget2;
 			evaluating = false;
 		}
         else if(!hit2) {
             drag1.SpringBack();
+            hit1 = false;
+            drag1.OnHitTarget += this.HitTarget1;
 			evaluating = false;
 		}
 

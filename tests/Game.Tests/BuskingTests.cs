@@ -229,15 +229,18 @@ public class BuskingTests : IDisposable
 		Assert.Equal(score, done.Single().score);
 	}
 
-	// A pinch needs both handles on their marks within a tenth of a second; one alone is missed when the window closes.
+	// A pinch needs both handles on their marks within a tenth of a second; one alone, or one that has sprung back
+	// before the other lands, is missed when the window closes.
 	[Theory]
-	[InlineData(true, TargetState.PERFECT, 300)]
-	[InlineData(false, TargetState.MISS, 0)]
-	public void APinchNeedsBothHandlesOnTheirMarks(bool both, TargetState state, float score)
+	[InlineData(true, 0f, TargetState.PERFECT, 300)]
+	[InlineData(true, 0.3f, TargetState.MISS, 0)]
+	[InlineData(false, 0f, TargetState.MISS, 0)]
+	public void APinchNeedsBothHandlesOnTheirMarks(bool both, float gap, TargetState state, float score)
 	{
 		var target = (PinchExpandTarget)Spawn(TouchTargetPayload.TargetType.PinchOpen);
 		Engine.Run(0.75f);
 		BuskingScene.DragTo(target.drag1, target.drag1.dest.position);
+		Engine.Run(gap);
 		if (both) BuskingScene.DragTo(target.drag2, target.drag2.dest.position);
 		DanceScene.RunUntil(() => done.Count > 0, 2.5f);
 		Assert.Equal(state, done.Single().state);
