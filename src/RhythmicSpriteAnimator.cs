@@ -25,7 +25,7 @@ public class RhythmicSpriteAnimator : MonoBehaviour {
 	}
 
 	void OnEnable () {
-		syncOffset = Time.time - GlobalSystem.Instance.metronome.LastTick;
+		syncOffset = GlobalSystem.Instance.metronome.LastTick - Time.time;
 		currentTime = 0;
 		UpdateFrame();
 	}
