@@ -29,6 +29,8 @@ public class Disclaimer : MonoBehaviour
 	}
 
     private void GotoMainMenu() {
+    	if (!enabled) return;
+    	enabled = false;
     	SceneManager.LoadSceneAsync("MainMenu", LoadSceneMode.Single);
     }
 }

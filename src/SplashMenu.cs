@@ -56,6 +56,10 @@ public class SplashMenu : MonoBehaviour
             PressedButton.ZL | PressedButton.ZR |
             PressedButton.Plus);
 
+        if(started != null)
+        {
+            yield break;
+        }
         // Assigning started stops Proceed from running a second load.
         yield return started = ProceedInternal();
     }

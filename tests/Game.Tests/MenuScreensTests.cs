@@ -152,6 +152,31 @@ public class MenuScreensTests
 		Assert.True(extras.cutscenesMenu.gameObject.activeSelf);
 	}
 
+	// The splash's button and a pad press both proceed: the main menu loads once.
+	[Fact]
+	public void SplashLoadsTheMainMenuOnceWhenItsButtonAndAPadPressBothProceed()
+	{
+		Menus.GoTo("GlobalMainMenu");
+		var splash = BuildSplash();
+		int loads = 0;
+		System.Action<Scene, LoadSceneMode> loaded = (scene, mode) => { if (scene.name == "MainMenu") loads++; };
+		SceneManager.sceneLoaded += loaded;
+		try
+		{
+			Menus.Frames(2);
+			splash.Proceed();
+			Menus.Tap("Y");
+			Menus.Frames(3);
+			Assert.Equal(1, loads);
+		}
+		finally
+		{
+			SceneManager.sceneLoaded -= loaded;
+			if (splash != null) Object.Destroy(splash.gameObject);
+			Menus.Frames(1);
+		}
+	}
+
 	static SplashMenu BuildSplash()
 	{
 		var root = new GameObject("Splash");
