@@ -13,12 +13,14 @@ namespace com.galrarex
         private Character character;
 
         /// <summary>
-        /// Subscription happens only in Initialize, so re-enabling after a disable does not
-        /// resubscribe.
+        /// Subscription happens in Initialize, and re-enabling after a disable
+        /// resubscribes.
         /// </summary>
         void OnEnable()
         {
             if(character) {
+                character.OnScoreableMoveTriggered -= OnScoreableMoveTriggered;
+                character.OnScoreableMoveTriggered += OnScoreableMoveTriggered;
             }
         }
 
