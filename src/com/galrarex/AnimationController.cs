@@ -452,7 +452,7 @@ public class AnimationController : MonoBehaviour {
 					foreach (var item in current.connections)
 					{
 						//find a junction matching nextMove
-						if (item.key == nextMove)
+						if (item != null && item.key == nextMove)
 						{
 							// continueTo is the frame in current that leads into nextMove; it
 							// stays null if no connection matches, and the code below then throws.

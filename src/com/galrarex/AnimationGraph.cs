@@ -139,7 +139,7 @@ namespace com.galrarex
                     optimalPath.Add(node);
                     
                     // update current frame
-                    if (node.connections.Count > 0)
+                    if (node.connections.Count > 0 && node.connections[0] != null)
                     {
                         // The next transition search measures from the frame id of this
                         // transition's first connection.
@@ -172,12 +172,15 @@ namespace com.galrarex
             
             foreach (var conn in currentMove.connections)
             {
+                if (conn == null || conn.key == null || !conn.enabled || !conn.key.enabled)
+                    continue;
+
                 // this is a transition
                 if (conn.key.connections.Count > 0)
                 {
                     foreach (var tran in conn.key.connections)
                     {
-                        if (tran.key == nextMove)
+                        if (tran != null && tran.enabled && tran.key == nextMove)
                         {
                             int d = conn.value.id - startFrame;
                             if (d < 0)
