@@ -42,7 +42,16 @@ namespace com.galrarex
         public void Initialize(Character c)
         {
             character = c;
+            character.OnUpdateStamina -= OnUpdateStamina;
             character.OnUpdateStamina += OnUpdateStamina;
+            character.animationController.OnSequenceChanged -= OnSequenceChange;
+            character.animationController.OnSequenceChanged += OnSequenceChange;
+        }
+
+        void OnDestroy()
+        {
+            if (character != null)
+                OnDestroyed();
         }
 
         void OnDestroyed()
