@@ -215,6 +215,15 @@ public class DebugToolsTests
 				Engine.Step();
 				Assert.Equal(CharacterId.SCRIBBLES, player.id);
 				Assert.IsType<SidelineController>(player.commandController);
+				// Initialized again for the new character, the dancer still answers each beat once.
+				int ticks = 0, updates = 0;
+				Metronome.MetronomeEvent tick = m => ticks++;
+				GlobalSystem.Instance.metronome.OnTick += tick;
+				player.OnMojoUpdate += m => updates++;
+				Engine.Run(1f);
+				GlobalSystem.Instance.metronome.OnTick -= tick;
+				Assert.True(ticks > 0);
+				Assert.Equal(ticks, updates);
 				controllers.value = 0;
 				Engine.Step();
 				Assert.IsType<DanceController>(player.commandController);

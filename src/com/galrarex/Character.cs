@@ -300,8 +300,12 @@ namespace com.galrarex
             timeOfLastStaminaInterval = Time.time;
 
             animationController.SetMoveList(moveList);
-            // These handlers are added on every call to Initialize and are removed only in
-            // OnDestroy. Calling Initialize more than once adds them again each time.
+            // These handlers are removed and then added on every call to Initialize, so calling
+            // Initialize more than once keeps a single subscription. OnDestroy removes them.
+            animationController.OnSequenceChanged -= HandleOnSequenceChanged;
+            animationController.OnSequenceReversed -= HandleOnSequenceReversed;
+            animationController.OnCommandExecuted -= HandleOnCommandExecuted;
+            animationController.UnRegisterPausedCallback(HandleOnCharacterHold);
             animationController.OnSequenceChanged += HandleOnSequenceChanged;
             animationController.OnSequenceReversed += HandleOnSequenceReversed;
             animationController.OnCommandExecuted += HandleOnCommandExecuted;
@@ -310,6 +314,7 @@ namespace com.galrarex
 
             // OnBeat is subscribed here, not in OnEnable, so beat handling only starts once a
             // config is loaded. OnDestroy removes it.
+            Singleton<GlobalSystem>.Instance.metronome.OnTick -= OnBeat;
             Singleton<GlobalSystem>.Instance.metronome.OnTick += OnBeat;
 
             if (battleIcons != null)
