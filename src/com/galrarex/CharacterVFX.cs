@@ -43,10 +43,11 @@ namespace com.galrarex
 			}
 
             if (opp) {
+                VFXAnimator rock = current;
                 Waiters.Wait(1.0f, gameObject).Then(()=> {
-						// current may already be replaced by a later PlayVFX, so this can end a
-						// newer effect.
-						if (current) {
+						// current may already be replaced by a later PlayVFX, so only the
+						// effect started here is ended.
+						if (current && current == rock) {
 							current.End();
 						    current = null;
 					}
