@@ -461,7 +461,7 @@ namespace com.galrarex {
 					bonusText[i] += "TRY AGAIN";
 					grades[i] = 0f;
 				}
-				detailText[i] = "HITS\t\t" + hits[i].ToString ( "P0" ) + "\nERRORS\t\t" + errors[i] + "\nGRADE\t\t" + grades[i].ToString ( "P0" );
+				detailText[i] = "HITS\t\t" + hits[i] + "\nERRORS\t\t" + errors[i] + "\nGRADE\t\t" + grades[i];
 
 				characters [ i ].RaiseChorusFinished ( this.chorusNumber , grades [ i ] , hits[i] , errors[i] , totalHits );
 			}
@@ -599,7 +599,7 @@ namespace com.galrarex {
 			// The neighbour on the other side of the rounding is tried when the rounded step is
 			// not a target. With elapsedBeat 5.4, actualBeat is 5 and the neighbour is 6. The tap
 			// snaps to 6 only if 0.6 is under ChorusAccuracyThreshold.
-			int closestNeighbor = elapsedBeat < actualBeat ? actualBeat + 1 : actualBeat - 1;
+			int closestNeighbor = elapsedBeat < actualBeat ? actualBeat - 1 : actualBeat + 1;
 			closestNeighbor = Extensions.Clamp ( closestNeighbor , 0 , beatSegments.Count - 1 );
 			if ( !beatSegments [ actualBeat ].isTarget && beatSegments [ closestNeighbor ].isTarget
 					&& Mathf.Abs ( elapsedBeat - closestNeighbor ) < GameData.Get.ChorusAccuracyThreshold ) {
