@@ -33,6 +33,7 @@ namespace com.galrarex {
         float lessonHoldDelay = 1.0f;
         float alreadyInMoveDelay = 2.0f;
         Coroutine practiceCoroutine;
+        Coroutine successCoroutine;
 
         protected override void OnEnable() {
             successTriggered = false;
@@ -169,7 +170,7 @@ namespace com.galrarex {
 
             // Upkeep failure resets only during timed practice and before the final success object
             // shows.
-            if (!finalSuccessObject.activeSelf && practiceTime > 0) {
+            if ((!finalSuccessObject || !finalSuccessObject.activeSelf) && practiceTime > 0) {
                 RestartLesson();
                 if (failOnIdle) {
                     ShowFailLesson();
@@ -189,8 +190,12 @@ namespace com.galrarex {
         }
 
         void RestartLesson() {
-            // Stopping the practice coroutine leaves SuccessRoutine waiting on it, so a restarted
-            // lesson cannot finish from the earlier attempt.
+            // Stopping the success routine and its practice coroutine means a restarted lesson
+            // cannot finish from the earlier attempt.
+            if (successCoroutine != null) {
+                StopCoroutine(successCoroutine);
+                successCoroutine = null;
+            }
             if (practiceCoroutine != null) {
                 StopCoroutine(practiceCoroutine);
             }
@@ -224,7 +229,7 @@ namespace com.galrarex {
             }
 
             successTriggered = true;
-            StartCoroutine(SuccessRoutine());
+            successCoroutine = StartCoroutine(SuccessRoutine());
         }
 
         IEnumerator SuccessRoutine() {
