@@ -199,7 +199,7 @@ public class DebugToolsTests
 				var controllers = ToolsUi.Child<Dropdown>(panel, "ControllerChooser");
 				controllers.captionText = ToolsUi.Child<Text>(controllers.gameObject, "Caption");
 				controllers.gameObject.AddComponent<ControllerChooserWidget>().controllers =
-					new[] { "KeyboardControllerA", "DanceController", "SidelineController" }.Select(n => new ControllerOption { controllerName = n }).ToArray();
+					new[] { "KeyboardControllerA", "DanceController", "NoSuchController", "SidelineController" }.Select(n => new ControllerOption { controllerName = n }).ToArray();
 				var characters = ToolsUi.Child<Dropdown>(panel, "CharacterChooser");
 				characters.onValueChanged.AddListener(characters.gameObject.AddComponent<CharacterChooserWidget>().OnCharacterSelect);
 				panel.SetActive(true);

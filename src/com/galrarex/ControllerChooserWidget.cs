@@ -59,14 +59,15 @@ namespace com.galrarex
 	                    dropdown.captionText.text = controllers[i].controllerName;
 	                    ChangeController(character, i, t);
 	                }
+	                int optionIndex = dropdown.options.Count - 1;
 	                int cachedIndex = i;
-	                // One listener per option, each reacting only to its own index. If a name
-	                // before it was skipped, dropdown indexes and array indexes no longer match.
+	                // One listener per option, each reacting only to its own dropdown index and
+	                // loading its own array entry, since skipped names shift the dropdown indexes.
 	                dropdown.onValueChanged.AddListener(index =>
 	                    {
-	                        if (index == cachedIndex)
+	                        if (index == optionIndex)
 	                        {
-	                            ChangeController(character, index, t);
+	                            ChangeController(character, cachedIndex, t);
 	                        }
 	                    });
 	            }
