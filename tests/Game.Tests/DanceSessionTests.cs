@@ -89,6 +89,20 @@ public class DanceSessionTests
 		}
 	}
 
+	// A crowd of four fans cheers the moves, and the moves still score.
+	[Fact]
+	public void MovesScoreBeforeASmallCrowd()
+	{
+		using (var scene = DanceScene.Build<SoloFreestyleDance>(more: s => Object.DestroyImmediate(s.roots.Find(r => r.name == "Crowd").transform.GetChild(0).gameObject)))
+		{
+			scene.Begin();
+			DanceScene.RunUntil(() => !scene.player.muteInput, 4f);
+			DanceScene.Beats("A", 2);
+			Engine.Run(0.5f);
+			Assert.True(scene.player.scoring.GetTotalScore() > 0);
+		}
+	}
+
 	// The Corner's song dances a second round after its first chorus: the HUD hides the flow display as the first
 	// round ends and shows it as the second begins, where downrock held with no taps still shows the flow failure.
 	[Fact]

@@ -177,7 +177,7 @@ namespace com.galrarex {
 		public void AdvanceRandomCrowdToReady(float duration) 
 		{
 			currentCrowd.Shuffle();
-			List<CrowdAnimator> tempCrowd = currentCrowd.GetRange(0,5);
+			List<CrowdAnimator> tempCrowd = currentCrowd.GetRange(0,Math.Min(5, currentCrowd.Count));
 			int steps = tempCrowd.Count;
 
 			for (int i=0; i < steps; i++) {
@@ -188,7 +188,7 @@ namespace com.galrarex {
 		public void AdvanceRandomCrowdToCheer(float duration) 
 		{
 			currentCrowd.Shuffle ();
-			List<CrowdAnimator> tempCrowd = currentCrowd.GetRange(0,5);
+			List<CrowdAnimator> tempCrowd = currentCrowd.GetRange(0,Math.Min(5, currentCrowd.Count));
 			int steps = tempCrowd.Count;
 			
 			for (int i=0; i < steps; i++) {
