@@ -536,7 +536,7 @@ namespace com.galrarex {
                     int startNdx = str.IndexOf("]")-2;
                     float waitTime = float.Parse(str.Substring(2, startNdx));
 
-                    OnInstructionMessage(str.Substring(4+startNdx), waitTime);
+                    OnInstructionMessage(str.Substring(3+startNdx), waitTime);
                 }
             } else if (evt.HasCrowdRequestPayload()) {
                 OnCrowdRequest(evt.GetCategory(), evt.GetDuration(), evt.GetMultiplier());
