@@ -19,6 +19,7 @@ namespace com.galrarex
         public GameObject instructionFreeze;
 
         Coroutine instructionCoroutine;
+        Coroutine sequenceCoroutine;
 
         bool didAltTap;
         bool didTopRock;
@@ -65,7 +66,18 @@ namespace com.galrarex
 
         void OnRoundStart(PlayerId pid)
         {
-            StartCoroutine(DanceHelperSequence());
+            if (sequenceCoroutine != null)
+            {
+                StopCoroutine(sequenceCoroutine);
+                sequenceCoroutine = null;
+            }
+            didAltTap = false;
+            didTopRock = false;
+            didDownRock = false;
+            didPower = false;
+            didFreeze = false;
+            inChorus = false;
+            sequenceCoroutine = StartCoroutine(DanceHelperSequence());
         }
 
         void OnSongEnded()
