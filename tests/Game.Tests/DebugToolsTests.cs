@@ -61,9 +61,10 @@ public class DebugToolsTests
 			ToolsUi.Click(columns[1].transform.Find("Button - Unlock all Characters"));
 			Assert.All(gs.characters.Values, c => Assert.True(c.unlocked));
 
-			// The toggles start off (nothing syncs them before a refresh); a click turns this one on.
+			// The toggles show the game data; a click turns this one over.
+			Assert.Equal(chorus, chorusToggle.isOn);
 			ToolsUi.Click(chorusToggle.transform);
-			Assert.True(gd.DoChorusGame);
+			Assert.Equal(!chorus, gd.DoChorusGame);
 			gd.DoChorusGame = chorus;
 			options.SetChorustAccuracy(0.7f);
 			Assert.Equal(chorus, chorusToggle.isOn);

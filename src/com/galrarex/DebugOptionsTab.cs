@@ -146,6 +146,7 @@ namespace com.galrarex
                         GameState.Get.DEBUGGING_SetWinConditions();
                 });
 
+                Refresh();
                 // Selection waits until the end of the frame so the cloned controls exist and are
                 // active before one is focused.
                 StartCoroutine(FocusNextFrame());
