@@ -775,7 +775,7 @@ public class GameState : IDeserializationCallback
       yield break;
 
     /* nothing else to do here right now... */
-    yield return null;
+    yield break;
   }
 
   public IEnumerable<Reward> GenerateSoloFreestyleRewards(LevelPlayConfig level, StatisticsConfig stats, IEnumerable<string> executedSequenceNames)
