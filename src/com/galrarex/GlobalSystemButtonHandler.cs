@@ -62,15 +62,15 @@ namespace com.galrarex
         }
 
         /// <summary>
-        /// RemoveAllListeners drops every runtime listener on the button, including ones other
-        /// scripts added, so one OnClick remains after each disable/enable pair. Listeners set in
+        /// RemoveListener drops only this handler's OnClick, so runtime listeners other scripts
+        /// added stay, and one OnClick remains after each disable/enable pair. Listeners set in
         /// the Inspector stay.
         /// </summary>
         private void OnDisable()
         {
             if (btn != null)
             {
-                btn.onClick.RemoveAllListeners();
+                btn.onClick.RemoveListener(OnClick);
             }
         }
 
