@@ -155,6 +155,7 @@ namespace com.galrarex
             {
                 StopCoroutine(hideSymbolCoroutine);
                 hideSymbolCoroutine = null;
+                gestureSymbolContainer.color = gestureSymbolColor;
             }
 
             if(playerInfo)
@@ -277,7 +278,10 @@ namespace com.galrarex
             // Stops a fade that is still running so it cannot hide the icon that is about to be
             // shown.
             if (hideSymbolCoroutine != null)
+            {
                 StopCoroutine(hideSymbolCoroutine);
+                gestureSymbolContainer.color = gestureSymbolColor;
+            }
 
             // The icon name defaults to the lowercased control type; the branches below override
             // it for directional and fast alternate taps.
