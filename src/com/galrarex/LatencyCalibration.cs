@@ -75,15 +75,14 @@ namespace com.galrarex {
                 }
 
                 // Only meta events whose text starts with "C:" (any case) become chorus moves; the
-                // 32 characters after the prefix are taken as the move name, so a shorter payload
-                // throws.
+                // up to 32 characters after the prefix are taken as the move name.
                 List<KoreographyEvent> metaTrack = koreography.GetTrackByID("Meta").GetAllEvents();
                 List<string> moveNames = new List<string>();
 
                 foreach (KoreographyEvent evt in metaTrack) {
                     if (evt.HasTextPayload()
                         && evt.GetTextValue().Substring(0, 2).Equals("C:", StringComparison.InvariantCultureIgnoreCase)) {
-                        string parsedText = evt.GetTextValue().Substring(2, 32);
+                        string parsedText = evt.GetTextValue().Substring(2, Math.Min(32, evt.GetTextValue().Length - 2));
                         moveNames.Add(parsedText);
                     }
                 }
@@ -174,7 +173,9 @@ namespace com.galrarex {
             Koreographer.Instance.EventDelayInSeconds = l;
             // The chorus game gets the change relative to the latency held when the screen opened,
             // not the absolute value.
-            chorusGame.AddLatencyOffset(l - startingLatency); 
+            if (chorusGame) {
+                chorusGame.AddLatencyOffset(l - startingLatency);
+            }
             latencyValue.text = l.ToString("N3");
         }
 
