@@ -38,6 +38,7 @@ namespace com.galrarex {
         protected override void OnEnable() {
             successTriggered = false;
             practiceComplete = false;
+            wrongCategory = false;
             if (successObject) {
                 successObject.SetActive(false);
             }

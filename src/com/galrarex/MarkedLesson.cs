@@ -34,13 +34,18 @@ namespace com.galrarex
         private Coroutine           practiceCoroutine;
 
         /// <summary>
-        /// Base OnEnable is not called here. Lesson state is reset on each enable, but complete,
-        /// triggered and current keep their values from an earlier run.
+        /// Base OnEnable is not called here. Lesson state is reset on each enable, including
+        /// complete, triggered, wrongCategory and current.
         /// </summary>
         protected override void OnEnable()
         {
             count = 0;
             delayed = false;
+            complete = false;
+            triggered = false;
+            wrongCategory = false;
+            current = -1;
+            practiceCoroutine = null;
             
             if (successObject) successObject.SetActive(false);
             if (triggeredObject) triggeredObject.SetActive(false);
@@ -252,8 +257,7 @@ namespace com.galrarex
         }
 
         /// <summary>
-        /// If practiceTime is 0, count is never incremented here, so the lesson can only finish
-        /// when controlTargets is empty.
+        /// If practiceTime is 0, the target is marked and counted here as soon as it is triggered.
         /// </summary>
         private IEnumerator TriggeredRoutine(int i)
         {
@@ -268,6 +272,13 @@ namespace com.galrarex
                 // Waiting on the stored coroutine keeps completion in order. If it is stopped by a
                 // failure or a retrigger, this routine never resumes past the yield.
                 yield return practiceCoroutine;
+            }
+            else
+            {
+                count++;
+                current = -1;
+                marks[i].SetActive(true);
+                if (count != controlTargets.Count) triggered = false;
             }
             practiceCoroutine = null;
             
