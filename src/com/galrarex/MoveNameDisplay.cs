@@ -285,6 +285,7 @@ namespace com.galrarex
 			//we will animate this fading in parallel to allow for multiple scores to fade at once, so we need to clone it
 			fadingScoreVisual = GameObject.Instantiate(MoveScore.gameObject, MoveScore.transform.parent.parent, true);
 			var textComp = fadingScoreVisual.GetComponent<TextMeshProUGUI>();
+			var clone = fadingScoreVisual;
 			var origPos = textComp.rectTransform.anchoredPosition;
 
 			//p2 goes to the right, everyone else goes to the left
@@ -323,9 +324,12 @@ namespace com.galrarex
 				}
 			}).Then(() =>
 			{
-				if (fadingScoreVisual != null)
+				if (clone != null)
 				{
-					Destroy(fadingScoreVisual);
+					Destroy(clone);
+				}
+				if (fadingScoreVisual == clone)
+				{
 					fadingScoreVisual = null;
 				}
 			});
