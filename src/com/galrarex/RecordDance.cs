@@ -201,9 +201,10 @@ namespace com.galrarex
 
 		void StartPlayback() {
 			mode = RecordMode.PLAYBACK;
+			// track is set by OnRoutineSelect; with no routine chosen yet, the one shown in the
+			// dropdown is loaded before playback starts.
+			if(track == null) OnRoutineSelect(routineSelect.value);
 			Debug.Log("Playing track "+track.EventID);
-			// track is set only by OnRoutineSelect, so a routine must be chosen before playback
-			// starts.
 			events = track.GetAllEvents();
 			StartDance();
 		}
