@@ -140,6 +140,7 @@ public class ResultsTests
 			Assert.False(recruit.characterNameLabel.gameObject.activeSelf);
 			Press("B", 1f);
 			Assert.True(recruit.characterNameLabel.gameObject.activeSelf);
+			Assert.All(recruit.GetComponentsInChildren<CharacterRecruitmentCardView>(), v => Assert.Equal(Color.white, v.recruitCharacterSprite.color));
 			Assert.Equal("Scribbles", recruit.characterNameLabel.text);
 			Assert.Equal("Dance", Flow());
 			Press("B", 1f);

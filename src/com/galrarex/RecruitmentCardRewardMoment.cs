@@ -44,8 +44,20 @@ namespace com.galrarex {
       cardViews.Each(c => {
         c.recruitCharacterSprite.DOKill(true);
         c.recruitBg.DOKill(true);
+        var group = c.GetComponent<CanvasGroup>();
+        group.DOKill(true);
+        group.alpha = 1;
+        if (isCompleteRecruitment) {
+          c.recruitCharacterSprite.color = Color.white;
+          var bgColor = c.recruitBg.color;
+          bgColor.a = 0;
+          c.recruitBg.color = bgColor;
+        }
       });
       characterNameLabel.gameObject.SetActive(true);
+      if (isCompleteRecruitment) {
+        GameState.Get.ProcessAchievement(AchievementId.FULL_CREW);
+      }
 
       return true;
     }
