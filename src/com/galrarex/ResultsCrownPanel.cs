@@ -72,8 +72,8 @@ namespace com.galrarex {
 
 			// Both colors start from the current text color; only the fade target's alpha is
 			// zeroed, so the hue stays while it fades.
-			Color resultTextColor = resultText.color;
-			Color resultTextFadeColor = resultText.color;
+			Color resultTextColor = resultText != null ? resultText.color : Color.clear;
+			Color resultTextFadeColor = resultTextColor;
 			resultTextFadeColor.a = 0;
 
 			float progress = 0;
@@ -83,14 +83,18 @@ namespace com.galrarex {
 			while(progress <= animDuration) {
 				rt.anchoredPosition = Vector2.Lerp(startPos, endPos, Easing.EaseOut(progress / animDuration, EaseType.Quad));
 				rt.localScale = Vector3.Lerp(Vector3.one, endScale, Easing.EaseOut(progress / animDuration, EaseType.Quad));
-				resultText.color = Color.Lerp(resultTextColor, resultTextFadeColor, progress / animDuration);
+				if (resultText != null) {
+					resultText.color = Color.Lerp(resultTextColor, resultTextFadeColor, progress / animDuration);
+				}
 
 				yield return new WaitForEndOfFrame();
 				progress += Time.deltaTime;
 			}
 			rt.anchoredPosition = endPos;
 			rt.localScale = endScale;
-			resultText.gameObject.SetActive(false);
+			if (resultText != null) {
+				resultText.gameObject.SetActive(false);
+			}
 		}
 	}
 }
