@@ -18,13 +18,17 @@ public class DanceSessionTests
 		Dance.OnSongStarted += started; Dance.OnChorusBegan += chorus; Dance.OnChorusEnded += chorusEnd; Dance.OnSongEnded += ended; Dance.OnRoundStart += round;
 		try
 		{
-			using (var scene = DanceScene.Build<SoloFreestyleDance>())
+			using (var scene = DanceScene.Build<SoloFreestyleDance>(more: s => s.hud.AddComponent<HideDuringDialog>()))
 			{
 				var changes = new List<string>();
 				scene.Begin();
 				var player = scene.player;
 				player.animationController.OnSequenceChanged += s => changes.Add(s.name);
 				DanceScene.RunUntil(() => !player.muteInput, 4f);
+				// The pause screen hides the HUD while it is open; the score display keeps counting once it closes.
+				Menus.Tap("Pause");
+				Menus.Frames(3);
+				Menus.Tap("Pause");
 				Assert.Equal("Ready", player.currentSequence.name);
 				Assert.Equal(new[] { "start", "round" }, cues);
 				Assert.True(player.scoring.keepingScore);

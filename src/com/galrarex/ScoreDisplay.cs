@@ -20,6 +20,10 @@ namespace com.galrarex
 		public void Initialize(Character p)
 	    {
 			Debug.Log("Initializing Score Display for " + gameObject.name + " with character: " + p.config.name);
+			if(Initialized)
+	        {
+				player.scoring.OnUpdatedTotalScore -= OnUpdatedTotalScore;
+			}
 			player = p;
 			Icon.sprite = player.config.portraitSprite;
 			// SINGLE shares P1's colour; any other id shows black.
@@ -40,12 +44,9 @@ namespace com.galrarex
 			}
 			Value.text = "0";
 
-			// Initialized guards against adding the total-score handler twice when Initialize is
-			// called again.
-			if(!Initialized)
-	        {
-				player.scoring.OnUpdatedTotalScore += OnUpdatedTotalScore;
-			}
+			// The handler on any previous character is removed above, so the total-score handler
+			// is added once when Initialize is called again.
+			player.scoring.OnUpdatedTotalScore += OnUpdatedTotalScore;
 
 			Initialized = true;
 		}
@@ -58,6 +59,11 @@ namespace com.galrarex
 
 	    void OnEnable()
 	    {
+			if(Initialized)
+	        {
+				player.scoring.OnUpdatedTotalScore -= OnUpdatedTotalScore;
+				player.scoring.OnUpdatedTotalScore += OnUpdatedTotalScore;
+			}
 	    }
 
 	    private void OnDisable()
