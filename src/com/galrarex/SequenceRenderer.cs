@@ -260,11 +260,16 @@ namespace com.galrarex
 
 		public void Reverse(bool enabled)
 		{
-			// While paused, the stored direction request applies at once. Otherwise it waits for a
+			// While paused, the requested direction applies at once. Otherwise it waits for a
 			// holdable frame.
 			if (this.currentSequence.isPaused)
 			{
-				this.ChangePlayDirection(this.reverseAction);
+				this.reverseAction = enabled ? PlayAction.REVERSE : PlayAction.FORWARD;
+				if (enabled != this.currentSequence.isReversed)
+				{
+					this.ChangePlayDirection(this.reverseAction);
+					this.currentSequence.isReversed = enabled;
+				}
 			}
 			else if (enabled)
 			{
@@ -508,7 +513,7 @@ namespace com.galrarex
 				// The overshoot is carried so frames keep their schedule. For example, last frame
 				// 1.000, duration 0.083, now 1.090 gives timeOfLastFrame 1.083.
 				var leftover = Time.time - (this.timeOfLastFrame + this.frameDuration);
-				this.timeOfLastFrame = Time.time - leftover;
+				this.timeOfLastFrame = float.IsInfinity(leftover) ? Time.time : Time.time - leftover;
 				this.OnFrame(frame);
 			}
 		}
