@@ -20,7 +20,8 @@ public class SoloFreestyleTests
 	[Theory]
 	[InlineData(0, 0)]
 	[InlineData(4, 32)]
-	public void ASessionRunsItsRoundsAndEndsRankedWithRewardsAndResults(int beats, int chorusBeats)
+	[InlineData(0, 0, false)]
+	public void ASessionRunsItsRoundsAndEndsRankedWithRewardsAndResults(int beats, int chorusBeats, bool chorusGame = true)
 	{
 		var cues = new List<string>();
 		Action<PlayerId> round = p => cues.Add("round");
@@ -29,8 +30,10 @@ public class SoloFreestyleTests
 		Dance.OnRoundStart += round; Dance.OnChorusBegan += chorus; Dance.OnChorusEnded += chorusEnd;
 		try
 		{
-			using (var scene = DanceScene.Build<SoloFreestyleDance>())
+			// A chorus game that starts inactive is one the dance cannot find: the chorus cues run without it.
+			using (var scene = DanceScene.Build<SoloFreestyleDance>(more: s => s.roots.Find(r => r.name == "ChorusGame").SetActive(chorusGame)))
 			{
+				int mark = game.Log.Count;
 				var gs = GameState.Get;
 				var routine = gs.currentLevelPlayConfig.routine;
 				RoutineRank oldRank = gs.GetRoutineRank(routine.id);
@@ -58,6 +61,7 @@ public class SoloFreestyleTests
 				Engine.Run(0.2f);
 				var crownPanel = scene.dance.resultsDialog.GetComponentInChildren<ResultsCrownPanel>();
 				Assert.Equal("\"" + routine.routineName + "\"", crownPanel.trackName.text);
+				Assert.DoesNotContain(game.Log.Skip(mark), l => l.StartsWith("Exception"));
 			}
 		}
 		finally

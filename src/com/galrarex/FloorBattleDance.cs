@@ -460,7 +460,10 @@ namespace com.galrarex
                 }
             );
 
-            chorusGame.Begin();
+            if (chorusGame)
+            {
+                chorusGame.Begin();
+            }
         }
 
         private void ChorusEnded(bool resumeDancing)

@@ -14,7 +14,7 @@ namespace com.galrarex {
 	public class SoloFreestyleDance : Dance {
 		/// <summary>
 		/// Found in Start and kept inactive until a chorus begins. It may be missing from the
-		/// scene, so every use other than Begin checks for it first.
+		/// scene, so every use checks for it first.
 		/// </summary>
 		ChorusGame chorusGame;
 		List<RoundData> roundData;
@@ -236,7 +236,8 @@ namespace com.galrarex {
 			if (meterDisplayControl)
 				meterDisplayControl.gameObject.SetActive(false);
 
-			chorusGame.Begin();
+			if (chorusGame)
+				chorusGame.Begin();
 		}
 
 		void ChorusEnded(bool resumeDancing) {
