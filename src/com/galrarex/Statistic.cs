@@ -231,7 +231,8 @@ public class Statistic {
                 else {
                     // Enum.Parse throws for a name that is not a StatisticType; Get returns null
                     // for NONE or a type not held.
-                    format = format.Replace(key, stats.Get((StatisticType)Enum.Parse(typeof(StatisticType), stat)).value.ToString(statSubstring));
+                    var found = stats.Get((StatisticType)Enum.Parse(typeof(StatisticType), stat));
+                    format = format.Replace(key, (found != null ? found.value : 0f).ToString(statSubstring));
                 }
             }
             else {
@@ -241,7 +242,8 @@ public class Statistic {
                     format = format.Replace(key, "0");
                 }
                 else {
-                    format = format.Replace(key, stats.Get((StatisticType)Enum.Parse(typeof(StatisticType), stat)).value.ToString());
+                    var found = stats.Get((StatisticType)Enum.Parse(typeof(StatisticType), stat));
+                    format = format.Replace(key, (found != null ? found.value : 0f).ToString());
                 }
             }
             index = format.IndexOf('[');
