@@ -57,6 +57,7 @@ public class StatisticsConfig : ScriptableObject, System.Runtime.Serialization.I
         if (type == Statistic.StatisticType.NONE) {
             return null;
         }
+        MakeInternalDictRepresentation();
         if (_dict.ContainsKey(type)) {
             return _dict[type];
         } else {
@@ -66,6 +67,7 @@ public class StatisticsConfig : ScriptableObject, System.Runtime.Serialization.I
     }
 
     public void UpdateValue(Statistic.StatisticType type, float value) {
+        MakeInternalDictRepresentation();
         if (_dict.ContainsKey(type)) {
             _dict[type].value = value;
         } else {
@@ -78,6 +80,7 @@ public class StatisticsConfig : ScriptableObject, System.Runtime.Serialization.I
     /// given value.
     /// </summary>
     public float AddValue(Statistic.StatisticType type, float value=1f) {
+        MakeInternalDictRepresentation();
         Statistic s = Get(type);
         if (s == null) {
             _dict[type] = new Statistic { type=type, value=value };
