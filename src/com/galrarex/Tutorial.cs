@@ -128,7 +128,8 @@ namespace com.galrarex
             {
                 // A timed step can also end through OnEndLesson. Whichever comes first moves to
                 // the next step.
-                Waiters.Wait(currentStep.timer, gameObject).Then(() => EndStep());
+                int stepIndex = currentIndex;
+                Waiters.Wait(currentStep.timer, gameObject).Then(() => { if (currentIndex == stepIndex) EndStep(); });
             }
         }
 
