@@ -133,9 +133,13 @@ namespace com.galrarex
 		/// </summary>
 		public void ClearContents()
 		{
-			// Destroy is deferred to end of frame, so removed children still exist during a
-			// synchronous capture in the same frame.
-			foreach (var child in captureCanvas.transform.Cast<Transform>()) Destroy(child.gameObject);
+			// Destroy is deferred to end of frame, so removed children are deactivated first to keep
+			// them out of a synchronous capture in the same frame.
+			foreach (var child in captureCanvas.transform.Cast<Transform>())
+			{
+				child.gameObject.SetActive(false);
+				Destroy(child.gameObject);
+			}
 		}
 
 		protected virtual void OnDestroy()
