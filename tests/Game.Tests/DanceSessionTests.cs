@@ -18,13 +18,17 @@ public class DanceSessionTests
 		Dance.OnSongStarted += started; Dance.OnChorusBegan += chorus; Dance.OnChorusEnded += chorusEnd; Dance.OnSongEnded += ended; Dance.OnRoundStart += round;
 		try
 		{
-			using (var scene = DanceScene.Build<SoloFreestyleDance>())
+			using (var scene = DanceScene.Build<SoloFreestyleDance>(more: s => s.hud.AddComponent<HideDuringDialog>()))
 			{
 				var changes = new List<string>();
 				scene.Begin();
 				var player = scene.player;
 				player.animationController.OnSequenceChanged += s => changes.Add(s.name);
 				DanceScene.RunUntil(() => !player.muteInput, 4f);
+				// The pause screen hides the HUD while it is open; the score display keeps counting once it closes.
+				Menus.Tap("Pause");
+				Menus.Frames(3);
+				Menus.Tap("Pause");
 				Assert.Equal("Ready", player.currentSequence.name);
 				Assert.Equal(new[] { "start", "round" }, cues);
 				Assert.True(player.scoring.keepingScore);
@@ -86,6 +90,20 @@ public class DanceSessionTests
 			Assert.Equal(0, player.stats.Get(Statistic.StatisticType.FLOW_BONUS_COUNT).value);
 			Assert.Equal(1, player.stats.Get(Statistic.StatisticType.FLOW_BONUS_OPPORTUNITIES).value);
 			DanceScene.RunUntil(() => scene.dance.resultsDialog.gameObject.activeSelf, 4f);
+		}
+	}
+
+	// A crowd of four fans cheers the moves, and the moves still score.
+	[Fact]
+	public void MovesScoreBeforeASmallCrowd()
+	{
+		using (var scene = DanceScene.Build<SoloFreestyleDance>(more: s => Object.DestroyImmediate(s.roots.Find(r => r.name == "Crowd").transform.GetChild(0).gameObject)))
+		{
+			scene.Begin();
+			DanceScene.RunUntil(() => !scene.player.muteInput, 4f);
+			DanceScene.Beats("A", 2);
+			Engine.Run(0.5f);
+			Assert.True(scene.player.scoring.GetTotalScore() > 0);
 		}
 	}
 

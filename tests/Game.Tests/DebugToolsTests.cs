@@ -61,9 +61,10 @@ public class DebugToolsTests
 			ToolsUi.Click(columns[1].transform.Find("Button - Unlock all Characters"));
 			Assert.All(gs.characters.Values, c => Assert.True(c.unlocked));
 
-			// The toggles start off (nothing syncs them before a refresh); a click turns this one on.
+			// The toggles show the game data; a click turns this one over.
+			Assert.Equal(chorus, chorusToggle.isOn);
 			ToolsUi.Click(chorusToggle.transform);
-			Assert.True(gd.DoChorusGame);
+			Assert.Equal(!chorus, gd.DoChorusGame);
 			gd.DoChorusGame = chorus;
 			options.SetChorustAccuracy(0.7f);
 			Assert.Equal(chorus, chorusToggle.isOn);
@@ -199,7 +200,7 @@ public class DebugToolsTests
 				var controllers = ToolsUi.Child<Dropdown>(panel, "ControllerChooser");
 				controllers.captionText = ToolsUi.Child<Text>(controllers.gameObject, "Caption");
 				controllers.gameObject.AddComponent<ControllerChooserWidget>().controllers =
-					new[] { "KeyboardControllerA", "DanceController", "SidelineController" }.Select(n => new ControllerOption { controllerName = n }).ToArray();
+					new[] { "KeyboardControllerA", "DanceController", "NoSuchController", "SidelineController" }.Select(n => new ControllerOption { controllerName = n }).ToArray();
 				var characters = ToolsUi.Child<Dropdown>(panel, "CharacterChooser");
 				characters.onValueChanged.AddListener(characters.gameObject.AddComponent<CharacterChooserWidget>().OnCharacterSelect);
 				panel.SetActive(true);
@@ -215,6 +216,15 @@ public class DebugToolsTests
 				Engine.Step();
 				Assert.Equal(CharacterId.SCRIBBLES, player.id);
 				Assert.IsType<SidelineController>(player.commandController);
+				// Initialized again for the new character, the dancer still answers each beat once.
+				int ticks = 0, updates = 0;
+				Metronome.MetronomeEvent tick = m => ticks++;
+				GlobalSystem.Instance.metronome.OnTick += tick;
+				player.OnMojoUpdate += m => updates++;
+				Engine.Run(1f);
+				GlobalSystem.Instance.metronome.OnTick -= tick;
+				Assert.True(ticks > 0);
+				Assert.Equal(ticks, updates);
 				controllers.value = 0;
 				Engine.Step();
 				Assert.IsType<DanceController>(player.commandController);
