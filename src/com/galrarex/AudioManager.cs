@@ -322,17 +322,17 @@ namespace com.galrarex
             PlaylistController controller = PlaylistController.InstanceByName("DancePlaylist", true);
             controller.ChangePlaylist("ResultsPlaylist", false);
 
-            int num = (int)rank;
+            int crowns = (int)rank;
             // Rank is clamped to 1..5 so the generated clip and effect names always exist; e.g.
             // rank 7 plays the 5 variants and rank 0 plays the 1 variants.
-            if (num > 5) num = 5;
-            else if (num < 1) num = 1;
+            if (crowns > 5) crowns = 5;
+            else if (crowns < 1) crowns = 1;
 
             // The clip name has no underscore before "CROWN", unlike the crowd effect name on the
             // next line, so the two names must be kept in step with the playlist contents as
             // written.
-            controller.TriggerPlaylistClip("FK_GAME_RESULTS_" + num + "CROWN");
-            PlaySoundEffect("FK_GAME_RESULTS_" + num + "_CROWD");
+            controller.TriggerPlaylistClip("FK_GAME_RESULTS_" + crowns + "CROWN");
+            PlaySoundEffect("FK_GAME_RESULTS_" + crowns + "_CROWD");
         }
 
         public void PlayWinMusic()

@@ -200,10 +200,10 @@ namespace com.galrarex
 		private void OnRoundStart(PlayerId pid)
 		{
 			ResetBurnMeter();
-			bool flag = pid == PlayerId.P1 || pid == PlayerId.SINGLE;
+			bool isPlayerRound = pid == PlayerId.P1 || pid == PlayerId.SINGLE;
 			// The meter fills for the opponent on a P1 or SINGLE round, and for the non-opponent
 			// on the other rounds.
-			if ((flag && character.opponent) || (!flag && !character.opponent))
+			if ((isPlayerRound && character.opponent) || (!isPlayerRound && !character.opponent))
 			{
 				SetState(BurnMeterState.FILLING_METER);
 			}

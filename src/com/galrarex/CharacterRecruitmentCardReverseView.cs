@@ -61,8 +61,8 @@ namespace com.galrarex {
                         prefabComboMove.gameObject,
                         comboMoveLayout.transform);
                     comboMoveInstance.SetActive(true);
-                    var cmrcrcmv = comboMoveInstance.GetComponent<CharacterRecruitmentCardReverseComboMoveView>();
-                    cmrcrcmv.Bind(moveData);
+                    var comboMoveView = comboMoveInstance.GetComponent<CharacterRecruitmentCardReverseComboMoveView>();
+                    comboMoveView.Bind(moveData);
                     
                     // spawn the plus sign too
                     comboPlusTemp = Instantiate(

@@ -385,16 +385,16 @@ namespace com.galrarex
 
             if (beatIndicator)
             {
-                // Despite its name, a true value here switches the indicator on: it shows for
-                // neutral or downrock sequences unless the next sequence is some other kind.
-                bool hideIndicator = (s.category == MoveCategory.NEUTRAL || s.category == MoveCategory.DOWNROCK);
+                // The indicator shows for neutral or downrock sequences unless the next sequence is
+                // some other kind.
+                bool showIndicator = (s.category == MoveCategory.NEUTRAL || s.category == MoveCategory.DOWNROCK);
 
                 if (s.next != null && 
                     (s.next.category != MoveCategory.NEUTRAL && 
                     s.next.category != MoveCategory.DOWNROCK))
-                    hideIndicator = false;
+                    showIndicator = false;
 
-                beatIndicator.gameObject.SetActive(hideIndicator);
+                beatIndicator.gameObject.SetActive(showIndicator);
             }
 
             if (MoveListUtil.IsScorableSequence(s))

@@ -455,10 +455,10 @@ namespace com.galrarex {
 					// accumulate the turn direction.
 					totalCross += Vector3.Cross(last, current).z;
 					// convert the array of vectors to their angles in degrees
-					float denom = Mathf.Min(1f, Vector2.Dot(last, current) / (last.magnitude * current.magnitude));
-					float aa = Mathf.Rad2Deg * Mathf.Acos(denom);
+					float cosAngle = Mathf.Min(1f, Vector2.Dot(last, current) / (last.magnitude * current.magnitude));
+					float angleDelta = Mathf.Rad2Deg * Mathf.Acos(cosAngle);
 
-					totalAngleDelta += aa;
+					totalAngleDelta += angleDelta;
 				}
 			}
 			

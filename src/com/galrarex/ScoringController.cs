@@ -727,18 +727,18 @@ namespace com.galrarex
 		private void FreezeExit()
 		{
 			// Rounds the geometric bonus to whole points before it is recorded.
-			float withHalfPoseScore = Mathf.Round(moveBonusScore);
+			float roundedBonus = Mathf.Round(moveBonusScore);
 			stats.AddValue(Statistic.StatisticType.MOVE_BONUS_COUNT_FREEZE, 1f);
-			stats.AddValue(Statistic.StatisticType.MOVE_BONUS_SCORE_FREEZE, withHalfPoseScore);
-			AddMoveBonusScore(withHalfPoseScore, MoveCategory.FREEZE);
+			stats.AddValue(Statistic.StatisticType.MOVE_BONUS_SCORE_FREEZE, roundedBonus);
+			AddMoveBonusScore(roundedBonus, MoveCategory.FREEZE);
 		}
 
 		private void PowerExit()
 		{
-			float withHalfStallScore = Mathf.Round(moveBonusScore);
+			float roundedBonus = Mathf.Round(moveBonusScore);
 			stats.AddValue(Statistic.StatisticType.MOVE_BONUS_COUNT_POWER, 1f);
-			stats.AddValue(Statistic.StatisticType.MOVE_BONUS_SCORE_POWER, withHalfStallScore);
-			AddMoveBonusScore(withHalfStallScore, MoveCategory.POWER);
+			stats.AddValue(Statistic.StatisticType.MOVE_BONUS_SCORE_POWER, roundedBonus);
+			AddMoveBonusScore(roundedBonus, MoveCategory.POWER);
 		}
 
 		private void OnRoundStart(PlayerId pid)

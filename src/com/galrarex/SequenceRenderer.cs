@@ -522,17 +522,17 @@ namespace com.galrarex
 		{
 			if (f.contactShadows.Count >= 1 && TagEditorController.Get != null && TagEditorController.Get.shadowsEnabled)
 			{
-				foreach (Shadows tfw in f.contactShadows)
+				foreach (Shadows shadow in f.contactShadows)
 				{
-					Vector3 v = new Vector3(tfw.contactPos.x, tfw.contactPos.y, this.gameObject.transform.position.z);
+					Vector3 v = new Vector3(shadow.contactPos.x, shadow.contactPos.y, this.gameObject.transform.position.z);
 					Vector3 camPos = Camera.main.WorldToScreenPoint(v);
 					RaycastHit hitInfo;
 					Ray ray = Camera.main.ScreenPointToRay(camPos);
 					if (Physics.Raycast(ray, out hitInfo) && hitInfo.collider != null)
 					{
-						Vector3 vector3 = hitInfo.point;
-						vector3.y += 0.05f;
-						Instantiate(TagEditorController.Get.shadowFX, vector3, Quaternion.identity);
+						Vector3 shadowPosition = hitInfo.point;
+						shadowPosition.y += 0.05f;
+						Instantiate(TagEditorController.Get.shadowFX, shadowPosition, Quaternion.identity);
 					}
 				}
 			}

@@ -17,8 +17,8 @@ namespace HutongGames.PlayMaker.Actions
 			// and sends "Yes" to the global FSM.
 			if ((GameState.Get.tutorialFlags & TutorialFlag.BASICS) == 0)
 			{
-				var ldc = DanceConfigUtil.CreateTutorialDanceConfig(TutorialFlag.BASICS);
-				GameState.Get.currentLevelPlayConfig = ldc;
+				var tutorialConfig = DanceConfigUtil.CreateTutorialDanceConfig(TutorialFlag.BASICS);
+				GameState.Get.currentLevelPlayConfig = tutorialConfig;
 				GameState.Get.current.crowdSize = 0;
 				global::Singleton<global::GlobalSystem>.Instance.GlobalFSM.SendEvent("Yes");
 			}
