@@ -106,7 +106,7 @@ public class SequenceViewer : MonoBehaviour
                     GameObject go = Object.Instantiate(this.framePrefab, Vector3.one, Quaternion.identity);
                     Image img = go.GetComponent<Image>();
                     img.sprite = frame.sprite;
-                    go.gameObject.transform.SetParent(item.FrameContainer.transform);
+                    go.transform.SetParent(item.FrameContainer.transform);
                 }
             }
 

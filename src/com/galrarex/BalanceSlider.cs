@@ -21,14 +21,14 @@ namespace com.galrarex
         {
             // Initialize must run before enabling for the tilt subscription to happen; a later
             // call does not subscribe until the next enable.
-            if ((bool)character) {
+            if (character) {
                 character.OnTiltChanged += OnTiltChanged;        
             }
         }
 
         void OnDisable()
         {
-            if ((bool)character) {
+            if (character) {
                 character.OnTiltChanged -= OnTiltChanged;        
             }
         }

@@ -299,7 +299,7 @@ namespace com.galrarex
 			this.OnBurnTriggered(moveCategory);
 			SetState(BurnMeterState.BURN_THROWN);
 			// The travel and burst durations are in beats and are converted to seconds here.
-			Waiters.Wait((GameData.Get.burnTravelDuration + GameData.Get.burnBurstDuration) * GlobalSystem.Instance.metronome.TimePerBeat, base.gameObject).Then(delegate
+			Waiters.Wait((GameData.Get.burnTravelDuration + GameData.Get.burnBurstDuration) * GlobalSystem.Instance.metronome.TimePerBeat, gameObject).Then(delegate
 			{
 				// A round end, chorus or song end during the wait sets another state, so the meter
 				// is not restarted then.

@@ -711,7 +711,7 @@ namespace com.galrarex
       if ((button & InputBase.ANY_BUTTON) == 0)
         return;
 
-      var c = (Character)null;
+      Character c = null;
       for (var i = 0; i < characters.Length; i++)
       {
         if ((int)characters[i].pid == cid)

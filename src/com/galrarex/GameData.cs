@@ -216,8 +216,7 @@ namespace com.galrarex
 		{
 			// Expects a resource named exactly "GameData"; a missing asset gives null to every
 			// caller of Get.
-			var gdc = CachingResources.Load<GameData>("GameData");
-			return gdc;
+			return CachingResources.Load<GameData>("GameData");
 		}
 
 		/// <summary>

@@ -55,7 +55,7 @@ namespace com.galrarex {
 				var rt = (RectTransform)rowContainer;
 				// Container height is row height times row count plus one pixel per gap. For 5
 				// rows of 40 that is 200 plus 4, 204.
-				rt.sizeDelta = new Vector2(rt.sizeDelta.x, ((RectTransform)((Component)rowContainer.GetChild( 0 )).transform).sizeDelta.y * data.Count + data.Count - 1f);
+				rt.sizeDelta = new Vector2(rt.sizeDelta.x, ((RectTransform)rowContainer.GetChild( 0 )).sizeDelta.y * data.Count + data.Count - 1f);
 
 				var parentScroller = GetComponent<ScrollRect>();
 				if (parentScroller != null) {

@@ -55,7 +55,7 @@ public class Sequence : ScriptableObject, IComparable<Sequence>
                 else if (beats == 0f || bpm == 0) {
                     return 0f;
                 }
-                int beatsInTransition = (int)Mathf.RoundToInt(frames.Count / beats);
+                int beatsInTransition = Mathf.RoundToInt(frames.Count / beats);
                 return (int)(beatsInTransition * (bpm / 60));
             } else {
                 // Non-transitions default to 12 fps until a rate is set.

@@ -166,7 +166,7 @@ namespace com.galrarex {
 			beatMeter.gameObject.SetActive(true);
 			beatMeter.SetBeatMeterMode(BeatMeter.BeatMeterMode.COUNTDOWN);
 			for (int i = 0; i < 4; ++i) {
-				battleCamera.PositionSlider = ((float)((float)i + 1.0f) / 4.0f);
+				battleCamera.PositionSlider = (i + 1) / 4f;
 				yield return new WaitForSeconds(Singleton<GlobalSystem>.Instance.metronome.TimePerBeat);
 			}
 

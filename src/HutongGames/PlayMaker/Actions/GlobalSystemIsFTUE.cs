@@ -1,6 +1,5 @@
 namespace HutongGames.PlayMaker.Actions
 {
-	using System.Runtime.CompilerServices;
 	using com.galrarex;
 	using HutongGames.PlayMaker;
 	using UnityEngine;
@@ -11,8 +10,6 @@ namespace HutongGames.PlayMaker.Actions
 	{
 		public override void OnEnter()
 		{
-			var gs = GameState.Get;
-
 			// Until the BASICS bit is set, every entry sets up the tutorial dance with no crowd
 			// and sends "Yes" to the global FSM.
 			if ((GameState.Get.tutorialFlags & TutorialFlag.BASICS) == 0)
