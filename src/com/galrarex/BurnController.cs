@@ -144,7 +144,7 @@ namespace com.galrarex
 		{
 			// Only this character's own controller is accepted. When pid is 0, input from
 			// controller 1 is accepted too.
-			if ((int)character.pid != cid && ((int)character.pid != 0 || cid != 1))
+			if ((int)character.pid != cid && (character.pid != PlayerId.SINGLE || cid != 1))
 			{
 				return;
 			}

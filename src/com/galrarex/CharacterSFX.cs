@@ -278,7 +278,7 @@ namespace com.galrarex
                 string s2 = character.controlMap.ToprockUp.name + "_0001";
                 for (int i = 0; i < s.frames.Count; i++) {
                     if (s.frames[i].sprite.name.EndsWith(s2, StringComparison.CurrentCultureIgnoreCase)) {
-                        Waiters.Wait(i / 12f).Then(() => AudioManager.Get.PlaySoundEffect(sfxPath));
+                        Waiters.Wait(i / GlobalSystem.DEFAULT_FRAMERATE).Then(() => AudioManager.Get.PlaySoundEffect(sfxPath));
                         break;
                     }
                 }

@@ -319,7 +319,7 @@ namespace com.galrarex {
             playerCharacter.vfx.gameObject.SetActive(true);
 
             // Both the metronome and the song-start cue use 4/4 at 120 BPM, so a beat lasts 0.5 s.
-            GlobalSystem.Instance.metronome.StartMetronome(4, 4, 120.0f);
+            GlobalSystem.Instance.metronome.StartMetronome(4, 4, GlobalSystem.DEFAULT_BPM);
             AudioManager.Get.SetLocationAudio(true);
             AudioManager.Get.StartBattleMusic();
         }
@@ -367,7 +367,7 @@ namespace com.galrarex {
                 tutorial.StartTutorial();
                 
             } else {
-                GlobalSystem.Instance.metronome.StartMetronome(4, 4, 120.0f);
+                GlobalSystem.Instance.metronome.StartMetronome(4, 4, GlobalSystem.DEFAULT_BPM);
                 AudioManager.Get.StartBattleMusic();
             }
 
@@ -488,7 +488,7 @@ namespace com.galrarex {
                     OnSongEnded();
                 } else if (str == "START") {
                     Debug.Log("KoreographerEventCallback: START_OF_SONG, resetting metronome");
-                    GlobalSystem.Instance.metronome.StartMetronome(4, 4, 120.0f);
+                    GlobalSystem.Instance.metronome.StartMetronome(4, 4, GlobalSystem.DEFAULT_BPM);
                     OnSongStarted();
 
                     if(GameData.Get.DoChorusTester) {

@@ -425,7 +425,7 @@ namespace com.galrarex
         {
             if (!GameData.Get.DoChorusGame) { return; }
 
-            StartCoroutine(introCountdown.CountdownRoutine(4, GlobalSystem.Instance.metronome.TimePerBeat));
+            StartCoroutine(introCountdown.CountdownRoutine(COUNTDOWN_TO_START, GlobalSystem.Instance.metronome.TimePerBeat));
 
             // The chorus ends the current turn without starting the next one. ChorusEnded restarts
             // rounds after the chorus.
@@ -542,7 +542,7 @@ namespace com.galrarex
         {
             float beatDuration = GlobalSystem.Instance.metronome.TimePerBeat;
 
-            StartCoroutine(introCountdown.CountdownRoutine(4, GlobalSystem.Instance.metronome.TimePerBeat));
+            StartCoroutine(introCountdown.CountdownRoutine(COUNTDOWN_TO_START, GlobalSystem.Instance.metronome.TimePerBeat));
 
             if (beatMeter != null) { beatMeter.gameObject.SetActive(true); beatMeter.SetBeatMeterMode(BeatMeter.BeatMeterMode.COUNTDOWN); }
 

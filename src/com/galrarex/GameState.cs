@@ -710,7 +710,7 @@ public class GameState : IDeserializationCallback
           cardState.Award();
 
           var recruitProgress = GetRecruitmentProgress(recruitmentReward.character);
-          if (recruitProgress >= 4)
+          if (recruitProgress >= CharacterCardArtConfig.RECRUIT_CARDS_TOTAL)
           {
             CharacterRecruitedReward recruitedReward = new CharacterRecruitedReward();
             recruitedReward.character = recruitmentReward.character;
@@ -807,7 +807,7 @@ public class GameState : IDeserializationCallback
         for (var i = 0; i < recruitCardsAvailableToUnlock.Count - 1; ++i )
           yield return new CharacterRecruitmentCardReward() { character = opponent, cardIndex = recruitCardsAvailableToUnlock[i] };
       }
-      else if ((int)newRank >= 3)
+      else if (newRank >= RoutineRank.THREECROWNS)
       {      
         Debug.LogFormat("Attempting to add Recruit Card with your opponent {0}", opponent);
         var remainingRecruitCardIndices = GetRemainingRecruitCardIndices(opponent).ToList();

@@ -38,7 +38,7 @@ namespace com.galrarex {
         void OnEnable() {
             GamepadInput.OnGamepadButtonPressed += OnGamepadButtonPressed;
             slider.onValueChanged.AddListener(OnUpdateSlider);
-            GlobalSystem.Instance.metronome.StartMetronome(4, 4, 120);
+            GlobalSystem.Instance.metronome.StartMetronome(4, 4, GlobalSystem.DEFAULT_BPM);
             startingLatency = GameState.Get.audioLatency;
             latencyValue.text = startingLatency.ToString("N3");
         }

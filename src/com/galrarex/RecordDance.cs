@@ -229,7 +229,7 @@ namespace com.galrarex
 			playerCharacter.JumpinOnBeat(playerCharacter.controlMap.ready);
 			playerCharacter.evaluateCommands = false;
 
-			StartCoroutine(introCountdown.CountdownRoutine(4, timePerBeat));
+			StartCoroutine(introCountdown.CountdownRoutine(COUNTDOWN_TO_START, timePerBeat));
 
 			int beatCount = 4;
 			float positionDelta = 1f/(float)beatCount;

@@ -209,7 +209,7 @@ namespace com.galrarex
 			playerCharacter.evaluateCommands = false;
 			yield return new WaitForSeconds(2*timePerBeat);
 
-			StartCoroutine(introCountdown.CountdownRoutine(4, timePerBeat));
+			StartCoroutine(introCountdown.CountdownRoutine(COUNTDOWN_TO_START, timePerBeat));
 
 			int beatCount = 4;
 			while(beatCount > 0) {

@@ -608,7 +608,7 @@ namespace com.galrarex
 		private void OnAcceptedInput(PressedButton button, int cid)
 		{
 			// Player id 0 also takes input from controller 1.
-			if((int)pid != cid && !(pid == 0 && cid == 1))
+			if((int)pid != cid && !(pid == PlayerId.SINGLE && cid == 1))
 				return;
 
 			// bail if it's not a button we care about (Anti-dance moves and Clear Flavor)

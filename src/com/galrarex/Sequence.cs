@@ -50,7 +50,7 @@ public class Sequence : ScriptableObject, IComparable<Sequence>
         get {
             if (type == SequenceType.TRANSITION) {
                 if (beats < 0f) {
-                    return 12f;
+                    return GlobalSystem.DEFAULT_FRAMERATE;
                 }
                 else if (beats == 0f || bpm == 0) {
                     return 0f;
@@ -59,7 +59,7 @@ public class Sequence : ScriptableObject, IComparable<Sequence>
                 return (int)(beatsInTransition * (bpm / 60));
             } else {
                 // Non-transitions default to 12 fps until a rate is set.
-                return (explicitFrameRate == 0) ? 12 : explicitFrameRate;
+                return (explicitFrameRate == 0) ? GlobalSystem.DEFAULT_FRAMERATE : explicitFrameRate;
             }
         }
         set {

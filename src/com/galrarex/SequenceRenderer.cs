@@ -127,7 +127,7 @@ namespace com.galrarex
 		{
 			this.frameQueue = new Queue<FrameWrapper>();
 			this.sequenceQueue = new Queue<Sequence>();
-			this.framerate = 12f;
+			this.framerate = GlobalSystem.DEFAULT_FRAMERATE;
 		}
 
 		public void PlayPause(bool pause, bool reverse = false)

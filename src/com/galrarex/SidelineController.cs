@@ -54,7 +54,7 @@ public class SidelineController : CommandController
     void OnAcceptedInput(PressedButton button, int cid)
     {
         // Assuming the character's pid matches the cid, or it is the opponent, use the input.
-        if ((int)character.pid != cid && !(character.pid == 0 && cid == 1)) return;
+        if ((int)character.pid != cid && !(character.pid == PlayerId.SINGLE && cid == 1)) return;
 
         if ((button & InputBase.ANY_BUTTON) == 0) return;
         

@@ -162,7 +162,7 @@ namespace com.galrarex {
 
 			// The countdown runs in parallel. The loop below waits the same four beats, moving the
 			// camera slider to 0.25, 0.5, 0.75 and 1.0 once per beat.
-			StartCoroutine(introCountdown.CountdownRoutine(4, (Singleton<GlobalSystem>.Instance.metronome.TimePerBeat)));
+			StartCoroutine(introCountdown.CountdownRoutine(COUNTDOWN_TO_START, (Singleton<GlobalSystem>.Instance.metronome.TimePerBeat)));
 			beatMeter.gameObject.SetActive(true);
 			beatMeter.SetBeatMeterMode(BeatMeter.BeatMeterMode.COUNTDOWN);
 			for (int i = 0; i < 4; ++i) {
@@ -199,7 +199,7 @@ namespace com.galrarex {
 			if (!GameData.Get.DoChorusGame)
 				return;
 
-			StartCoroutine(introCountdown.CountdownRoutine(4, (Singleton<GlobalSystem>.Instance.metronome.TimePerBeat)));
+			StartCoroutine(introCountdown.CountdownRoutine(COUNTDOWN_TO_START, (Singleton<GlobalSystem>.Instance.metronome.TimePerBeat)));
             // A character in a FALL sequence is interrupted back to ready instead of being queued
             // into top rock.
             if (playerCharacter.currentSequence.subCategory == SubCategory.FALL)

@@ -62,7 +62,7 @@ namespace com.galrarex
                 AudioManager.Get.SetTutorialAudio(true);
             }
 
-            Singleton<GlobalSystem>.Instance.metronome.StartMetronome(4, 4, 120);
+            Singleton<GlobalSystem>.Instance.metronome.StartMetronome(4, 4, GlobalSystem.DEFAULT_BPM);
             beatMeter = FindObjectOfType<BeatMeter>();
             NextStep();
         }

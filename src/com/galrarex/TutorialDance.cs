@@ -38,7 +38,7 @@ namespace com.galrarex {
 		}
 
 		void OnSyncMetronome() {
-			Singleton<GlobalSystem>.Instance.metronome.StartMetronome(4, 4, 120f);
+			Singleton<GlobalSystem>.Instance.metronome.StartMetronome(4, 4, GlobalSystem.DEFAULT_BPM);
 		}
 
 		protected override void StartDance() {
