@@ -399,7 +399,7 @@ public class GameState : IDeserializationCallback
       danceMode = DanceMode.SOLO_FREESTYLE
     };
 
-    //ensure that studio is unlocked so that new locations don't show up in main menu (#7091)
+    //ensure that studio is unlocked so that new locations don't show up in main menu
     locations[levelPlayConfig.locationId].unlocked = true;
 
     // assume the player is picking noogie:
