@@ -36,7 +36,7 @@ public class BuskingTests : IDisposable
 	{
 		var counts = new List<int>();
 		Action<int, float> counted = (n, d) => counts.Add(n);
-		global::Countdown.OnCountdownStarted += counted;
+		Countdown.OnCountdownStarted += counted;
 		try
 		{
 			using (var b = BuskingScene.Build<RhythmDance>())
@@ -64,7 +64,7 @@ public class BuskingTests : IDisposable
 				Assert.Equal(new[] { 1f, 0.833f, 0f }, b.bar.medals.Select(m => (float)Math.Round(m.progressDisplay.fillAmount, 3)));
 			}
 		}
-		finally { global::Countdown.OnCountdownStarted -= counted; }
+		finally { Countdown.OnCountdownStarted -= counted; }
 	}
 
 	[Fact]

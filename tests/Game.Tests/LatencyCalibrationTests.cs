@@ -73,7 +73,7 @@ public class LatencyCalibrationTests
 		GameState.Get.audioLatency = 0;
 		float began = -1;
 		Action<int, float> onCountdown = (n, d) => began = Time.time;
-		global::Countdown.OnCountdownStarted += onCountdown;
+		Countdown.OnCountdownStarted += onCountdown;
 		var calibration = Open(true, out var scene);
 		using (scene)
 		{
@@ -107,7 +107,7 @@ public class LatencyCalibrationTests
 			}
 			finally
 			{
-				global::Countdown.OnCountdownStarted -= onCountdown;
+				Countdown.OnCountdownStarted -= onCountdown;
 				Leave(calibration, latency);
 			}
 		}

@@ -17,11 +17,11 @@ namespace HutongGames.PlayMaker.Actions
 				var tutorialConfig = DanceConfigUtil.CreateTutorialDanceConfig(TutorialFlag.BASICS);
 				GameState.Get.currentLevelPlayConfig = tutorialConfig;
 				GameState.Get.current.crowdSize = 0;
-				global::Singleton<global::GlobalSystem>.Instance.GlobalFSM.SendEvent("Yes");
+				Singleton<GlobalSystem>.Instance.GlobalFSM.SendEvent("Yes");
 			}
 			else
 			{
-				global::Singleton<global::GlobalSystem>.Instance.GlobalFSM.SendEvent("No");
+				Singleton<GlobalSystem>.Instance.GlobalFSM.SendEvent("No");
 			}
 
 			Finish();

@@ -14,7 +14,7 @@ namespace HutongGames.PlayMaker.Actions
 		/// </summary>
 		public override void OnEnter()
 		{
-			global::GlobalSystem.ShowAlertDialog(msg.Value, delegate() {
+			GlobalSystem.ShowAlertDialog(msg.Value, delegate() {
 				Debug.Log("Closed AlertDialog");
 			});
 
