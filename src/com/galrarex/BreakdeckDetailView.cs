@@ -63,7 +63,7 @@ public class BreakdeckDetailView : UIBehaviour, ICancelHandler
         base.OnEnable();
     }
 
-    void OnGamepadButtonPressed(PressedButton pressedButton, int arg2)
+    void OnGamepadButtonPressed(PressedButton pressedButton, int cid)
     {
         // Cancel is handled before paging, so a button that is both cancel and a direction also
         // pages after closing.

@@ -524,14 +524,14 @@ public class GameState : IDeserializationCallback
         return false;
       }
 
-      var aid = false;
-      if (!Steamworks.SteamUserStats.GetAchievement(id.ToString(), out aid))
+      var achieved = false;
+      if (!Steamworks.SteamUserStats.GetAchievement(id.ToString(), out achieved))
       {
         Debug.LogError("Achievements not loaded properly");
         return false;
       }
 
-      return aid;
+      return achieved;
     }
 
     public bool Award(AchievementId id)
@@ -611,10 +611,10 @@ public class GameState : IDeserializationCallback
     if (current.danceMode == DanceMode.FLOOR_BATTLE)
       return false;
 
-    var va = GameData.Get.AchievementConfig.achievements[id];
-    va.UpdateValue(index, value);
+    var achievement = GameData.Get.AchievementConfig.achievements[id];
+    achievement.UpdateValue(index, value);
 
-    if (va.Validate())
+    if (achievement.Validate())
     {
       UnityEngine.Debug.LogFormat("<color=green>Unlock id:{0} name:{1}</color>", (int)id, id);
       return AchievementManager.Award(id);
