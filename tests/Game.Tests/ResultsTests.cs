@@ -24,6 +24,8 @@ public class ResultsTests
 		var wasFlags = gs.tutorialFlags;
 		var cards = gs.GetAllCards().Where(c => c.awarded).ToArray();
 		var unlocked = gs.locations.Values.Where(l => l.unlocked).Cast<object>().Concat(gs.characters.Values.Where(c => c.unlocked)).ToList();
+		// The map's own tutorial reward, given on the way to the dance, is not the one under test.
+		gs.tutorialFlags |= TutorialFlag.BASICS_REWARD;
 		using (var scene = DanceScene.Build<SoloFreestyleDance>())
 		{
 			gs.tutorialFlags = flags;
