@@ -102,6 +102,35 @@ public class ChorusGameTests
 		}
 	}
 
+	// A second chorus built from Koreography counts only its own targets; beginning it again while the results of
+	// the first still show plays it to the end, without the results hiding it.
+	[Fact]
+	public void ASecondChorusCountsItsOwnTargetsAndABeginOverTheResultsPlaysOn()
+	{
+		using (var scene = DanceScene.Build<SoloFreestyleDance>())
+		{
+			var player = scene.player;
+			player.Initialize(GameData.Get.GetCharacterConfig(CharacterId.NOOGIE));
+			var chorus = ChorusScene.Build(0);
+			scene.roots.Add(chorus.gameObject);
+			chorus.InitializeFromKoreography(new[] { player }, new List<string> { "11111111111111111111111111111111" });
+			chorus.InitializeFromKoreography(new[] { player }, new List<string> { "10001000100010001000100010001000" });
+			var targets = new List<int>();
+			player.OnChorusFinished += (number, g, hitCount, errorCount, total) => targets.Add(total);
+
+			chorus.Begin();
+			Engine.Run(1f);
+			chorus.Finish();
+			Engine.Run(1f);
+			Assert.Equal(new[] { 8 }, targets);
+
+			chorus.Begin();
+			Engine.Run(4f);
+			Assert.True(chorus.gameObject.activeSelf);
+			Assert.Single(targets);
+		}
+	}
+
 	// An accepted input at `time`, as the player's input component raises it.
 	static void Tap(float time)
 	{

@@ -163,6 +163,7 @@ namespace com.galrarex
       }
 
       characters = c;
+      totalHits = 0;
 
       ///HACK - always create even number of bar prefabs so that we can instantiate them in pairs
       //per the chorus game logic
@@ -290,6 +291,10 @@ namespace com.galrarex
 
       leadInBar.GetComponent<CanvasGroup>().alpha = 1f;
       instructionText.text = string.Empty;
+      if (theCoroutine != null)
+      {
+        StopCoroutine(theCoroutine);
+      }
       theCoroutine = StartCoroutine(PlayChorusSection());
     }
 
