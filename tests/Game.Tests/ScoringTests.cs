@@ -1,3 +1,4 @@
+using System.Linq;
 using com.galrarex;
 using UnityEngine;
 using Xunit;
@@ -34,6 +35,33 @@ public class ScoringTests
 			Assert.Equal(gd.CrowdRequestBonus2Sec, V(S.FIRE_SCORE));
 			Assert.Equal(V(S.TOPROCK_SCORE) + V(S.FLAVOR_SCORE) + V(S.FUNK_SCORE) + V(S.COMBO_SCORE) + V(S.FLOW_BONUS_SCORE) + V(S.FIRE_SCORE), V(S.TOTAL_SCORE));
 			Assert.Equal(gd.CrownsForScore(V(S.TOTAL_SCORE), GameState.Get.current.routine.difficulty), V(S.RANK));
+		}
+	}
+
+	// The same run with the "Step Up" combo turned off scores no combo.
+	[Fact]
+	public void ADisabledComboIsNotScored()
+	{
+		using (var scene = DanceScene.Build<SoloFreestyleDance>())
+		{
+			var player = scene.player;
+			var combo = player.config.data.combos.Single(c => c.comboName == "Step Up");
+			combo.enabled = false;
+			try
+			{
+				scene.Begin();
+				DanceScene.RunUntil(() => !player.muteInput, 4f);
+				DanceScene.Beats("A", 2);
+				DanceScene.Beats("B", 2);
+				DanceScene.Beats("X", 2);
+				Engine.Run(2f);
+				Assert.True(player.stats.Get(S.FLAVOR_SCORE).value >= 3 * GameData.Get.NewMoveBonus);
+				Assert.Equal(0, player.stats.Get(S.COMBO_SCORE).value);
+			}
+			finally
+			{
+				combo.enabled = true;
+			}
 		}
 	}
 

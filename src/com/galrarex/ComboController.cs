@@ -61,10 +61,13 @@ namespace com.galrarex
 
                 bool moveMatch = false;
                 ComboConfig match = null;
-                // The first combo whose moves begin with the current chain wins. The index into
+                // The first enabled combo whose moves begin with the current chain wins. The index into
                 // moves assumes the chain never becomes longer than that combo, because chains are
                 // cleared when they complete.
                 for (int i = 0; i < combos.Count; i++) {
+                    if (!combos[i].enabled) {
+                        continue;
+                    }
                     match = combos[i];
                     List<string> moves = match.moves;
                     moveMatch = true;
