@@ -204,6 +204,33 @@ public class DialogNavigationTests
 		}
 	}
 
+	// A hold helper for the first pad follows that pad's button alone, while the second pad presses too.
+	[Fact]
+	public void AHoldHelperForOnePadIgnoresTheOtherPad()
+	{
+		var helper = new GamepadInputHoldHelper(PressedButton.B, 0);
+		var other = Rewired.ReInput.players.GetPlayer(1);
+		try
+		{
+			Menus.Player.Press("B");
+			Menus.Frames(1);
+			Assert.True(helper.IsHeld);
+			other.Press("A");
+			Menus.Frames(1);
+			other.Release("A");
+			Menus.Frames(1);
+			Menus.Player.Release("B");
+			Menus.Frames(1);
+			Assert.False(helper.IsHeld);
+		}
+		finally
+		{
+			Menus.Player.Release("B");
+			other.Release("A");
+			helper.Dispose();
+		}
+	}
+
 	static void RunUntil(Stopwatch clock, double seconds)
 	{
 		while (clock.Elapsed.TotalSeconds < seconds)

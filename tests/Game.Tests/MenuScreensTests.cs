@@ -98,6 +98,10 @@ public class MenuScreensTests
 			Engine.Run(0.6f);
 			Assert.Equal("MainMenu", Menus.FsmState);
 			Assert.True(credits == null);
+			// The view's hold helper no longer listens once the view is gone.
+			var listeners = (System.Delegate)typeof(GamepadInput).GetField("OnGamepadButtonStateChange",
+				System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+			Assert.DoesNotContain(listeners.GetInvocationList(), d => d.Target is GamepadInputHoldHelper);
 		}
 		finally
 		{

@@ -55,6 +55,7 @@ namespace com.galrarex {
 
             GamepadInput.OnGamepadButtonPressed -= OnGamepadButtonPressed;
             heldButtons.OnGamepadButtonHoldStateChange -= OnGamepadGamepadHoldStateChanged;
+            heldButtons.Dispose();
         }
 
         private void OnScrollComplete() {

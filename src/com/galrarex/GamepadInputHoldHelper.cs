@@ -5,7 +5,7 @@ namespace com.galrarex {
 	 * This class can be used to efficiently monitor when a user is holding down a specific button
 	 * It uses OnGamepadButtonStateChange to respond only to a specific button and then triggers OnGamepadButtonHoldStateChange when that button is pressed / released
 	 */
-	public class GamepadInputHoldHelper {
+	public class GamepadInputHoldHelper : IDisposable {
 
 		public const int ANY_CONTROLLER = -1;
 		/// <summary>
@@ -23,9 +23,14 @@ namespace com.galrarex {
 		}
 
 		/// <summary>
-		/// The static event is unsubscribed only here.
+		/// The static event holds the helper until Dispose unsubscribes it, so the finalizer runs
+		/// only after that.
 		/// </summary>
 		~GamepadInputHoldHelper() {
+			GamepadInput.OnGamepadButtonStateChange -= OnGamepadButtonStateChanged;
+		}
+
+		public void Dispose() {
 			GamepadInput.OnGamepadButtonStateChange -= OnGamepadButtonStateChanged;
 		}
 
@@ -46,8 +51,8 @@ namespace com.galrarex {
 					IsHeld = ((newButtonsState & listenFor) == listenFor);
 					OnGamepadButtonHoldStateChange.Invoke(listenFor, IsHeld);
 				}
+				lastButtonsState = newButtonsState;
 			}
-			lastButtonsState = newButtonsState;
 		}
 	}
 }
