@@ -23,7 +23,7 @@ public class BattleResultDetails : MonoBehaviour
         {
                 characterName.text = character.config.name;
                 baseScore.text = character.scoring.GetBaseScore().ToString("N0");
-
+                comboScore.text = character.stats.Get(Statistic.StatisticType.COMBO_SCORE).value.ToString("N0");
                 total.text = character.scoring.GetTotalScore().ToString("N0");
 
                 // Each score's fade applies to its parent CanvasGroup, hidden here. SetData must
