@@ -93,6 +93,20 @@ public class DanceSessionTests
 		}
 	}
 
+	// A new move list leaves the dancer with no move until one plays; a hold, a pose or a reverse meanwhile does nothing.
+	[Fact]
+	public void HoldPoseAndReverseWithNoMoveDoNothing()
+	{
+		using (var scene = DanceScene.Build<SoloFreestyleDance>())
+		{
+			var animation = scene.player.animationController;
+			animation.SetMoveList(scene.player.moveList);
+			foreach (var type in new[] { CommandType.HOLD, CommandType.POSE, CommandType.REVERSE })
+				animation.ExecuteCommand(new Command { type = type, enabled = true });
+			Assert.Null(animation.currentSequence);
+		}
+	}
+
 	// A crowd of four fans cheers the moves, and the moves still score.
 	[Fact]
 	public void MovesScoreBeforeASmallCrowd()

@@ -226,6 +226,7 @@ public class AnimationController : MonoBehaviour {
 
     private void PerformHold(bool enabled)
     {
+        if (currentSequence == null) return;
         // Only a holdable MOVE with nothing chained can pause; other holdable sequences are forced
         // to resume.
         if (currentSequence.holdable && currentSequence.type == SequenceType.MOVE && currentSequence.next == null)
@@ -240,6 +241,7 @@ public class AnimationController : MonoBehaviour {
 
     private void PerformPose(bool enabled)
     {
+        if (currentSequence == null) return;
         if (currentSequence.holdable && currentSequence.type == SequenceType.MOVE && currentSequence.next == null)
         {
             // While paused, a pose toggles the alternate frame instead of pausing again.
@@ -260,6 +262,7 @@ public class AnimationController : MonoBehaviour {
 
     private void PerformReverseMove(bool enabled)
     {
+        if (currentSequence == null) return;
         if (currentSequence.reversible && currentSequence.type == SequenceType.MOVE && currentSequence.next == null)
         {
             sequenceRenderer.Reverse(enabled);
